@@ -1,0 +1,50 @@
+namespace General.Networking;
+
+/// <summary>
+/// Numbered apart from ClientMessageType, so a shared name can have another id, e.g. BufferFlush is
+/// 26 here and 33 there. Append new kinds after ProjectileHit (41).
+/// </summary>
+public enum ServerMessageType : ushort {
+    RequestChunkBox = 0,
+    QuitServer = 1,
+    RequestWorld = 2,
+    ChangeBlock = 3,
+    UpdatePlayerPosition = 4,
+    AddLaborer = 5,
+    RequestStockpile = 6,
+    RequestInventory = 7,
+    SelectionMade = 8,
+    ClientDisconnect = 9,
+    SetInventory = 10,
+    RequestAreaData = 11,
+    Chat = 12,
+    SetName = 13,
+    RequestBedCount = 14,
+    RequestColonistCount = 15,
+    RequestLaborerCount = 16,
+    RequestFoodUsage = 17,
+    StockpileAddItems = 18,
+    StockpileGrabIndex = 19,
+    RequestLimits = 20,
+    Dummy = 21,
+    RequestChunkBoxMasked = 22,
+    TakePlayerDamage = 23,
+    OnPlayerDeath = 24,
+    OnPlayerDeathReset = 25,
+    BufferFlush = 26,
+    StockpileAddItemsWithCallback = 27,
+    SetCraftingLimit = 28,
+    ResetColony = 29,
+    InitialPacket = 30,
+    SteamTicket = 31,
+    RequestPersonalScience = 32,
+    SetSelectedResearch = 33,
+    RequestNPCTypes = 34,
+    RequestFileTable = 35,
+    ClientFileTableDifference = 36,
+    RequestLocale = 37,
+    RequestBlockChange = 38,
+    PlayerClicked = 39,
+    PlayerClickedRight = 40,
+    ProjectileHit = 41
+}
