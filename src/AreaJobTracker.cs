@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
-using ModLoader;
-using ModLoader.Helpers;
+using static ModLoader;
+using static ModLoader.Helpers;
 using Welremex;
 using Welremex.JSON;
 using Welremex.Threading;

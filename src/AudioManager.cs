@@ -4,7 +4,7 @@ using System.Linq;
 using Welremex;
 using UnityEngine;
 using Client.FileTable;
-using ModLoader;
+using static ModLoader;
 using UnityEngine.Audio;
 using UnityEngine.UI;
 using Welremex.Threading;

@@ -1,4 +1,4 @@
-using ModLoader.Helpers;
+using static ModLoader.Helpers;
 using Welremex.JSON;
 using Welremex;
 

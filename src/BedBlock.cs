@@ -1,5 +1,5 @@
 using BlockTypes.Builtin;
-using ModLoader.Helpers;
+using static ModLoader.Helpers;
 using Welremex.JSON;
 using Welremex;
 using UnityEngine;

@@ -1,6 +1,6 @@
 using BlockTypes.Builtin;
-using ModLoader.Helpers;
-using ModLoader;
+using static ModLoader.Helpers;
+using static ModLoader;
 using Welremex.JSON;
 using Welremex;
 using System.Collections.Generic;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Client.FileTable;
 using Client.NPCs;
-using ModLoader;
+using static ModLoader;
 
 using UnityEngine;
 

@@ -5,7 +5,7 @@ using ColonySurvival.Client;
 using ColonySurvival.Client.Scenes;
 using ColonySurvival.Client.Scenes.Ingame.FirstPerson;
 using ColonySurvival.Client.UI.Ingame;
-using ModLoader;
+using static ModLoader;
 using Welremex;
 using Shared;
 using UnityEngine;

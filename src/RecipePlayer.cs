@@ -1,9 +1,9 @@
 using Welremex;
 using Welremex.JSON;
 using Welremex.Threading;
-using Players;
+using static Players;
 using System.Collections.Generic;
-using ModLoader;
+using static ModLoader;
 
 [ModManagerAttribute]
 public static class RecipePlayer

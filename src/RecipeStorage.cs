@@ -1,9 +1,9 @@
 using Welremex.JSON;
-using ModLoader;
+using static ModLoader;
 using Welremex;
 using Welremex.Chatting;
 using System.Collections;
-using Players;
+using static Players;
 using System.Collections.Generic;
 
 [ModManagerAttribute]

@@ -8,7 +8,11 @@ public static class VersionTracker
 	{
 		get
 		{
+#if SERVER
+			return VersionTrackerServer.CurrentVersion;
+#else
 			return VersionTrackerClient.CurrentVersion;
+#endif
 		}
 	}
 
@@ -31,7 +35,7 @@ public static class VersionTracker
 			jsonnode.SetAs<JSONNode>("version", currentVersion.ToJSON());
 			JSON.Serialize(file, jsonnode, 2);
 		}
-		VersionTracker.versionUpdaters = null;
+		VersionTracker.versionUpdaters.Clear();
 	}
 
 	private static bool RunUpdater(JSONNode logFile, VersionTracker.Version previous, VersionTracker.Version currentVersion)
@@ -64,7 +68,7 @@ public static class VersionTracker
 		return result;
 	}
 
-	public static void RegisterUpdater(VersionTracker.Version source, VersionTracker.Version result, Action<JSONNode> update)
+	public static void RegisterUpdater(VersionTracker.Version source, VersionTracker.Version result, Action<JSONNode> update = null)
 	{
 		VersionTracker.VersionUpdater versionUpdater;
 		if (VersionTracker.versionUpdaters.TryGetValue(source, out versionUpdater))

@@ -1,6 +1,6 @@
 using Client;
 
-using ModLoader;
+using static ModLoader;
 using UnityEngine;
 
 [ModManager]

@@ -1,7 +1,7 @@
 using System;
 using System.Threading;
 using General.Settings;
-using ModLoader;
+using static ModLoader;
 using Welremex;
 using Welremex.Collections;
 
@@ -58,7 +58,7 @@ namespace General
 			catch (Exception ex2)
 			{
 				Log.WriteException("Error executing async quit method: {0}", ex2, ex2);
-				Application.OnQuitWaitsCompleted--;
+				Application.OnQuitWaitsToComplete--;
 			}
 		}
 
@@ -99,7 +99,7 @@ namespace General
 		[ModCallback(ModLoader.EModCallbackType.OnQuitEarly, "welremex.shared.waitforasyncquitsearly")]
 		private static void OnWaitForQuitsEarly()
 		{
-			if (Application.OnQuitWaitsToComplete > 0 && Application.OnQuitWaitsToComplete < Application.OnQuitWaitsCompleted)
+			if (Application.OnQuitWaitsToComplete > 0 && Application.OnQuitWaitsToComplete > Application.OnQuitWaitsCompleted)
 			{
 				Log.Write("Waiting for {0} async quits (done {1})", Application.OnQuitWaitsToComplete, Application.OnQuitWaitsCompleted);
 				int num = Application.OnQuitWaitsToComplete - Application.OnQuitWaitsCompleted;

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 using BlockTypes.Builtin;
 
-using ModLoader;
+using static ModLoader;
 
 using Welremex;
 

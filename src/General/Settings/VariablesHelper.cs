@@ -36,13 +36,13 @@ namespace General.Settings
 			this.file = file;
 			if (FileCache.TryGet(file, out this.rootSettingsNode))
 			{
-				this.SelectSubNode(this.subfile);
+				this.SelectSubNode(subFile);
 				return;
 			}
 			if (JSON.Deserialize(file, out this.rootSettingsNode, errorIfNonExistent))
 			{
 				FileCache.Add(file, this.rootSettingsNode);
-				this.SelectSubNode(this.subfile);
+				this.SelectSubNode(subFile);
 				return;
 			}
 			if (errorIfNonExistent)

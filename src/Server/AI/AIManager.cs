@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using Welremex;
-using ModLoader;
+using static ModLoader;
 using Welremex.Collections.Threadsafe;
 using Welremex.Collections;
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Welremex;
 using Welremex.Collections;
 using Shared;
-using ModLoader;
+using static ModLoader;
 
 namespace Server.GrowableBlocks
 {

@@ -1,6 +1,6 @@
 using Welremex;
 using Welremex.JSON;
-using Players;
+using static Players;
 
 namespace Server.GrowableBlocks
 {

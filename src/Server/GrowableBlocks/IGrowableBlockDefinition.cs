@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Welremex;
-using Players;
+using static Players;
 
 namespace Server.GrowableBlocks
 {

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using Welremex;
 using Welremex.Collections.Threadsafe;
 using Welremex.JSON;
-using ModLoader;
+using static ModLoader;
 using Shared;
 
 namespace Server.Localization

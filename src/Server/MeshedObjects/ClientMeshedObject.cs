@@ -1,7 +1,7 @@
 using System;
 using UnityEngine;
 using Server.Meshes;
-using ModLoader;
+using static ModLoader;
 
 namespace Server.MeshedObjects
 {

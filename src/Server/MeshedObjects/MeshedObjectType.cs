@@ -1,6 +1,6 @@
 using System;
 using Server.Meshes;
-using ModLoader;
+using static ModLoader;
 using Welremex;
 using System.Collections.Generic;
 

@@ -1,6 +1,6 @@
 using Welremex;
 using Welremex.Collections;
-using Players;
+using static Players;
 using UnityEngine;
 
 namespace Server.Monsters

@@ -1,5 +1,5 @@
 using Shared;
-using ModLoader;
+using static ModLoader;
 using Welremex;
 using UnityEngine;
 using System.Collections.Generic;

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using BlockTypes;
-using ModLoader;
+using static ModLoader;
 using Recipes;
 using Server.FileTable;
 using Shared;
@@ -126,7 +126,7 @@ namespace Server.Science
         {
             // Mods register their researchables here. Links are resolved only after all of them
             // exist, so a dependency can be registered after its dependent.
-            ModLoader.ModLoader.TriggerCallbacks(EModCallbackType.OnAddResearchables);
+            ModLoader.TriggerCallbacks(EModCallbackType.OnAddResearchables);
             foreach (ResolvedResearchable resolvedResearchable in researchableTree.Values)
             {
                 resolvedResearchable.Resolve ();

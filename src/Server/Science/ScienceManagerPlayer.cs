@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Welremex;
 using Welremex.Chatting;
 using Welremex.JSON;
-using ModLoader;
+using static ModLoader;
 
 namespace Server.Science
 {

@@ -1,5 +1,5 @@
 using Welremex;
-using Players;
+using static Players;
 using UnityEngine;
 
 namespace Server.TerrainGeneration

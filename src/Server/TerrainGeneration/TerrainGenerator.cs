@@ -1,5 +1,5 @@
 using Chunks;
-using ModLoader;
+using static ModLoader;
 using Welremex;
 using System.Collections.Concurrent;
 using Server.Globalization;

@@ -1,0 +1,102 @@
+using System;
+using System.Collections.Generic;
+
+namespace Welremex.Collections
+{
+	/// <summary>
+	/// Key/value pairs kept sorted by key with the given comparison; duplicate keys are allowed through Add.
+	/// Not thread-safe.
+	/// </summary>
+	public class SortedList<K, V>
+	{
+		readonly List<K> keys;
+		readonly List<V> values;
+		readonly Comparison<K> comparison;
+
+		public SortedList(int capacity, Comparison<K> comparison)
+		{
+			keys = new List<K>(capacity);
+			values = new List<V>(capacity);
+			this.comparison = comparison;
+		}
+
+		public int Count
+		{
+			get { return keys.Count; }
+		}
+
+		/// <summary>
+		/// Inserts the pair after any pairs with an equal key.
+		/// </summary>
+		public void Add(K key, V value)
+		{
+			int low = 0;
+			int high = keys.Count;
+			while (low < high)
+			{
+				int mid = (low + high) / 2;
+				if (comparison(keys[mid], key) <= 0)
+				{
+					low = mid + 1;
+				}
+				else
+				{
+					high = mid;
+				}
+			}
+			keys.Insert(low, key);
+			values.Insert(low, value);
+		}
+
+		/// <summary>
+		/// Inserts the pair unless an equal key is already present; returns whether it was added.
+		/// </summary>
+		public bool AddIfUnique(K key, V value)
+		{
+			int low = 0;
+			int high = keys.Count;
+			while (low < high)
+			{
+				int mid = (low + high) / 2;
+				int compared = comparison(keys[mid], key);
+				if (compared == 0)
+				{
+					return false;
+				}
+				if (compared < 0)
+				{
+					low = mid + 1;
+				}
+				else
+				{
+					high = mid;
+				}
+			}
+			keys.Insert(low, key);
+			values.Insert(low, value);
+			return true;
+		}
+
+		public void RemoveAt(int index)
+		{
+			keys.RemoveAt(index);
+			values.RemoveAt(index);
+		}
+
+		public K GetKeyAtIndex(int index)
+		{
+			return keys[index];
+		}
+
+		public V GetValueAtIndex(int index)
+		{
+			return values[index];
+		}
+
+		public void GetAtIndex(int index, out K key, out V value)
+		{
+			key = keys[index];
+			value = values[index];
+		}
+	}
+}

@@ -1,0 +1,172 @@
+// Stand-in of Unity's engine API: UnityEngine.GameObject, a named, activatable holder of components.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public sealed class GameObject : Object
+	{
+		internal readonly List<Component> components = new List<Component>();
+		internal Transform transformComponent;
+		bool active = true;
+
+		public int layer { get; set; }
+
+		public GameObject() : this("New Game Object")
+		{
+		}
+
+		public GameObject(string name) : this(name, false)
+		{
+		}
+
+		public GameObject(string name, params Type[] components) : this(name)
+		{
+			foreach (Type t in components)
+				AddComponent(t);
+		}
+
+		GameObject(string name, bool bare)
+		{
+			this.name = name;
+			PlayerLoopHost.Register(this);
+			if (!bare)
+				new Transform().Attach(this);
+		}
+
+		public Transform transform
+		{
+			get { return transformComponent; }
+		}
+
+		public bool activeSelf
+		{
+			get { return active; }
+		}
+
+		public bool activeInHierarchy
+		{
+			get { return active && (transformComponent.parent == null || transformComponent.parent.gameObject.activeInHierarchy); }
+		}
+
+		public void SetActive(bool value)
+		{
+			if (active == value)
+				return;
+			active = value;
+			RefreshTree();
+		}
+
+		public static GameObject Find(string name)
+		{
+			return PlayerLoopHost.FindGameObject(name);
+		}
+
+		public T AddComponent<T>() where T : Component
+		{
+			return (T)AddComponent(typeof(T));
+		}
+
+		public Component AddComponent(Type componentType)
+		{
+			foreach (RequireComponent r in componentType.GetCustomAttributes(typeof(RequireComponent), true))
+			{
+				if (GetComponent(r.m_Type0) == null)
+					AddComponent(r.m_Type0);
+			}
+			if (typeof(Transform).IsAssignableFrom(componentType))
+			{
+				// A GameObject has one transform; adding a RectTransform replaces the plain one.
+				if (componentType.IsInstanceOfType(transformComponent))
+					return null;
+				Transform t = (Transform)Activator.CreateInstance(componentType, true);
+				transformComponent.ReplaceWith(t);
+				return t;
+			}
+			Component c = (Component)Activator.CreateInstance(componentType, true);
+			c.Attach(this);
+			if (c is MonoBehaviour m)
+				m.Refresh();
+			return c;
+		}
+
+		public Component GetComponent(Type type)
+		{
+			foreach (Component c in components)
+			{
+				if (type.IsInstanceOfType(c))
+					return c;
+			}
+			return null;
+		}
+
+		public T GetComponent<T>()
+		{
+			foreach (Component c in components)
+			{
+				if (c is T t)
+					return t;
+			}
+			return default(T);
+		}
+
+		public T GetComponentInChildren<T>(bool includeInactive = false)
+		{
+			if (!includeInactive && !activeInHierarchy)
+				return default(T);
+			T found = GetComponent<T>();
+			if (found != null)
+				return found;
+			foreach (Transform child in transformComponent.children)
+			{
+				found = child.gameObject.GetComponentInChildren<T>(includeInactive);
+				if (found != null)
+					return found;
+			}
+			return default(T);
+		}
+
+		// Sends Awake/OnEnable/OnDisable to the behaviours whose active state changed.
+		internal void RefreshTree()
+		{
+			foreach (Component c in components.ToArray())
+			{
+				if (c is MonoBehaviour m)
+					m.Refresh();
+			}
+			foreach (Transform child in transformComponent.children.ToArray())
+				child.gameObject.RefreshTree();
+		}
+
+		internal GameObject CloneTree(Dictionary<Object, Object> map)
+		{
+			GameObject copy = new GameObject(name, true);
+			copy.active = active;
+			copy.layer = layer;
+			map[this] = copy;
+			foreach (Component c in components)
+			{
+				Component cc = (Component)c.CloneObject();
+				cc.Attach(copy);
+				map[c] = cc;
+			}
+			foreach (Transform child in transformComponent.children)
+				child.gameObject.CloneTree(map).transform.Reparent(copy.transform, false);
+			return copy;
+		}
+
+		internal override void DestroyNow()
+		{
+			if (destroyed)
+				return;
+			foreach (Transform child in transformComponent.children.ToArray())
+				child.gameObject.DestroyNow();
+			for (int i = components.Count - 1; i >= 0; i--)
+			{
+				if (i < components.Count && !components[i].destroyed)
+					components[i].DestroyNow();
+			}
+			base.DestroyNow();
+		}
+	}
+}

@@ -1,0 +1,18 @@
+// Stand-in of Unity's engine API: UnityEngine.RectTransform, the transform of a UI element (a rectangle).
+namespace UnityEngine
+{
+	public sealed class RectTransform : Transform
+	{
+		internal RectTransform()
+		{
+		}
+
+		// A new RectTransform's anchors meet at its centre, so its rect is its sizeDelta around the pivot (0.5, 0.5).
+		public Vector2 sizeDelta { get; set; } = new Vector2(100f, 100f);
+
+		public Rect rect
+		{
+			get { return new Rect(-0.5f * sizeDelta.x, -0.5f * sizeDelta.y, sizeDelta.x, sizeDelta.y); }
+		}
+	}
+}
