@@ -179,7 +179,7 @@ public static class AreaJobTracker
 				}
 			}
 		}
-		// The job is not taken out of playerTrackedJobs here, so Save and SendData still see it.
+		if (AreaJobTracker.playerTrackedJobs.TryGetValue (job.Owner, out List<IAreaJob> ownerJobs)) ownerJobs.Remove (job);
 		job.OnRemove ();
 	}
 
@@ -297,7 +297,7 @@ public static class AreaJobTracker
 		}
 		catch (Exception exception)
 		{
-			Log.WriteException("Exception in saving all growable blocks:", exception);
+			Log.WriteException("Exception in saving all area jobs:", exception);
 		}
 	}
 
@@ -314,7 +314,7 @@ public static class AreaJobTracker
             {
                 using (ByteBuilder bytes = ByteBuilder.Get())
                 {
-					bytes.Write((ushort)NetworkMessages.BuiltinMessages.AreaJobSendDataComplete);
+					bytes.Write((ushort)General.Networking.ClientMessageType.ReceiveAreaData);
                     for (int i = 0; i < list.Count; i++)
                     {
                         // Each area is prefixed by a 1 byte and the list ends with a 0 byte, so

@@ -56,7 +56,7 @@ public static class BannerTracker
             using (Welremex.ByteBuilder builder = Welremex.ByteBuilder.Get())
             {
                 // Banner Addition Network Message
-                builder.Write((ushort)NetworkMessages.BuiltinMessages.BannerSendData);
+                builder.Write((ushort)General.Networking.ClientMessageType.ReceiveBannerPosition);
                 // The safe radius is always written, then the banner count, with 0 written for a
                 // player with no list so the client format stays fixed.
                 builder.Write(Banner.GetSafeRadius(player));

@@ -211,7 +211,7 @@ public static class BedBlockTracker
         {
             using (Welremex.ByteBuilder builder = Welremex.ByteBuilder.Get())
             {
-                builder.Write((ushort)NetworkMessages.BuiltinMessages.BedUpdateCount);
+                builder.Write((ushort)General.Networking.ClientMessageType.DataBedCount);
                 builder.Write(tracker.GetCount(player));
                 NetworkWrapper.Send(builder.ToArray(), player, NetworkMessageReliability.ReliableWithBuffering);
             }

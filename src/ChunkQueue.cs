@@ -58,11 +58,11 @@ public static class ChunkQueue
 
     private static void OnQuit()
     {
-        // Wakes the thread so it can see IsQuiting and leave; Abort is only a fallback after 10
+        // Wakes the thread so it can see IsQuiting and leave; Interrupt is only a fallback after 10
         // ms.
         threadEvent.Set();
         Thread.Sleep(10);
-        thread.Abort();//only needed if thread still not done.
+        thread.Interrupt();//only needed if thread still not done.
     }
 
     public static void AddChunk(ChunkToSend chunkToSend, bool IsNewRequest = true)
@@ -157,7 +157,7 @@ public static class ChunkQueue
         }
         catch (Exception e)
         {
-            // An exception during shutdown, including the abort from OnQuit, is swallowed;
+            // An exception during shutdown, including the interrupt from OnQuit, is swallowed;
             // otherwise it is logged and rethrown.
             if (!General.Application.IsQuiting)
             {

@@ -105,7 +105,7 @@ public class Colony
     {
 		if (player.ShouldSendData) {
 	        using (ByteBuilder builder = ByteBuilder.Get()) {
-				builder.Write((ushort)NetworkData.eClientDataType.AmountLaborers);
+				builder.Write((ushort)General.Networking.ClientMessageType.DataLaborerCount);
 				builder.Write(Get(player).LaborerCount - NPC.JobTracker.GetOpenJobCount(player));
 				NetworkWrapper.Send (builder.ToArray (), player, NetworkMessageReliability.ReliableWithBuffering);
 			}
@@ -355,7 +355,7 @@ public class Colony
 	public static void SendColonistCount(Players.Player player) {
 		if (player.ShouldSendData) {
 			using (ByteBuilder builder = ByteBuilder.Get()) {
-				builder.Write((ushort)NetworkData.eClientDataType.AmountColonists);
+				builder.Write((ushort)General.Networking.ClientMessageType.DataColonistCount);
 				builder.Write (Get (player).followers.Count);
 				NetworkWrapper.Send (builder.ToArray (), player, NetworkMessageReliability.ReliableWithBuffering);
 			}
@@ -374,7 +374,7 @@ public class Colony
 		if (player.ShouldSendData) {
 			using (ByteBuilder builder = ByteBuilder.Get()) {
 				Colony c = Colony.Get (player);
-				builder.Write((ushort)NetworkData.eClientDataType.FoodUseHour);
+				builder.Write((ushort)General.Networking.ClientMessageType.DataFoodUsage);
 				// Daily food use: 3 followers at 1.5 per hour send 3 * 24 * 1.5 = 108.
 				builder.Write(c.followers.Count * 24f * c.foodUsePerHour);
 				builder.Write(c.inSiegeMode);

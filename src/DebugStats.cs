@@ -217,7 +217,9 @@ public class DebugStats : MonoBehaviour
     FrameTime,
     UnityThread,
     Scripts,
-    ChunkManager
+    ChunkManager,
+    ChunkQueue,
+    AIGeneration
   }
 
   public enum NumberType: int
@@ -229,6 +231,11 @@ public class DebugStats : MonoBehaviour
     PositionZ,
     ChunkUpdatesQueued,
     DayTime,
-    MonoMemoryUsedMB
+    MonoMemoryUsedMB,
+    ChunkRequestsPending,
+    ActiveChunksUpdating,
+    AIJobs,
+    ActiveChunks,
+    PlayerCount
   }
 }

@@ -43,9 +43,9 @@ public static class ItemTypes
 
   public static void Reset()
   {
-    // Solids holds ushort.MaxValue bits, all true until a type clears its own. _TypeByUShort is
+    // Solids holds ushort.MaxValue + 1 bits, all true until a type clears its own. _TypeByUShort is
     // left as is, because ReadTypes replaces it.
-    Solids = new BitArray(ushort.MaxValue, true);
+    Solids = new BitArray(ushort.MaxValue + 1, true);
     ItemTypes.IndexLookup.Reset();
   }
 
@@ -87,7 +87,7 @@ public static class ItemTypes
   }
 
   public static Dictionary<ushort, ItemType> _TypeByUShort = new Dictionary<ushort, ItemType>();
-  public static BitArray Solids = new BitArray(ushort.MaxValue, true);
+  public static BitArray Solids = new BitArray(ushort.MaxValue + 1, true);
 
   /// <summary>
   /// Serialized as one byte, so at most eight flags fit.
@@ -457,6 +457,7 @@ public static class ItemTypes
       StringLookupTable = new Dictionary<string, ushort>();
       IndexLookupTable = new Dictionary<ushort, string>();
       firstUnusedIndex = 0;
+      maxRegistered = 0;
       // Air is always index 0. Register refuses index 0, so this goes through RegisterUnchecked.
       RegisterUnchecked("air", 0);
     }

@@ -561,12 +561,12 @@ public static class ItemTypesServer
 				itemTypeFinal.ItemIndex			= ItemIndex;
 				itemTypeFinal.Name				= name;
 				itemTypeFinal.TypeFlags			= ItemTypes.ItemTypeFlags.None;
-				itemTypeFinal.TypeFlags 		|= (IsDestructible	? ItemTypes.ItemTypeFlags.IsDestructible	: ItemTypes.ItemTypeFlags.None);
-				itemTypeFinal.TypeFlags 		|= (IsRotatable		? ItemTypes.ItemTypeFlags.IsRotatable		: ItemTypes.ItemTypeFlags.None);
-				itemTypeFinal.TypeFlags 		|= (IsSolid			? ItemTypes.ItemTypeFlags.IsSolid			: ItemTypes.ItemTypeFlags.None);
-				itemTypeFinal.TypeFlags 		|= (IsFertile		? ItemTypes.ItemTypeFlags.IsFertile			: ItemTypes.ItemTypeFlags.None);
-				itemTypeFinal.TypeFlags 		|= (IsPlaceable		? ItemTypes.ItemTypeFlags.IsPlaceable		: ItemTypes.ItemTypeFlags.None);
-				itemTypeFinal.TypeFlags 		|= (NeedsBase		? ItemTypes.ItemTypeFlags.NeedsBase			: ItemTypes.ItemTypeFlags.None);
+				itemTypeFinal.TypeFlags 		|= (IsDestructible	? ItemTypes.ItemTypeFlags.isDestructible	: ItemTypes.ItemTypeFlags.None);
+				itemTypeFinal.TypeFlags 		|= (IsRotatable		? ItemTypes.ItemTypeFlags.isRotatable		: ItemTypes.ItemTypeFlags.None);
+				itemTypeFinal.TypeFlags 		|= (IsSolid			? ItemTypes.ItemTypeFlags.isSolid			: ItemTypes.ItemTypeFlags.None);
+				itemTypeFinal.TypeFlags 		|= (IsFertile		? ItemTypes.ItemTypeFlags.isFertile			: ItemTypes.ItemTypeFlags.None);
+				itemTypeFinal.TypeFlags 		|= (IsPlaceable		? ItemTypes.ItemTypeFlags.isPlaceable		: ItemTypes.ItemTypeFlags.None);
+				itemTypeFinal.TypeFlags 		|= (NeedsBase		? ItemTypes.ItemTypeFlags.needsBase			: ItemTypes.ItemTypeFlags.None);
 				itemTypeFinal.MaxStackSize		= MaxStackSize;
 				itemTypeFinal.NutritionalValue	= NutritionalValue;
 				itemTypeFinal.Mesh				= Mesh;
@@ -898,6 +898,11 @@ public static class ItemTypesServer
 	public static void ReadTypesServer(string worldName, bool isNewWorld)
 	{
 		ItemTypes.IndexLookup.Reset();
+		// A second load in one process starts again from empty tables and packages.
+		rawByName = new Dictionary<string, ItemTypeRaw>();
+		ItemTypes._TypeByUShort.Clear();
+		itemActions.Clear();
+		ItemTypesPackage = ItemTypesMappingPackage = null;
 		String itemTableFile = $"gamedata/savegames/{worldName}/itemTypeTable.json";
 		if (!isNewWorld)
 		{
@@ -933,11 +938,11 @@ public static class ItemTypesServer
 		Log.Write("Mod: AfterAddingBaseTypes");
 		// Every index in the saved table needs a definition, or blocks stored under that number
 		// would have no type. Index 0 is skipped because it is air.
-		for (ushort index = 0; index < ItemTypes.IndexLookup.MaxRegistered; index++)
+		for (int index = 0; index <= ItemTypes.IndexLookup.MaxRegistered; index++)
 		{
 			if (index == 0) continue;
 			string name;
-			if (ItemTypes.IndexLookup.TryGetName(index, out name))
+			if (ItemTypes.IndexLookup.TryGetName((ushort)index, out name))
 			{
 				if (!rawByName.ContainsKey(name))
 				{
@@ -950,8 +955,9 @@ public static class ItemTypesServer
 			}
 			else
 			{
-				Log.WriteWarning("Missing item type table number {0}", name);
-				name = string.Format("_MISSING:{0}:{1}", index, name);
+				Log.WriteWarning("Missing item type table number {0}", index);
+				name = string.Format("_MISSING:{0}:", index);
+				ItemTypes.IndexLookup.Register(name, (ushort)index);
 				JSONNode missingNode = new JSONNode(NodeType.Object).SetAs("parentType", rawByName["missingerror"].name);
 				rawByName.Add(name, new ItemTypeRaw(name, missingNode));
 			}
@@ -1249,8 +1255,9 @@ public static class ItemTypesServer
 
 	/// <summary>
 	/// Air to non-air is an add. Anything to air is a remove. Non-air to non-air is a change,
-	/// falling back to remove-old then add-new when no change handler claims typeNew. In every
-	/// branch except add, the old type must have an entry in itemActions or nothing runs.
+	/// falling back to remove-old then add-new when no change handler claims typeNew. An old type
+	/// without an entry in itemActions runs no remove or change; the new type's add still runs.
+	/// The six neighbours are then updated.
 	/// </summary>
 	public static void OnChange(Vector3Int position, ushort typeOld, ushort typeNew, Players.Player player)
 	{
@@ -1271,6 +1278,10 @@ public static class ItemTypesServer
 					}
 				}
 			}
+			else if (typeNew != 0 && itemActions.TryGetValue(typeNew, out ItemAction actionAdd))
+			{
+				actionAdd.InvokeOnAdd(position, typeNew, player);
+			}
 		}
 		else
 		{
@@ -1279,5 +1290,6 @@ public static class ItemTypesServer
 				action.InvokeOnAdd(position, typeNew, player);
 			}
 		}
+		UpdateNear(position, typeOld, typeNew);
 	}
 }

@@ -139,6 +139,16 @@ public static partial class ModLoader
 		}
 	}
 
+	public static void TriggerCallbacks<T1>(EModCallbackType type, T1 arg1)
+	{
+		TriggerCallbacks(type, new object[] { arg1 });
+	}
+
+	public static void TriggerCallbacks<T1, T2>(EModCallbackType type, T1 arg1, T2 arg2)
+	{
+		TriggerCallbacks(type, new object[] { arg1, arg2 });
+	}
+
 	public static bool TriggerCallbacksWhileTrue<T>(EModCallbackType type, T data)
 	{
 		List<MethodInfo> list;

@@ -1,9 +1,6 @@
 using System;
 using Welremex;
 using General.Networking;
-using Server.AreaJobs;
-using Server.BlockHits;
-using Server.Banners;
 using Server.Monsters;
 using Server.NPCs;
 using Server.Science;

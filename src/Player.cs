@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Welremex;
 using Welremex.JSON;
+using General.Networking;
 using NPC;
 using UnityEngine;
 using Vector3Int = Welremex.Vector3Int;
@@ -57,7 +58,7 @@ public static class Players
     {
         using (var builder = ByteBuilder.Get ())
         {
-            builder.Write ((ushort)NetworkMenuManager.MessageType.PlayerNames);
+            builder.Write ((ushort)ClientMessageType.SetNetworkedName);
             // The list sent to a player holds the id and name of every other connected player,
             // never the receiver itself.
             for (int i = 0; i < playersConnected.Count; i++)
@@ -287,7 +288,7 @@ public static class Players
     {
         using (var builder = ByteBuilder.Get ())
         {
-            builder.Write ((ushort)NetworkMenuManager.MessageType.Disconnect);
+            builder.Write ((ushort)ClientMessageType.OnDisconnect);
             byte[] data = builder.ToArray ();
             // The message goes out three times over an unreliable channel to raise the chance that
             // at least one copy arrives.
@@ -320,7 +321,7 @@ public static class Players
     {
         using (var builder = ByteBuilder.Get ())
         {
-            builder.Write ((ushort)NetworkMenuManager.MessageType.Disconnect);
+            builder.Write ((ushort)ClientMessageType.OnDisconnect);
             byte[] data = builder.ToArray ();
             for (int i = 0; i < playersConnected.Count; i++)
             {
@@ -701,7 +702,7 @@ public static class Players
         {
             using (var builder = ByteBuilder.Get ())
             {
-                builder.Write ((ushort)NetworkMenuManager.MessageType.SetHealth);
+                builder.Write ((ushort)ClientMessageType.SetPlayerHealth);
                 // Current health goes first, then the maximum.
                 builder.Write (health);
                 builder.Write (HealthMax);

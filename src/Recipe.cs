@@ -150,13 +150,13 @@ public class Recipe
             if (limit < 2000000000)
             {
                 // Converts a limit given in crafts into an item count. For example, 10 crafts of a
-                // recipe making 4 items gives 40. Limits of 2 billion or more are left unscaled so
-                // the product cannot overflow.
-                limit *= item.Amount;
+                // recipe making 4 items gives 40. Limits of 2 billion or more are left unscaled and
+                // the product is capped at 2 billion.
+                limit = (int)Welremex.Math.Min ((long)limit * item.Amount, 2000000000L);
             }
 
             if (pile.Contains (item.Type, limit))
-                return true;
+                return false;
 
         }
         return true;
@@ -181,7 +181,7 @@ public class Recipe
             int limit = playerStorage.GetRecipeSetting (Name, this).Limit;
             if (limit < 2000000000)
             {
-                limit *= Results [i].Amount;
+                limit = (int)Welremex.Math.Min ((long)limit * Results [i].Amount, 2000000000L);
             }
 
             if (limit >= current)

@@ -65,7 +65,7 @@ public static class RecipePlayer
             }
             using (ByteBuilder bb = ByteBuilder.Get())
             {
-                bb.Write((ushort)NetworkMessageType.PlayerCraftingData);
+                bb.Write((ushort)General.Networking.ClientMessageType.ReceiveCraftingRecipes);
                 bb.Write(DefaultRecipes.Count + optionalToSend);
                 for (int i = 0; i < DefaultRecipes.Count; i++)
                 {

@@ -473,7 +473,7 @@ public static class RecipeStorage
         {
             using(ByteBuilder bb = ByteBuilder.Get())
             {
-                bb.Write((ushort)NetworkMessageType.LimitsTypesFor);
+                bb.Write((ushort)General.Networking.ClientMessageType.ReceiveLimitMapping);
                 bb.Write(blockNameToLimitTypeMapping.Count);
                 foreach(KeyValuePair<string, string> kv in blockNameToLimitTypeMapping)
                 {
@@ -508,7 +508,7 @@ public static class RecipeStorage
 
         using (ByteBuilder bb = ByteBuilder.Get())
         {
-            bb.Write((ushort)NetworkMessageType.LimitsFor);
+            bb.Write((ushort)General.Networking.ClientMessageType.ReceiveLimits);
             // The total is written before the entries, so it must match the recipes written by the
             // two loops below.
             bb.Write((defaults == null ? 0 : defaults.Count) + availableOptionals);

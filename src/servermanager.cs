@@ -52,7 +52,7 @@ public static class ServerManager
     {
         using (ByteBuilder b = ByteBuilder.Get())
         {
-            b.Write((ushort)NetworkID.Audio);
+            b.Write((ushort)ClientMessageType.PlayAudio);
             b.Write(position);
             b.Write(type);
             Players.SendToNearby(new Vector3Int(position), b.ToArray(), 30,
@@ -65,7 +65,7 @@ public static class ServerManager
         {
             using (ByteBuilder b = ByteBuilder.Get())
             {
-                b.Write((ushort)NetworkID.Audio);
+                b.Write((ushort)ClientMessageType.PlayAudio);
                 b.Write(Vector3.zero);
                 b.Write(type);
                 NetworkWrapper.Send(b.ToArray(), player, NetworkMessageReliability.ReliableWithBuffering);
@@ -78,7 +78,7 @@ public static class ServerManager
     {
         using (ByteBuilder b = ByteBuilder.Get())
         {
-            b.Write((ushort)NetworkID.Audio);
+            b.Write((ushort)ClientMessageType.PlayAudio);
             b.Write(position);
             b.Write(type);
             Players.SendToNearbyBut(new Vector3Int(position), b.ToArray(), player, 30,
@@ -90,7 +90,7 @@ public static class ServerManager
     {
         using (ByteBuilder b = ByteBuilder.Get())
         {
-            b.Write((ushort)NetworkID.Physics_ApplyForce);
+            b.Write((ushort)ClientMessageType.ReceiveForce);
             b.Write(force);
             NetworkWrapper.Send(b.ToArray(), id);
         }
@@ -100,7 +100,7 @@ public static class ServerManager
     {
         using (ByteBuilder b = ByteBuilder.Get())
         {
-            b.Write((ushort)NetworkID.World_ChangeBlock);
+            b.Write((ushort)ClientMessageType.BlockChange);
             b.Write(position);
             b.Write(type);
             Players.SendToNearby(position, b.ToArray(), 300, NetworkMessageReliability.ReliableWithBuffering);
@@ -111,7 +111,7 @@ public static class ServerManager
     {
         using (ByteBuilder b = ByteBuilder.Get())
         {
-            b.Write((ushort)NetworkID.World_ChangeBlock);
+            b.Write((ushort)ClientMessageType.BlockChange);
             b.Write(position);
             b.Write(type);
             Players.SendToNearbyBut(position, b.ToArray(), exception, 300, NetworkMessageReliability.ReliableWithBuffering);
@@ -223,7 +223,7 @@ public static class ServerManager
 
         using (ByteBuilder b = ByteBuilder.Get())
         {
-            b.Write((ushort)NetworkID.World_ChangeBlockRequestReturn);
+            b.Write((ushort)ClientMessageType.BlockChangeRequestResult);
             b.Write(playerReturn);
             b.Write(playerReturn ? -1 : tryChangeBlockUserData.typeTillNow);
             b.Write(onDropResultsData.Count);
@@ -241,7 +241,7 @@ public static class ServerManager
             {
                 using (ByteBuilder b = ByteBuilder.Get())
                 {
-                    b.Write((ushort)NetworkID.World_ChangeBlock);
+                    b.Write((ushort)ClientMessageType.BlockChange);
                     b.Write(tryChangeBlockUserData.VoxelToChange);
                     b.Write(tryChangeBlockUserData.TypeNew);
                     NetworkWrapper.Send(b.ToArray(), causedBy, NetworkMessageReliability.ReliableWithBuffering);
@@ -266,7 +266,7 @@ public static class ServerManager
             //a mod refused the change, so restore the old block on the requesting client
             using (ByteBuilder b = ByteBuilder.Get())
             {
-                b.Write((ushort)NetworkID.World_ChangeBlock);
+                b.Write((ushort)ClientMessageType.BlockChange);
                 b.Write(tryChangeBlockUserData.VoxelToChange);
                 b.Write(tryChangeBlockUserData.typeTillNow);
                 NetworkWrapper.Send(b.ToArray(), tryChangeBlockUserData.requestedBy, NetworkMessageReliability.ReliableWithBuffering);

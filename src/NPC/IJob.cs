@@ -1,4 +1,3 @@
-using Chatting;
 using Welremex;
 using Welremex.Helpers;
 using Welremex.JSON;

@@ -2,6 +2,7 @@ using System;
 
 using Permissions;
 using Steamworks;
+using Welremex;
 
 namespace ChatCommands.Implementations
 {

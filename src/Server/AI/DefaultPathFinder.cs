@@ -222,7 +222,7 @@ namespace Server.AI
                             
                             // A sloped step costs sqrt(2) (about 1.414) here, unlike the cost of 3
                             // in Middle.
-                            steps = nodePrevious.steps + (offset.y == 0 ? 1 : (float)Math.Sqrt(2));
+                            steps = nodePrevious.steps + (offset.y == 0 ? 1 : (float)System.Math.Sqrt(2));
                             heuristic = steps + m * fudgefactor;
                             break;
                     }
@@ -426,6 +426,7 @@ namespace Server.AI
                     data.datalist.GetNeighbourConnections(nextdata, data.connections);
                     // Only the first connection's end sets the exit direction. Each axis is
                     // reduced to -1 (below 0), 16 (above 15) or 0 (inside the chunk).
+                    if (data.connections.Count == 0) return EPathFindingResult.Fail;
                     data.axis_end = data.connections[0].end;
                     data.axis_end = new Vector3Byte(
                         data.axis_end.x < 0 ? (sbyte)-1 : (data.axis_end.x > 15 ? (sbyte)16 : (sbyte)0),

@@ -4,7 +4,7 @@ using System.Runtime.CompilerServices;
 using Welremex;
 using Welremex.Threading;
 using Welremex.Collections;
-using Welremex.Math;
+using static Welremex.Math;
 using Welremex.Helpers;
 
 namespace Server.AI
@@ -17,6 +17,12 @@ namespace Server.AI
     public enum EDataListNodeConnection : byte
     {
         None = 0,
+        AllX = LeftMask | RightMask,
+        X = LeftMask,
+        _X = RightMask,
+        AllZ = ForwardMask | BackMask,
+        Z = ForwardMask,
+        _Z = BackMask,
 
         LeftDown = 1,
         LeftForward = 2,

@@ -5,7 +5,7 @@ using System.Linq;
 using Welremex;
 using Welremex.Threading;
 using Welremex.Collections;
-using Welremex.Math;
+using static Welremex.Math;
 using Welremex.Helpers;
 
 namespace Server.AI

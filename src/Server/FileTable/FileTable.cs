@@ -31,12 +31,14 @@ namespace Server.FileTable
 
         /// <summary>
         /// Only the first registration of a path starts hashing; duplicates are ignored. The
-        /// counter goes up before queueing, so IsDoneLoading cannot read 0 too early.
+        /// counter goes up before queueing, so IsDoneLoading cannot read 0 too early. A new path
+        /// drops the built table, so the next send includes it.
         /// </summary>
         public static void Register(string relativeFilePath, ECachedFileType type)
         {
             if (RegisteredPaths.Add(relativeFilePath))
             {
+                package = null;
                 Interlocked.Increment(ref inProgressHashing);
                 ThreadPool.QueueUserWorkItem((object obj) =>
                 {
@@ -69,8 +71,8 @@ namespace Server.FileTable
         }
 
         /// <summary>
-        /// The table is built once, on the first send, after loading is done; files registered
-        /// later are not included.
+        /// The table is built on the first send after loading is done, and again after a new
+        /// file was registered.
         /// </summary>
         static byte[] package;
 
@@ -81,7 +83,7 @@ namespace Server.FileTable
             {
                 using (ByteBuilder builder = ByteBuilder.Get())
                 {
-                    builder.Write((ushort)NetworkID.Hashtable);
+                    builder.Write((ushort)General.Networking.ClientMessageType.ReceiveCacheTable);
                     // Layout: message id, count, then for each file: type byte, hash string, path
                     // string.
                     builder.Write(StoredFilesByHash.Count);
@@ -122,7 +124,7 @@ namespace Server.FileTable
             }
             // Capacity is limited to the stored count so a large claimed count cannot force a
             // large allocation up front.
-            List<string> hashes = new List<string>(Math.Min(top, StoredFilesByHash.Count));
+            List<string> hashes = new List<string>(System.Math.Min(top, StoredFilesByHash.Count));
             HashSet<string> requested = new HashSet<string>();
             int totalPackets = 0;
 
@@ -150,7 +152,7 @@ namespace Server.FileTable
 
         /// <summary>
         /// Hashes the file contents followed by the UTF-8 path, so identical files at different
-        /// paths get different hashes. The buffer kept in HashedFile includes that path suffix.
+        /// paths get different hashes. The buffer kept in HashedFile is the file contents only.
         /// </summary>
         private static void LoadHashed(string path, ECachedFileType type)
         {
@@ -179,6 +181,7 @@ namespace Server.FileTable
                         }
 
                         byte[] hash = md5.ComputeHash(all);
+                        Array.Resize(ref all, all.Length - System.Text.Encoding.UTF8.GetByteCount(path));
 
                         HashedFile ctf = new HashedFile(path, all, hash, type);
 

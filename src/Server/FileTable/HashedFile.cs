@@ -55,7 +55,7 @@ namespace Server.FileTable
                     // Only the final packet can be shorter, e.g. 70000 bytes leaves 4464 for
                     // packet index 2.
                     int maxForThisPacket = Welremex.Math.Min(HashedFile.MaxPacketSize, (this.data.Length - byteLocation));
-                    builder.Write((ushort)NetworkID.ContentHash);
+                    builder.Write((ushort)General.Networking.ClientMessageType.ReceiveCacheFile);
                     builder.Write(totalPackets);
                     builder.Write(this.hashString);
                     builder.Write(i);

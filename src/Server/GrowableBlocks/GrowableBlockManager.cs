@@ -125,9 +125,9 @@ namespace Server.GrowableBlocks
         /// <param name="type">The type of the block in its first stage of growth.</param>
         public static void StartTrackingBlock(Vector3Int position, ushort type, Players.Player player)
         {
-            // Any existing entry is dropped first so a failed lookup below leaves nothing stale at
-            // this position.
-            blockTable.Remove(position);
+            // Any existing entry is invalidated and dropped first so a failed lookup below leaves
+            // nothing stale at this position.
+            if (blockTable.Remove(position, out IGrowableBlock oldBlock)) oldBlock.SetInvalid();
             IGrowableBlockDefinition block;
             if (typeToBlockDefinition.TryGetValue(type, out block))
             {
@@ -228,7 +228,7 @@ namespace Server.GrowableBlocks
         static void Save()
         {
             // No world selected means there is nothing to save to.
-            if (Server.ServerManager.WorldName == null)
+            if (ServerManager.WorldName == null)
                 return;
 
             try
@@ -237,7 +237,7 @@ namespace Server.GrowableBlocks
                 for (int i = 0; i < blockQueue.Count; i++)
                 {
                     var block = blockQueue.PeekValueAtIndex(i);
-                    if (block != null)
+                    if (block != null && block.IsValid)
                     {
                         try
                         {
@@ -254,7 +254,7 @@ namespace Server.GrowableBlocks
                 for (int i = 0; i < blockQueue.Count; i++)
                 {
                     var block = blockQueue.PeekValueAtIndex(i);
-                    if (block != null)
+                    if (block != null && block.IsValid)
                     {
                         try
                         {

@@ -58,6 +58,7 @@ namespace Server.GuidedProjectiles
             // sent.
             if (settings.clientRendering)
                 obj.SendMoveToInterpolatedAutoDirection(position, upTo, deltaTime, null);
+            position = upTo;
             return true;//all good keep going
         }
 

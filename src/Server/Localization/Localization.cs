@@ -31,7 +31,7 @@ namespace Server.Localization
                 Welremex.Log.WriteError("Could not find {0} or en-US locale, check files.", locale);
                 return;
             }
-            Server.NetworkWrapper.Send(data, player, NetworkMessageReliability.ReliableWithBuffering);
+            NetworkWrapper.Send(data, player, NetworkMessageReliability.ReliableWithBuffering);
         }
 
         [ModLoader.ModCallback(ModLoader.EModCallbackType.AfterSelectedWorld, "welremex.server.localization.startload")]
@@ -77,7 +77,7 @@ namespace Server.Localization
                     JSONNode node;
                     LoadedTranslation.TryGetValue(key, out node);
 
-                    bb.Write((ushort)NetworkID.Locale);
+                    bb.Write((ushort)General.Networking.ClientMessageType.ReceiveLocalization);
                     bb.Write(key);
                     bb.Write(node);
 
@@ -87,9 +87,8 @@ namespace Server.Localization
                 }
             }
 
-            // Loaded trees are released after conversion; loading again after this would hit a
-            // null table.
-            LoadedTranslation = null;
+            // Loaded trees are released after conversion; a later load fills a new table.
+            LoadedTranslation = new ThreadedDictionary<string, JSONNode>(16);
         }
 
         static void StartLoadJSON(string path)

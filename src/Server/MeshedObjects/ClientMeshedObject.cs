@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Server.Meshes;
 using static ModLoader;
 
 namespace Server.MeshedObjects
@@ -42,7 +41,7 @@ namespace Server.MeshedObjects
                 settings = objectType.Settings;
             using (Welremex.ByteBuilder builder = Welremex.ByteBuilder.Get())
             {
-                builder.Write((ushort)BasicNetworkID.ClientMeshedObject);
+                builder.Write((ushort)General.Networking.ClientMessageType.MeshedObjectUpdate);
                 builder.Write((byte)0);//type of packet
                 builder.Write(objectType.type);
                 builder.Write(objectID.ID);
@@ -62,7 +61,7 @@ namespace Server.MeshedObjects
                 settings = objectType.Settings;
             using (Welremex.ByteBuilder builder = Welremex.ByteBuilder.Get())
             {
-                builder.Write((ushort)BasicNetworkID.ClientMeshedObject);
+                builder.Write((ushort)General.Networking.ClientMessageType.MeshedObjectUpdate);
                 builder.Write((byte)1);//type of packet
                 builder.Write(objectType.type);
                 builder.Write(objectID.ID);
@@ -81,7 +80,7 @@ namespace Server.MeshedObjects
             MeshedObjectID newId = MeshedObjectID.GetNew();
             using (Welremex.ByteBuilder builder = Welremex.ByteBuilder.Get())
             {
-                builder.Write((ushort)BasicNetworkID.ClientMeshedObject);
+                builder.Write((ushort)General.Networking.ClientMessageType.MeshedObjectUpdate);
                 builder.Write((byte)2);//type of packet
                 builder.Write(type.associatedType.type);
                 builder.Write(newId.ID);
@@ -100,7 +99,7 @@ namespace Server.MeshedObjects
             MeshedObjectID newId = MeshedObjectID.GetNew();
             using (Welremex.ByteBuilder builder = Welremex.ByteBuilder.Get())
             {
-                builder.Write((ushort)BasicNetworkID.ClientMeshedObject);
+                builder.Write((ushort)General.Networking.ClientMessageType.MeshedObjectUpdate);
                 builder.Write((byte)3);//type of packet
                 builder.Write(type.associatedType.type);
                 builder.Write(newId.ID);

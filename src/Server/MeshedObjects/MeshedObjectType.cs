@@ -1,5 +1,4 @@
 using System;
-using Server.Meshes;
 using static ModLoader;
 using Welremex;
 using System.Collections.Generic;
@@ -71,7 +70,7 @@ namespace Server.MeshedObjects
             {
                 using (Welremex.ByteBuilder builder = Welremex.ByteBuilder.Get())
                 {
-                    builder.Write((ushort)BasicNetworkID.MeshedObjectTable);
+                    builder.Write((ushort)General.Networking.ClientMessageType.MeshedObjectTable);
                     // Count comes from the key map, so types overwritten by a repeated key are not
                     // sent.
                     builder.Write(RegisteredTypesByKey.Count);

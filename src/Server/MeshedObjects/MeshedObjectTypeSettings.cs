@@ -1,4 +1,3 @@
-using Server.Meshes;
 using Welremex;
 
 namespace Server.MeshedObjects

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
-using BlockTypes;
 using static ModLoader;
-using Recipes;
 using Server.FileTable;
 using Shared;
 using Welremex;

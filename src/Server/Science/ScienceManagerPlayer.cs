@@ -110,6 +110,7 @@ namespace Server.Science
                             // ResearchProgress is a struct, so the changed copy has to be written
                             // back.
                             inProgressResearch [i] = current;
+                            if (activeResearch.research == current.research) activeResearch = current;
                         }
                         return;
                     }
@@ -174,6 +175,11 @@ namespace Server.Science
             IResearchable researchable = newResolvedResearchable.researchable;
             // Selection is ignored until every dependency is complete.
             if (!HasCompleted (newResolvedResearchable.dependencies)) {
+                return;
+            }
+            // Re-selecting the active topic keeps it as it is; the stored copy may be older.
+            if (activeResearch.research == researchable) {
+                SendUpdate ();
                 return;
             }
             if (TryGetProgress (researchable, out ResearchProgress progress)) {

@@ -1,13 +1,9 @@
-using Chunks;
 using static ModLoader;
 using Welremex;
 using System.Collections.Concurrent;
-using Server.Globalization;
 using Server.NPCs;
 using Server.Monsters;
-using Server.ColonistAppearance;
 using Server.Science;
-using Server.Randomization;
 
 namespace Server.TerrainGeneration
 {

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Threading;
 
 namespace UnityEngine
@@ -18,12 +19,22 @@ namespace UnityEngine
 
 		public static bool HasQuit { get; private set; }
 
-		// Runs frames until Application.Quit was called.
+		// Runs frames until Application.Quit was called; as in the player, SIGTERM or SIGINT quits the normal way.
 		public static void Run()
 		{
-			while (Frame())
+			using (PosixSignalRegistration.Create(PosixSignal.SIGTERM, OnSignal))
+			using (PosixSignalRegistration.Create(PosixSignal.SIGINT, OnSignal))
 			{
+				while (Frame())
+				{
+				}
 			}
+		}
+
+		static void OnSignal(PosixSignalContext context)
+		{
+			context.Cancel = true;
+			Application.Quit();
 		}
 
 		// Runs one frame; false once the application has quit.

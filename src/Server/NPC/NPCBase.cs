@@ -1,0 +1,350 @@
+using Welremex;
+using General.Networking;
+using Server.AI;
+using Server.NPCs;
+using UnityEngine;
+
+namespace NPC
+{
+    /// <summary>
+    /// A colonist of a colony. A laborer without a job stands at its spot by the banner; with a job
+    /// it walks to where the job's goal says and tells the job when it arrives. NPCTracker runs it.
+    /// </summary>
+    public class NPCBase
+    {
+        /// <summary>
+        /// Where the NPC is heading.
+        /// </summary>
+        public enum NPCGoal : byte
+        {
+            None,
+            Job,
+            Stockpile
+        }
+
+        /// <summary>
+        /// What the NPC is doing; jobs get it by ref when choosing a goal and on arrival.
+        /// </summary>
+        public enum NPCState : byte
+        {
+            Idle,
+            Walking,
+            AtJob,
+            AtStockpile
+        }
+
+        const float MaxHealth = 100f;
+        /// <summary>
+        /// Pause after an arrival or a goal that could not be reached, before the next goal.
+        /// </summary>
+        const double PauseSeconds = 1.0;
+        const int SendRange = 150;
+
+        readonly int id;
+        readonly Colony colony;
+        readonly NPCInventory inventory = new NPCInventory();
+        NPCType npcType;
+        Vector3 position;
+        Quaternion rotation = Quaternion.identity;
+        float health = MaxHealth;
+        bool isValid = true;
+        IJob job;
+        NPCGoal goal;
+        NPCState state;
+        Path path;
+        int pathIndex;
+        double pauseTill;
+        double nextSend;
+        bool movedSinceSend = true;
+
+        public NPCBase(NPCType type, Vector3 position, Colony colony)
+        {
+            this.npcType = type;
+            this.position = position;
+            this.colony = colony;
+            this.id = NPCTracker.GetNextID();
+            colony.RegisterNPC(this);
+            NPCTracker.Add(this);
+        }
+
+        public int ID
+        {
+            get { return id; }
+        }
+
+        public NPCType NPCType
+        {
+            get { return npcType; }
+        }
+
+        public Vector3Int Position
+        {
+            get { return new Vector3Int(position); }
+        }
+
+        public Colony Colony
+        {
+            get { return colony; }
+        }
+
+        public IJob Job
+        {
+            get { return job; }
+        }
+
+        public NPCInventory Inventory
+        {
+            get { return inventory; }
+        }
+
+        public float Health
+        {
+            get { return health; }
+        }
+
+        public bool IsValid
+        {
+            get { return isValid; }
+        }
+
+        public NPCState State
+        {
+            get { return state; }
+        }
+
+        public NPCGoal Goal
+        {
+            get { return goal; }
+        }
+
+        /// <summary>
+        /// Gives the NPC a job; it takes the job's NPC type when the job names one.
+        /// </summary>
+        public void TakeJob(IJob newJob)
+        {
+            ClearPath();
+            job = newJob;
+            if (newJob.NPCType.Type != 0)
+            {
+                npcType = newJob.NPCType;
+            }
+            state = NPCState.Idle;
+            pauseTill = 0;
+        }
+
+        public void OnHit(float damage)
+        {
+            if (!isValid)
+            {
+                return;
+            }
+            health -= damage;
+            if (health <= 0f)
+            {
+                OnDeath();
+            }
+        }
+
+        /// <summary>
+        /// Leaves its job, disappears for the players and is removed from its colony and the tracker.
+        /// </summary>
+        public void OnDeath()
+        {
+            if (!isValid)
+            {
+                return;
+            }
+            isValid = false;
+            ClearPath();
+            if (job != null)
+            {
+                IJob oldJob = job;
+                job = null;
+                oldJob.OnRemovedNPC();
+            }
+            using (ByteBuilder b = ByteBuilder.Get())
+            {
+                b.Write((ushort)ClientMessageType.NPCRemoval);
+                b.Write(id);
+                Players.SendToAll(b.ToArray());
+            }
+            NPCTracker.Remove(this);
+            colony.RemoveNPC(this);
+        }
+
+        /// <summary>
+        /// One tick: walks along the path, or picks the next goal once the pause is over.
+        /// </summary>
+        public void Update(float deltaTime, double now)
+        {
+            if (job != null && !job.IsValid)
+            {
+                job = null;
+                npcType = NPCType.GetByKeyNameOrDefault("welremex.laborer");
+                ClearPath();
+                state = NPCState.Idle;
+                colony.SendUpdate();
+            }
+
+            if (state == NPCState.Walking && path != null)
+            {
+                Walk(deltaTime * GetMovementSpeed());
+            }
+            else if (now >= pauseTill)
+            {
+                PickGoal(now);
+            }
+        }
+
+        /// <summary>
+        /// Sends the position (NPCPosition) to the players nearby when it changed, at most every
+        /// 0.2 seconds, and at least every 5 seconds for new viewers.
+        /// </summary>
+        public void SendPositionIfDue(double now)
+        {
+            if (now < nextSend || (!movedSinceSend && now < nextSend + 4.8))
+            {
+                return;
+            }
+            nextSend = now + 0.2;
+            movedSinceSend = false;
+            using (ByteBuilder b = ByteBuilder.Get())
+            {
+                b.Write((ushort)ClientMessageType.NPCPosition);
+                b.Write(npcType.Type);
+                b.Write(id);
+                b.Write(position);
+                b.Write(RotationPart(rotation.x));
+                b.Write(RotationPart(rotation.y));
+                b.Write(RotationPart(rotation.z));
+                b.Write(RotationPart(rotation.w));
+                Players.SendToNearby(Position, b.ToArray(), SendRange, NetworkMessageReliability.Unreliable);
+            }
+        }
+
+        static byte RotationPart(float value)
+        {
+            return (byte)Welremex.Math.RoundToInt((Mathf.Clamp(value, -1f, 1f) + 1f) * 127f);
+        }
+
+        float GetMovementSpeed()
+        {
+            NPCTypeStandardSettings settings;
+            if (npcType.TryGetSettings(out settings))
+            {
+                return settings.movementSpeed;
+            }
+            return 2.5f;
+        }
+
+        void PickGoal(double now)
+        {
+            Vector3Int target;
+            if (job != null)
+            {
+                goal = job.CalculateGoal(ref state);
+                if (goal == NPCGoal.Job)
+                {
+                    target = job.GetJobLocation();
+                }
+                else if (goal == NPCGoal.Stockpile)
+                {
+                    target = colony.GetClosestStockpileCrate(Position);
+                }
+                else
+                {
+                    target = Vector3Int.invalidPos;
+                }
+            }
+            else
+            {
+                goal = NPCGoal.None;
+                target = colony.GetLaborerPosition(this);
+            }
+
+            pauseTill = now + PauseSeconds;
+            if (!target.IsValid)
+            {
+                return;
+            }
+            target = AIManager.ClosestPosition(target, Position);
+            if (!target.IsValid)
+            {
+                return;
+            }
+            if (target == Position)
+            {
+                OnArrived();
+                return;
+            }
+            Path found;
+            if (AIManager.NPCPathFinder != null && AIManager.NPCPathFinder.TryFindPath(Position, target, out found) == EPathFindingResult.Success)
+            {
+                path = found;
+                pathIndex = 0;
+                state = NPCState.Walking;
+            }
+        }
+
+        void Walk(float distance)
+        {
+            while (path != null && distance > 0f)
+            {
+                if (pathIndex >= path.Positions.Count)
+                {
+                    ClearPath();
+                    OnArrived();
+                    return;
+                }
+                Vector3 waypoint = path.Positions[pathIndex].Vector;
+                Vector3 direction = waypoint - position;
+                direction.y = 0f;
+                if (direction.sqrMagnitude > 0.0001f)
+                {
+                    rotation = Quaternion.LookRotation(direction);
+                }
+                float left = Vector3.Distance(position, waypoint);
+                position = Vector3.MoveTowards(position, waypoint, distance);
+                movedSinceSend = true;
+                distance -= left;
+                if (distance >= 0f)
+                {
+                    pathIndex++;
+                }
+            }
+        }
+
+        void OnArrived()
+        {
+            pauseTill = Welremex.Time.SecondsSinceStartDouble + PauseSeconds;
+            if (job != null && goal == NPCGoal.Job)
+            {
+                state = NPCState.AtJob;
+                job.OnNPCAtJob(ref state);
+            }
+            else if (job != null && goal == NPCGoal.Stockpile)
+            {
+                inventory.Dump(colony.UsedStockpile);
+                state = NPCState.AtStockpile;
+                job.OnNPCAtStockpile(ref state);
+            }
+            else
+            {
+                state = NPCState.Idle;
+            }
+        }
+
+        void ClearPath()
+        {
+            if (path != null)
+            {
+                Path.Pool.Return(path);
+                path = null;
+            }
+            if (state == NPCState.Walking)
+            {
+                state = NPCState.Idle;
+            }
+        }
+    }
+}

@@ -1,0 +1,54 @@
+using Welremex;
+using UnityEngine;
+
+namespace Server.NPCs
+{
+    /// <summary>
+    /// Settings of a colonist-like NPC type: the shared NPC textures tinted by two mask colours.
+    /// </summary>
+    public class NPCTypeStandardSettings : INPCTypeSettings
+    {
+        public static string AlbedoTexture = "gamedata/textures/materials/npcs/albedo.png";
+        public static string NormalTexture = "gamedata/textures/materials/npcs/normal.png";
+        public static string SpecialTexture1 = "gamedata/textures/materials/npcs/special.png";
+
+        /// <summary>
+        /// Entry kind byte the client reads before the settings (Normal; Monster is 1).
+        /// </summary>
+        const byte ClientKindNormal = 0;
+
+        public ushort type;
+        public string keyName;
+        public string printName;
+        public float movementSpeed;
+        public Color32 maskColor0;
+        public Color32 maskColor1;
+        /// <summary>
+        /// Colonists of a laborer type take the open jobs of their colony.
+        /// </summary>
+        public bool isLaborer;
+
+        public ushort Type
+        {
+            get { return type; }
+        }
+
+        public string KeyName
+        {
+            get { return keyName; }
+        }
+
+        public string PrintName
+        {
+            get { return printName; }
+        }
+
+        public void WriteTo(ByteBuilder b)
+        {
+            b.Write(ClientKindNormal);
+            b.Write(movementSpeed);
+            b.Write(maskColor0);
+            b.Write(maskColor1);
+        }
+    }
+}

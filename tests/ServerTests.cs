@@ -1,0 +1,61 @@
+using System;
+using System.IO;
+using General.Networking;
+using Welremex;
+using Welremex.JSON;
+using Xunit;
+using Vector3Int = Welremex.Vector3Int;
+
+public class ServerTests
+{
+	[Fact]
+	public void ServerStartsNewWorldSavesOnQuitAndLoadsItAgain()
+	{
+		string world = "test-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+		Vector3Int spot;
+		ushort before;
+		using (ServerProcess server = new ServerProcess(world, extra: "+server.maxplayers 3 +server.seed 5"))
+		{
+			Assert.True(server.WaitFor("Listening for players"), server.Output);
+			using (TestConnection player = new TestConnection(server.Port, 76561197960287930UL, VersionTrackerServer.CurrentVersion))
+			{
+				Assert.NotNull(player.Receive(ClientMessageType.ConnectionAccepted));
+				spot = TestWorld.SurfaceBlock(player, out before);
+				player.Send(ServerMessageType.UpdatePlayerPosition, b =>
+				{
+					b.Write(new UnityEngine.Vector3(spot.x, spot.y + 2, spot.z));
+					b.Write(90f);
+				});
+				player.Send(ServerMessageType.ChangeBlock, b =>
+				{
+					b.Write(true);
+					b.Write(spot);
+					b.Write((byte)VoxelSide.yPlus);
+					b.Write((ushort)0);
+					b.Write((ushort)0);
+				});
+				ByteReader result = player.Receive(ClientMessageType.BlockChangeRequestResult);
+				Assert.True(result.ReadBool(), server.Output);
+			}
+			Assert.True(server.Quit(), server.Output);
+			Assert.Contains("Saved world", server.Output);
+		}
+		JSONNode settings = JSON.Deserialize(Path.Combine(ServerProcess.GameFolder, "gamedata/savegames/server.json"));
+		Assert.Equal(3, settings.GetAs<int>("MaxPlayerCount"));
+		Assert.True(Directory.Exists(ServerProcess.SaveFolder(world)));
+		JSONNode saved = JSON.Deserialize(Path.Combine(ServerProcess.SaveFolder(world), "players", "76561197960287930.json"));
+		Assert.Equal(spot.x, saved["position"].ToVector3().x, 1);
+
+		using (ServerProcess server = new ServerProcess(world))
+		{
+			Assert.True(server.WaitFor("Listening for players"), server.Output);
+			using (TestConnection player = new TestConnection(server.Port, 76561197960287930UL, VersionTrackerServer.CurrentVersion))
+			{
+				Assert.NotNull(player.Receive(ClientMessageType.ConnectionAccepted));
+				Assert.Equal((ushort)0, TestWorld.BlockAt(player, spot));
+				Assert.NotEqual((ushort)0, before);
+			}
+			Assert.True(server.Quit(), server.Output);
+		}
+	}
+}
