@@ -84,11 +84,11 @@ public class UnityWrapper : MonoBehaviour
             Application.OnQuit(AppQuitPriority.Late, () => {
                 string currentLog = null;
 
-                if (UnityEngine.Application.platform == RuntimePlatform.LinuxPlayer)
+                if (UnityEngine.Application.platform == RuntimePlatform.WindowsPlayer)
                 {
                     currentLog = "colonyserver_Data/output_log.txt";
                 }
-                else if (UnityEngine.Application.platform == RuntimePlatform.WindowsPlayer)
+                else if (UnityEngine.Application.platform == RuntimePlatform.LinuxPlayer)
                 {
                     currentLog = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), @"unity3d/Welremex/ColonySurvivalServer/Player.log");
                 }

@@ -139,11 +139,11 @@ public static class ServerManager
             return true;
         }
 
-        ItemTypesServer.OnChange(position, typeCurrent, typeNew, null);
         if (!World.TrySetTypeAt(position, typeNew))
         {
             return false;
         }
+        ItemTypesServer.OnChange(position, typeCurrent, typeNew, null);
 
         if ((flags & SetBlockFlags.Default) != SetBlockFlags.None)
         {
@@ -494,9 +494,9 @@ public static class ServerManager
         {
             LoadedSuccesfully = JSON.Deserialize(file, out rootSettingsNode, false);
             
-            if (LoadAutoVariables(this, false))
+            if (LoadAutoVariables(this, false) || ServerName == null)
             {
-                ServerName = string.Format("Server from {0}", Environment.MachineName);
+                ServerName = ServerName ?? string.Format("Server from {0}", Environment.MachineName);
                 AutoSerialize();
             }
         }

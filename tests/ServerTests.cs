@@ -58,4 +58,69 @@ public class ServerTests
 			Assert.True(server.Quit(), server.Output);
 		}
 	}
+
+	[Fact]
+	public void ItemTypesInheritFromTheirParentAndKeepTheirIndicesAcrossLoads()
+	{
+		string world = "test-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+		string first = null;
+		for (int run = 0; run < 2; run++)
+		{
+			using (ServerProcess server = new ServerProcess(world))
+			{
+				Assert.True(server.WaitFor("Listening for players"), server.Output);
+				using (TestConnection player = new TestConnection(server.Port, 76561197960287931UL, VersionTrackerServer.CurrentVersion))
+				{
+					Assert.NotNull(player.Receive(ClientMessageType.ConnectionAccepted));
+					player.Send(ServerMessageType.RequestWorld);
+					JSONNode mapping = player.Receive(ClientMessageType.ReceiveTypeMapping).ReadJSON();
+					Assert.True(mapping.TryGetAs("grasstaiga", out ushort child));
+					ByteReader types = player.Receive(ClientMessageType.ReceiveTypes);
+					int count = types.ReadS32();
+					ItemTypes.ItemType grasstaiga = null;
+					for (int i = 0; i < count; i++)
+					{
+						ItemTypes.ItemType type = new ItemTypes.ItemType(types);
+						if (type.ItemIndex == child)
+						{
+							grasstaiga = type;
+						}
+					}
+					Assert.Equal("grass", grasstaiga.ParentType);
+					Assert.Equal("grass", grasstaiga.SideAll);
+					Assert.True(File.Exists(Path.Combine(ServerProcess.SaveFolder(world), "itemTypeTable.json")) || run == 0);
+					first = first ?? mapping.ToString();
+					Assert.Equal(first, mapping.ToString());
+				}
+				Assert.True(server.Quit(), server.Output);
+			}
+		}
+	}
+
+	[Fact]
+	public void ConnectionsAreRefusedForAnOldVersionAndABlacklistedId()
+	{
+		string blacklist = Path.Combine(ServerProcess.GameFolder, "gamedata/savegames/blacklist.txt");
+		File.WriteAllText(blacklist, "76561197960287932\n");
+		try
+		{
+			using (ServerProcess server = new ServerProcess("test-" + Guid.NewGuid().ToString("N").Substring(0, 8)))
+			{
+				Assert.True(server.WaitFor("Listening for players"), server.Output);
+				using (TestConnection old = new TestConnection(server.Port, 76561197960287933UL, new VersionTracker.Version(0, 4, 5)))
+				{
+					Assert.Equal((ushort)ConnectionRefusalReason.VersionMismatchFromClient, old.Receive(ClientMessageType.ConnectionRefused).ReadU16());
+				}
+				using (TestConnection banned = new TestConnection(server.Port, 76561197960287932UL, VersionTrackerServer.CurrentVersion))
+				{
+					Assert.Equal((ushort)ConnectionRefusalReason.BlackListed, banned.Receive(ClientMessageType.ConnectionRefused).ReadU16());
+				}
+				Assert.True(server.Quit(), server.Output);
+			}
+		}
+		finally
+		{
+			File.Delete(blacklist);
+		}
+	}
 }
