@@ -5,7 +5,7 @@ public enum ChunkType {
     Empty = 0,
     RequestedData = 1,
     RawData = 2,
-    Data = 3,
+    Written = 3,
     MakingMesh = 4,
     Full = 5
 }

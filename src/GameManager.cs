@@ -88,6 +88,8 @@ public class GameManager : MonoBehaviour
             return;
         }, "OnQuitLate");
         ModLoader.Initialize();
+        Chat.Chat.Initialize();
+        SceneManagerWrapper.LoadMainMenu();
     }
 
     private static void FixWorkingDirectory()
@@ -399,7 +401,7 @@ public class GameManager : MonoBehaviour
             IOHelper.CreateDirectoryFromFile("gamedata/savegames/serverlock");
             // The handle is closed at once, so the lock only guards this check and is not held
             // while the server runs.
-            File.Open("gamedata/savegames/serverLock", FileMode.OpenOrCreate, FileAccess.Read, FileShare.None).Close();
+            File.Open("gamedata/savegames/serverlock", FileMode.OpenOrCreate, FileAccess.Read, FileShare.None).Close();
         }
         catch (IOException)
         {

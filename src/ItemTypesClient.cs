@@ -22,9 +22,9 @@ public static class ItemTypesClient
     {
         DestructionTimes = new Dictionary<ushort, long>();
         RotatableData = new Dictionary<ushort, ItemTypesClient.RotatableSubTypes>();
-        // Sized ushort.MaxValue, so valid indices are 0 to 65534; indexing with 65535 throws.
-        HasCustomMesh = new BitArray(ushort.MaxValue);
-        Rotatable = new BitArray(ushort.MaxValue);
+        // Sized ushort.MaxValue + 1, so every index 0 to 65535 is valid.
+        HasCustomMesh = new BitArray(ushort.MaxValue + 1);
+        Rotatable = new BitArray(ushort.MaxValue + 1);
         ActionTable = new Dictionary<ushort, ItemAction>();
         Rendering.ClearItemTypes();
     }
@@ -255,8 +255,8 @@ public static class ItemTypesClient
         }
     }
 
-    public static BitArray HasCustomMesh = new BitArray(ushort.MaxValue);
-    public static BitArray Rotatable = new BitArray(ushort.MaxValue);
+    public static BitArray HasCustomMesh = new BitArray(ushort.MaxValue + 1);
+    public static BitArray Rotatable = new BitArray(ushort.MaxValue + 1);
     public static Dictionary<ushort, RotatableSubTypes> RotatableData = new Dictionary<ushort, ItemTypesClient.RotatableSubTypes>();
     private static Dictionary<ushort, long> DestructionTimes = new Dictionary<ushort, long>();
     private static Dictionary<ushort, ItemAction> ActionTable = new Dictionary<ushort, ItemTypesClient.ItemAction>();

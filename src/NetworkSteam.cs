@@ -31,7 +31,7 @@ public class NetworkSteam : NetworkAbstracter
 	/// <summary>
 	/// Built once: a bare two-byte opcode with no payload.
 	/// </summary>
-	byte[] flushMessage = BitConverter.GetBytes((ushort)ClientToServerOpCode.FlushBuffers);
+	byte[] flushMessage = BitConverter.GetBytes((ushort)ServerMessageType.BufferFlush);
 
 	public NetworkSteam(gameserveritem_t steamID)
 	{
@@ -85,7 +85,7 @@ public class NetworkSteam : NetworkAbstracter
 		// a U16 port. Any other length is reported as a version mismatch.
 		if (r.Length != 21)
 		{
-			ConnectionScreenManager.OnRefused(ConnectionRefusalReason.VersionMismatch);
+			ConnectionScreenManager.OnRefused(ConnectionRefusalReason.VersionMismatchFromClient);
 		}
 		else
 		{
@@ -103,7 +103,7 @@ public class NetworkSteam : NetworkAbstracter
 					ticket = SteamUser.GetAuthSessionTicket(m_pAuthTicket, 1024, out resSize);
 					using (var message = ByteBuilder.Get())
 					{
-						message.Write((ushort)ClientToServerOpCode.SteamTicket);
+						message.Write((ushort)ServerMessageType.SteamTicket);
 						message.Write((int)resSize);
 						message.Write(m_pAuthTicket, 0, (int)resSize);
 						// Size is the ticket plus 6 header bytes: a two-byte opcode and a
@@ -115,7 +115,7 @@ public class NetworkSteam : NetworkAbstracter
 				{
 					using (var message = ByteBuilder.Get())
 					{
-						message.Write((ushort)ClientToServerOpCode.SteamTicket);
+						message.Write((ushort)ServerMessageType.SteamTicket);
 						// A length of -1 tells the server no ticket follows. That makes the packet
 						// 6 bytes.
 						message.Write(-1);
@@ -125,7 +125,7 @@ public class NetworkSteam : NetworkAbstracter
 			}
 			else
 			{
-				ConnectionScreenManager.OnRefused(ConnectionRefusalReason.VersionMismatch);
+				ConnectionScreenManager.OnRefused(ConnectionRefusalReason.VersionMismatchFromClient);
 			}
 		}
 	}
@@ -157,7 +157,7 @@ public class NetworkSteam : NetworkAbstracter
 
 			using (var b = ByteBuilder.Get())
 			{
-				b.Write((ushort)ClientToServerOpCode.Disconnect);
+				b.Write((ushort)ServerMessageType.ClientDisconnect);
 				Send(b.ToArray(), NetworkMessageReliability.UnreliableNoDelay);
 			}
 			SteamFriends.ClearRichPresence();
@@ -179,7 +179,7 @@ public class NetworkSteam : NetworkAbstracter
 
 		using (var b = ByteBuilder.Get())
 		{
-			b.Write((ushort)ClientToServerOpCode.VersionInformation);
+			b.Write((ushort)ServerMessageType.InitialPacket);
 			b.Write(VersionTrackerClient.CurrentVersion.Major);
 			b.Write(VersionTrackerClient.CurrentVersion.Minor);
 			b.Write(VersionTrackerClient.CurrentVersion.Build);

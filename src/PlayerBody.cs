@@ -334,7 +334,7 @@ public class PlayerBody : MonoBehaviour {
             Chunk c = Data.World.GetChunk(new Vector3Int(originalPos).ToChunk());
             // Physics only runs when the chunk is loaded at least to View level. Otherwise the
             // player hangs in place with velocity kept.
-            if (c != null && c.chunkType >= ChunkWorld.Chunk.EType.View)
+            if (c != null && c.chunkType >= ChunkType.Written)
             {
                 AddGravity();
                 AddDrag();

@@ -1,4 +1,5 @@
 using ColonySurvival.Client;
+using ColonySurvival.Client.Scenes;
 using ColonySurvival.Client.Scenes.Ingame.FirstPerson;
 using ColonySurvival.Client.UI.Ingame;
 using Welremex;

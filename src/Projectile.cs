@@ -68,10 +68,10 @@ public class Projectile : MonoBehaviour {
 			using (Welremex.ByteBuilder b = Welremex.ByteBuilder.Get()) {
 				// Message layout: message id, projectile type as one byte, then the NPC id. The
 				// server relays it so other clients can show the same stuck projectile.
-				b.Write((ushort)ColonySurvival.Client.NetworkManager.SetProjectile);
+				b.Write((ushort)General.Networking.ServerMessageType.ProjectileHit);
 				b.Write((byte)projectileType);
 				b.Write(npcID.ID);
-				ColonySurvival.Client.ClientWrapper.Send(b.ToArray(), ColonySurvival.Multiplayer.NetworkMessageReliability.ReliableWithBuffering);
+				ClientWrapper.Send(b.ToArray(), NetworkMessageReliability.ReliableWithBuffering);
 			}
 
 			try {

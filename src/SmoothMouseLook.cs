@@ -3,6 +3,7 @@ using System;
 using UnityEngine;
 using Welremex;
 using Client;
+using Time = UnityEngine.Time;
 
 /// <summary>
 /// Mouse-look camera with two modes: free look with optional smoothing, or orbiting a fixed world

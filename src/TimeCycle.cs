@@ -10,9 +10,9 @@ public class TimeCycle : MonoBehaviour
 	private static float TimeSinceUpdate;
 	private static Material activeSkybox;
 	private static bool ShouldUpdateSettings;
-	private static LightShadowResolution NewShadowResolution;
-	private static LightShadows NewShadowsState;
-	private static float NewShadowBias;
+	private static LightShadowResolution? NewShadowResolution;
+	private static LightShadows? NewShadowsState;
+	private static float? NewShadowBias;
 
 	private static bool IsSun
 	{
@@ -91,12 +91,12 @@ public class TimeCycle : MonoBehaviour
 		TimeSinceUpdate += Time.unscaledDeltaTime;
 
 		// Shadow settings made before the sky existed are applied here once it exists; all three
-		// values are written together, so any not set keep their field defaults.
+		// values are written together; any not set keep the light's current value.
 		if (ShouldUpdateSettings)
 		{
-			TOD_Sky.Instance.Components.LightSource.shadowResolution = NewShadowResolution;
-			TOD_Sky.Instance.Components.LightSource.shadows = NewShadowsState;
-			TOD_Sky.Instance.Components.LightSource.shadowBias = NewShadowBias;
+			TOD_Sky.Instance.Components.LightSource.shadowResolution = NewShadowResolution ?? TOD_Sky.Instance.Components.LightSource.shadowResolution;
+			TOD_Sky.Instance.Components.LightSource.shadows = NewShadowsState ?? TOD_Sky.Instance.Components.LightSource.shadows;
+			TOD_Sky.Instance.Components.LightSource.shadowBias = NewShadowBias ?? TOD_Sky.Instance.Components.LightSource.shadowBias;
 			ShouldUpdateSettings = false;
 		}
 

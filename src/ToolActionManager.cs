@@ -408,14 +408,13 @@ public static class ToolActionManager
                 get
                 {
                     // Progress is reported only while the hit was registered this frame or last
-                    // frame; otherwise it reads 0. With max equal to zero the division is not
-                    // guarded.
+                    // frame; otherwise it reads 0. A zero destruction time reads as done (1).
                     if(UnityEngine.Time.frameCount <= lastVoxelHitFrame + 1)
                     {
                         long current = Welremex.Time.MillisecondsSinceStart - lastVoxelHitStartTime;
                         long max = lastVoxelHitEndTime - lastVoxelHitStartTime;
 
-                        return current / (float)max;
+                        return max > 0 ? current / (float)max : 1f;
                     }
                     else
                     {

@@ -12,5 +12,6 @@ public enum VoxelSide : byte {
     yMin = 8,
     zPlus = 16,
     zMin = 0x20,
-    All = 0x3F
+    All = 0x3F,
+    Top = yPlus, Bottom = yMin, Left = xMin, Right = xPlus, Front = zPlus, Back = zMin
 }

@@ -304,7 +304,7 @@ public static class LightWrappers
         if (data.has_b)
         {
             newLight = CustomLight.Create(position, data.b_color, data.b_intensity, data.b_radius);
-            AddTorchLoop(position, newLight.gameObject, data.b_volume);
+            AddTorchLoop(new Vector3Int(position.Vector + data.b_offset), newLight.gameObject, data.b_volume);
             SetParent(newLight);
             wrapper.SetLightB(newLight, position.Vector + data.b_offset);
         }

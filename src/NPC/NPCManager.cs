@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Client.NPCs;
 using Welremex;
 using UnityEngine;
 

@@ -8,8 +8,10 @@ namespace Steamworks
 			return false;
 		}
 
+		// Delivers the answers of the server queries made since the last call.
 		public static void RunCallbacks()
 		{
+			SteamMatchmakingServers.RunCallbacks();
 		}
 
 		public static void Shutdown()

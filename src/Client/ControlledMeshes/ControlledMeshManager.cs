@@ -289,7 +289,7 @@ namespace Client.ControlledMeshes
 
         public bool Update(ref MeshTypeSettings settings)
         {
-            timeSinceUpdate += Time.deltaTime;
+            timeSinceUpdate += UnityEngine.Time.deltaTime;
             if (timeSinceUpdate > updateDeltaTime * 2)
             {
                 return false;

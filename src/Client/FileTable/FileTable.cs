@@ -4,14 +4,12 @@ using System.Collections;
 using System.IO;
 using System.Threading;
 
-using Client.Scenes.ConnectionScreen;
+using Scenes.ConnectionScreen;
 
 using Welremex;
 using Welremex.Collections.Threadsafe;
-using Welremex.IO;
 using Welremex.Threading;
 using UnityEngine;
-using UnityEngine.Networking;
 using Shared;
 
 namespace Client.FileTable
@@ -62,7 +60,7 @@ namespace Client.FileTable
 
             using (ByteBuilder builder = ByteBuilder.Get())
             {
-                builder.Write((ushort)CNetworkMessageType.RequestFilesUnityMessageType);
+                builder.Write((ushort)General.Networking.ServerMessageType.ClientFileTableDifference);
 
                 builder.Write(needFiles.Count);
                 Log.Write("Sending {0} hashes back", needFiles.Count);
@@ -219,7 +217,7 @@ namespace Client.FileTable
                     }
                     else
                     {
-                        new Action(LoadAsyncDisk).BeginInvoke(null, null);
+                        System.Threading.Tasks.Task.Run(LoadAsyncDisk);
                     }
                     return true;
                 }
@@ -239,9 +237,9 @@ namespace Client.FileTable
 
                 reader.ReadBytes(data, offset, length);
 
-                if (offset + MaxPacketSize > data.Length)
+                if (offset + MaxPacketSize >= data.Length)
                 {
-                    new Action(LoadAsyncNetwork).BeginInvoke(null, null);
+                    System.Threading.Tasks.Task.Run(LoadAsyncNetwork);
                 }
             }
 

@@ -59,7 +59,7 @@ namespace Client.NPCs
 
             using (var builder = ByteBuilder.Get())
             {
-                builder.Write((ushort)CNetworkMessageType.RequestNPCType);
+                builder.Write((ushort)General.Networking.ServerMessageType.RequestNPCTypes);
                 ClientWrapper.Send(builder.ToArray(), NetworkMessageReliability.Reliable);
             }
         }

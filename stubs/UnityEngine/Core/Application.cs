@@ -1,5 +1,6 @@
-// Stand-in of Unity's engine API: UnityEngine.Application (platform, frame rate, quitting) and RuntimePlatform.
+// Stand-in of Unity's engine API: UnityEngine.Application (platform, frame rate, quitting, screenshots) and RuntimePlatform.
 using System;
+using System.IO;
 
 namespace UnityEngine
 {
@@ -20,6 +21,15 @@ namespace UnityEngine
 					return RuntimePlatform.OSXPlayer;
 				return RuntimePlatform.LinuxPlayer;
 			}
+		}
+
+		// Writes a PNG of the screen, superSize times its size; nothing is rendered, so the image is black.
+		public static void CaptureScreenshot(string filename, int superSize)
+		{
+			int scale = Math.Max(1, superSize);
+			Texture2D shot = new Texture2D(Screen.width * scale, Screen.height * scale, TextureFormat.RGB24, false);
+			File.WriteAllBytes(filename, shot.EncodeToPNG());
+			Object.Destroy(shot);
 		}
 
 		// The loop ends after the current frame, once OnApplicationQuit went to every live script.

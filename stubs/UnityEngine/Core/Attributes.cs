@@ -1,10 +1,16 @@
-// Stand-in of Unity's engine API: the script attributes SerializeField and RequireComponent.
+// Stand-in of Unity's engine API: the script attributes SerializeField, PropertyAttribute and RequireComponent.
 using System;
 
 namespace UnityEngine
 {
 	[AttributeUsage(AttributeTargets.All)]
 	public sealed class SerializeField : Attribute
+	{
+	}
+
+	// The base of attributes that change how a field is shown in the inspector.
+	[AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
+	public abstract class PropertyAttribute : Attribute
 	{
 	}
 

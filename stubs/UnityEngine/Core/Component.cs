@@ -26,6 +26,11 @@ namespace UnityEngine
 			return gameObject.GetComponentInChildren<T>(includeInactive);
 		}
 
+		public T[] GetComponentsInChildren<T>(bool includeInactive)
+		{
+			return gameObject.GetComponentsInChildren<T>(includeInactive);
+		}
+
 		internal virtual void Attach(GameObject go)
 		{
 			gameObject = go;

@@ -8,9 +8,24 @@ namespace UnityEngine
 	{
 		internal readonly List<Component> components = new List<Component>();
 		internal Transform transformComponent;
+		internal bool isAsset;
+		internal LoadedScene sceneOf;
 		bool active = true;
 
 		public int layer { get; set; }
+		public string tag { get; set; } = "Untagged";
+
+		// The scene of the hierarchy's root, as in Unity.
+		internal LoadedScene RootScene
+		{
+			get
+			{
+				Transform t = transformComponent;
+				while (t.parent != null)
+					t = t.parent;
+				return t.gameObject.sceneOf;
+			}
+		}
 
 		public GameObject() : this("New Game Object")
 		{
@@ -55,6 +70,16 @@ namespace UnityEngine
 				return;
 			active = value;
 			RefreshTree();
+		}
+
+		// A cube of size 1 with its mesh, a renderer with the default material, and a box collider.
+		public static GameObject CreatePrimitive(PrimitiveType type)
+		{
+			GameObject go = new GameObject(type.ToString());
+			go.AddComponent<MeshFilter>().sharedMesh = Mesh.Cube();
+			go.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard")) { name = "Default-Material" };
+			go.AddComponent<BoxCollider>();
+			return go;
 		}
 
 		public static GameObject Find(string name)
@@ -126,6 +151,27 @@ namespace UnityEngine
 			return default(T);
 		}
 
+		// This object's and its descendants' components of type T, depth first.
+		public T[] GetComponentsInChildren<T>(bool includeInactive)
+		{
+			List<T> found = new List<T>();
+			CollectInChildren(found, includeInactive);
+			return found.ToArray();
+		}
+
+		void CollectInChildren<T>(List<T> found, bool includeInactive)
+		{
+			if (!includeInactive && !activeInHierarchy)
+				return;
+			foreach (Component c in components)
+			{
+				if (c is T t)
+					found.Add(t);
+			}
+			foreach (Transform child in transformComponent.children)
+				child.gameObject.CollectInChildren(found, includeInactive);
+		}
+
 		// Sends Awake/OnEnable/OnDisable to the behaviours whose active state changed.
 		internal void RefreshTree()
 		{
@@ -143,6 +189,7 @@ namespace UnityEngine
 			GameObject copy = new GameObject(name, true);
 			copy.active = active;
 			copy.layer = layer;
+			copy.tag = tag;
 			map[this] = copy;
 			foreach (Component c in components)
 			{
@@ -168,5 +215,13 @@ namespace UnityEngine
 			}
 			base.DestroyNow();
 		}
+	}
+}
+
+namespace UnityEngine
+{
+	public enum PrimitiveType
+	{
+		Cube = 3
 	}
 }

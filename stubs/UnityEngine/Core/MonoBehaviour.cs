@@ -1,4 +1,6 @@
 // Stand-in of Unity's engine API: UnityEngine.MonoBehaviour, a script component that receives the player loop's messages.
+using System.Collections;
+
 namespace UnityEngine
 {
 	public class MonoBehaviour : Behaviour
@@ -13,7 +15,8 @@ namespace UnityEngine
 			enabledSent = false;
 			started = false;
 			base.Attach(go);
-			PlayerLoopHost.Register(this);
+			if (!go.isAsset)
+				PlayerLoopHost.Register(this);
 		}
 
 		internal override void EnabledChanged()
@@ -22,9 +25,10 @@ namespace UnityEngine
 		}
 
 		// Awake once the object is first active; OnEnable/OnDisable as active and enabled change.
+		// A scene's objects get theirs once the whole scene is built, so their fields are set by then, as in Unity.
 		internal void Refresh()
 		{
-			if (destroyed)
+			if (destroyed || gameObject.isAsset || PlayerLoopHost.IsBeingBuilt(gameObject))
 				return;
 			if (!awoken && gameObject.activeInHierarchy)
 			{
@@ -42,6 +46,12 @@ namespace UnityEngine
 				enabledSent = false;
 				Send("OnDisable");
 			}
+		}
+
+		// Runs the routine up to its first yield now, then on in the player loop after Update.
+		public Coroutine StartCoroutine(IEnumerator routine)
+		{
+			return PlayerLoopHost.StartCoroutine(this, routine);
 		}
 
 		internal bool Runs

@@ -62,6 +62,22 @@ namespace UnityEngine
 				PlayerLoopHost.Destroy(obj);
 		}
 
+		public HideFlags hideFlags { get; set; }
+
+		public static T Instantiate<T>(T original) where T : Object
+		{
+			return Instantiate(original, null);
+		}
+
+		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
+		{
+			T copy = Instantiate(original, null);
+			GameObject go = copy is Component c ? c.gameObject : copy as GameObject;
+			if (go != null)
+				go.transform.SetPositionAndRotation(position, rotation);
+			return copy;
+		}
+
 		public static T Instantiate<T>(T original, Transform parent) where T : Object
 		{
 			GameObject source = original is Component c ? c.gameObject : original as GameObject;
@@ -93,7 +109,7 @@ namespace UnityEngine
 			}
 		}
 
-		internal Object CloneObject()
+		internal virtual Object CloneObject()
 		{
 			Object copy = (Object)MemberwiseClone();
 			copy.destroyed = false;
@@ -104,5 +120,22 @@ namespace UnityEngine
 		{
 			destroyed = true;
 		}
+	}
+}
+
+namespace UnityEngine
+{
+	[Flags]
+	public enum HideFlags
+	{
+		None = 0,
+		HideInHierarchy = 1,
+		HideInInspector = 2,
+		DontSaveInEditor = 4,
+		NotEditable = 8,
+		DontSaveInBuild = 16,
+		DontUnloadUnusedAsset = 32,
+		DontSave = 52,
+		HideAndDontSave = 61
 	}
 }

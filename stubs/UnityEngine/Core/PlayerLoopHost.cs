@@ -8,7 +8,7 @@ using System.Threading;
 
 namespace UnityEngine
 {
-	public static class PlayerLoopHost
+	public static partial class PlayerLoopHost
 	{
 		static readonly List<GameObject> gameObjects = new List<GameObject>();
 		static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
@@ -46,6 +46,7 @@ namespace UnityEngine
 			{
 				Pace();
 				Time.BeginFrame();
+				Input.BeginFrame();
 				inFrame = true;
 				try
 				{
@@ -58,7 +59,9 @@ namespace UnityEngine
 						}
 					}
 					Pass("FixedUpdate");
+					Physics.Simulate(Time.deltaTime);
 					Pass("Update");
+					StepCoroutines();
 					Pass("LateUpdate");
 					Pass("OnGUI");
 				}
@@ -84,10 +87,12 @@ namespace UnityEngine
 		public static void Reset()
 		{
 			DestroyAll();
+			ResetScenes();
 			HasQuit = false;
 			Application.quitRequested = false;
 			Application.targetFrameRate = -1;
 			Time.Reset();
+			Input.Reset();
 			nextFrameAt = 0;
 		}
 
@@ -112,8 +117,15 @@ namespace UnityEngine
 			nextFrameAt = Math.Max(nextFrameAt, Time.Realtime) + 1.0 / target;
 		}
 
+		// An object made for a resource is an asset: out of every scene and of the loop.
 		internal static void Register(GameObject go)
 		{
+			if (makingAsset > 0)
+			{
+				go.isAsset = true;
+				return;
+			}
+			go.sceneOf = buildingScene ?? ActiveScene;
 			gameObjects.Add(go);
 		}
 
@@ -173,6 +185,7 @@ namespace UnityEngine
 		{
 			gameObjects.RemoveAll(go => go.destroyed);
 			behaviours.RemoveAll(b => b.destroyed);
+			coroutines.RemoveAll(c => c.owner.destroyed);
 		}
 
 		// Messages are found by name and argument count, whatever their access, on the class or a base class.

@@ -14,6 +14,20 @@ namespace UnityEngine
 		public static float deltaTime { get; private set; }
 		public static int frameCount { get; private set; }
 
+		public static float fixedDeltaTime { get; set; } = 0.02f;
+
+		// Time.timeScale is never changed here, so unscaled and scaled time agree.
+		public static float unscaledDeltaTime
+		{
+			get { return deltaTime; }
+		}
+
+		// Every frame of the loop is rendered (there is just nothing to draw).
+		public static int renderedFrameCount
+		{
+			get { return frameCount; }
+		}
+
 		public static float realtimeSinceStartup
 		{
 			get { return (float)clock.Elapsed.TotalSeconds; }
@@ -42,6 +56,7 @@ namespace UnityEngine
 			time = 0;
 			deltaTime = 0;
 			frameCount = 0;
+			fixedDeltaTime = 0.02f;
 		}
 	}
 }

@@ -44,6 +44,55 @@ namespace UnityEngine
 			set { localRotation = parentTransform == null ? value : Quaternion.Inverse(parentTransform.rotation) * value; }
 		}
 
+		public Vector3 forward
+		{
+			get { return rotation * Vector3.forward; }
+		}
+
+		public Vector3 right
+		{
+			get { return rotation * Vector3.right; }
+		}
+
+		public Vector3 localEulerAngles
+		{
+			get { return localRotation.eulerAngles; }
+			set { localRotation = Quaternion.Euler(value); }
+		}
+
+		public void SetPositionAndRotation(Vector3 position, Quaternion rotation)
+		{
+			this.position = position;
+			this.rotation = rotation;
+		}
+
+		public void LookAt(Vector3 worldPosition)
+		{
+			LookAt(worldPosition, Vector3.up);
+		}
+
+		// Turns the forward axis at the point, the up axis towards worldUp.
+		public void LookAt(Vector3 worldPosition, Vector3 worldUp)
+		{
+			Vector3 dir = worldPosition - position;
+			if (dir.sqrMagnitude > 0f)
+				rotation = Quaternion.LookRotation(dir, worldUp);
+		}
+
+		public Vector3 InverseTransformDirection(Vector3 direction)
+		{
+			return Quaternion.Inverse(rotation) * direction;
+		}
+
+		// Moves this transform to the end of its parent's children.
+		public void SetAsLastSibling()
+		{
+			if (parentTransform == null)
+				return;
+			parentTransform.children.Remove(this);
+			parentTransform.children.Add(this);
+		}
+
 		public void SetParent(Transform parent)
 		{
 			SetParent(parent, true);
@@ -59,11 +108,14 @@ namespace UnityEngine
 		{
 			Vector3 pos = position;
 			Quaternion rot = rotation;
+			LoadedScene scene = gameObject.RootScene;
 			if (parentTransform != null)
 				parentTransform.children.Remove(this);
 			parentTransform = newParent;
 			if (newParent != null)
 				newParent.children.Add(this);
+			else
+				gameObject.sceneOf = scene;
 			if (worldPositionStays)
 			{
 				position = pos;

@@ -27,6 +27,20 @@ namespace UnityEngine
 			get { return new Color(1f, 1f, 1f, 1f); }
 		}
 
+		public static Color red { get { return new Color(1f, 0f, 0f, 1f); } }
+		public static Color green { get { return new Color(0f, 1f, 0f, 1f); } }
+		public static Color cyan { get { return new Color(0f, 1f, 1f, 1f); } }
+
+		public Color gamma
+		{
+			get { return new Color(Mathf.LinearToGammaSpace(r), Mathf.LinearToGammaSpace(g), Mathf.LinearToGammaSpace(b), a); }
+		}
+
+		public static implicit operator Vector4(Color c)
+		{
+			return new Vector4(c.r, c.g, c.b, c.a);
+		}
+
 		public Color linear
 		{
 			get { return new Color(Mathf.GammaToLinearSpace(r), Mathf.GammaToLinearSpace(g), Mathf.GammaToLinearSpace(b), a); }

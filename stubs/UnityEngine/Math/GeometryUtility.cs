@@ -5,6 +5,21 @@ namespace UnityEngine
 {
 	public static class GeometryUtility
 	{
+		// False when the box lies wholly behind one of the planes (on the side the normal points away from).
+		public static bool TestPlanesAABB(Plane[] planes, Bounds bounds)
+		{
+			Vector3 c = bounds.center;
+			Vector3 e = bounds.extents;
+			foreach (Plane p in planes)
+			{
+				Vector3 n = p.normal;
+				float reach = Math.Abs(n.x) * e.x + Math.Abs(n.y) * e.y + Math.Abs(n.z) * e.z;
+				if (p.GetDistanceToPoint(c) + reach < 0f)
+					return false;
+			}
+			return true;
+		}
+
 		// Fills planes with left, right, bottom, top, near, far; each normal points into the view.
 		public static void CalculateFrustumPlanes(Camera camera, Plane[] planes)
 		{

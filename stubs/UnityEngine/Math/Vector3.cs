@@ -78,6 +78,16 @@ namespace UnityEngine
 			return a + (b - a) * t;
 		}
 
+		public static Vector3 LerpUnclamped(Vector3 a, Vector3 b, float t)
+		{
+			return a + (b - a) * t;
+		}
+
+		public void Normalize()
+		{
+			this = normalized;
+		}
+
 		public static Vector3 MoveTowards(Vector3 current, Vector3 target, float maxDistanceDelta)
 		{
 			Vector3 toTarget = target - current;

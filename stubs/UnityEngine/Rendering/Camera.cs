@@ -1,19 +1,55 @@
 // Stand-in of Unity's engine API: UnityEngine.Camera, which keeps its view settings; nothing is rendered.
+using System.Collections.Generic;
+
 namespace UnityEngine
 {
 	public class Camera : Behaviour
 	{
+		static readonly List<Camera> cameras = new List<Camera>();
 		float? aspectValue;
 
 		public float fieldOfView { get; set; } = 60f;
 		public float nearClipPlane { get; set; } = 0.3f;
 		public float farClipPlane { get; set; } = 1000f;
+		public RenderTexture targetTexture { get; set; }
 
 		// The screen's width over height unless set.
 		public float aspect
 		{
 			get { return aspectValue ?? (float)Screen.width / Screen.height; }
 			set { aspectValue = value; }
+		}
+
+		// The first enabled camera of an active GameObject tagged "MainCamera".
+		public static Camera main
+		{
+			get
+			{
+				foreach (Camera c in cameras)
+				{
+					if (c != null && c.enabled && c.gameObject.activeInHierarchy && c.gameObject.tag == "MainCamera")
+						return c;
+				}
+				return null;
+			}
+		}
+
+		// Renders the view into targetTexture in Unity; there is nothing to draw here.
+		public void Render()
+		{
+		}
+
+		internal override void Attach(GameObject go)
+		{
+			base.Attach(go);
+			if (!go.isAsset)
+				cameras.Add(this);
+		}
+
+		internal override void DestroyNow()
+		{
+			cameras.Remove(this);
+			base.DestroyNow();
 		}
 	}
 }

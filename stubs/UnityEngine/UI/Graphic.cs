@@ -6,5 +6,10 @@ namespace UnityEngine.UI
 	{
 		public Color color { get; set; } = Color.white;
 		public bool raycastTarget { get; set; } = true;
+
+		public RectTransform rectTransform
+		{
+			get { return transform as RectTransform; }
+		}
 	}
 }

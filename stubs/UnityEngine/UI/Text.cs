@@ -5,9 +5,16 @@ namespace UnityEngine.UI
 	{
 		public string text { get; set; } = "";
 		public Font font { get; set; }
+		public int fontSize { get; set; } = 14;
 		public bool supportRichText { get; set; } = true;
 		public VerticalWrapMode verticalOverflow { get; set; }
 		public HorizontalWrapMode horizontalOverflow { get; set; }
+
+		// Without glyph metrics a line is fontSize high; lines are those the text's line breaks make.
+		public float preferredHeight
+		{
+			get { return (text.Split('\n').Length) * fontSize; }
+		}
 	}
 }
 

@@ -5,7 +5,7 @@ namespace ColonySurvival.Client.Physics
 	using Welremex;
 	using Shared;
 	using UnityEngine;
-	using ModLoader;
+	using static ModLoader;
 	using Time = Welremex.Time;
 	using Vector3Int = Welremex.Vector3Int;
 

@@ -78,7 +78,7 @@ namespace ColonySurvival.Client.UI.Ingame
             {
                 using (var builder = Welremex.ByteBuilder.Get())
                 {
-                    builder.Write((ushort)NetworkMessages.ClientMessageType.ChatMessage);
+                    builder.Write((ushort)General.Networking.ServerMessageType.Chat);
                     builder.Write(text);
                     ClientWrapper.Send(builder.ToArray(), NetworkMessageReliability.ReliableWithBuffering);
                 }

@@ -102,6 +102,7 @@ namespace ColonySurvival.Client.UI.Ingame
 
         public void ResetToPool()
         {
+            if (!isActiveIndicator) return;
             if (poolParent == null)
             {
                 poolParent = new GameObject("NPCIndicators");

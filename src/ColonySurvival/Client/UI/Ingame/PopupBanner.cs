@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using UniLinq;
 using Welremex;
 
 namespace ColonySurvival.Client.UI.Ingame
@@ -24,7 +23,7 @@ namespace ColonySurvival.Client.UI.Ingame
         {
             using (ByteBuilder builder = ByteBuilder.Get())
             {
-                builder.Write((ushort)NetworkMessages.ClientMessageType.MenuButtonPressed);
+                builder.Write((ushort)General.Networking.ServerMessageType.AddLaborer);
                 ClientWrapper.Send(builder.ToArray(), NetworkMessageReliability.ReliableWithBuffering);
             }
         }
@@ -33,7 +32,7 @@ namespace ColonySurvival.Client.UI.Ingame
         {
             using (ByteBuilder builder = ByteBuilder.Get())
             {
-                builder.Write((ushort)NetworkMessages.ClientMessageType.ResetColony);
+                builder.Write((ushort)General.Networking.ServerMessageType.ResetColony);
                 ClientWrapper.Send(builder.ToArray(), NetworkMessageReliability.ReliableWithBuffering);
             }
         }
