@@ -11,6 +11,7 @@ using Welremex.JSON;
 /// The client's end of the connection: the transport to the server, and the dispatcher that hands
 /// each message the server sends to the client code that reads it.
 /// </summary>
+[ModLoader.ModManager]
 public static class ClientWrapper
 {
 	private static NetworkAbstracter manager;
@@ -109,6 +110,12 @@ public static class ClientWrapper
 			manager = null;
 		}
 		onAccepted = null;
+	}
+
+	[ModLoader.ModCallback(ModLoader.EModCallbackType.OnQuit, "welremex.client.closeconnection")]
+	private static void OnQuit()
+	{
+		Release();
 	}
 
 	public static void Update()
@@ -254,10 +261,12 @@ public static class ClientWrapper
 			PlayerBody.AddForce(r.ReadVector3Single());
 			break;
 		case ClientMessageType.ReceiveTypeMapping:
+			ItemTypes.Reset();
 			ItemTypes.ReadTypesMapping(r);
 			break;
 		case ClientMessageType.ReceiveTypes:
 			ItemTypes.ReadTypes(r);
+			ToolActionManager.InitializeTools();
 			break;
 		case ClientMessageType.ReceiveBannerPosition:
 			Client.Rendering.BannerRenderer.SetBanners(r);

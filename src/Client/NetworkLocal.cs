@@ -62,6 +62,11 @@ public class NetworkLocal : NetworkAbstracter
 	{
 		if (this.connection != null)
 		{
+			using (ByteBuilder b = ByteBuilder.Get())
+			{
+				b.Write((ushort)ServerMessageType.ClientDisconnect);
+				this.Send(b.ToArray(), NetworkMessageReliability.Reliable);
+			}
 			this.connection.Dispose();
 		}
 		base.Close();

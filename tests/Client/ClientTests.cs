@@ -1,11 +1,32 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
 using ColonySurvival.Client.Scenes;
+using General.Networking;
 using UnityEngine;
+using UnityEngine.UI;
+using Welremex;
 using Xunit;
+using Xunit.Abstractions;
+using Xunit.Sdk;
 using Vector3Int = Welremex.Vector3Int;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
+[assembly: TestCaseOrderer("ByName", "ClientTests")]
+
+/// <summary>
+/// Runs this class's tests by name: the last one quits the client, which happens once a process.
+/// </summary>
+public class ByName : ITestCaseOrderer
+{
+	public IEnumerable<TTestCase> OrderTestCases<TTestCase>(IEnumerable<TTestCase> testCases) where TTestCase : ITestCase
+	{
+		List<TTestCase> sorted = new List<TTestCase>(testCases);
+		sorted.Sort((a, b) => string.CompareOrdinal(a.TestMethod.Method.Name, b.TestMethod.Method.Name));
+		return sorted;
+	}
+}
 
 /// <summary>
 /// The client program in this process on the stand-in's player loop; the menus are driven as the
@@ -13,19 +34,21 @@ using Vector3Int = Welremex.Vector3Int;
 /// </summary>
 public class ClientTests
 {
-	private static bool booted;
+	private static readonly List<string> log = new List<string>();
 
-	private static void BootOnce()
+	static ClientTests()
 	{
-		if (!booted)
+		Log.AddExternalLog(message =>
 		{
-			booted = true;
-			Program.Boot();
-		}
-		Assert.True(RunUntil(() => SceneManagerWrapper.GetStateGeneral() == SceneManagerWrapper.SceneStateGeneral.MainMenu, 10));
+			lock (log)
+			{
+				log.Add(message.payload);
+			}
+		});
+		Program.Boot();
 	}
 
-	public static bool RunUntil(Func<bool> done, double seconds)
+	private static bool RunUntil(Func<bool> done, double seconds)
 	{
 		Stopwatch watch = Stopwatch.StartNew();
 		while (!done())
@@ -45,17 +68,119 @@ public class ClientTests
 		return go.GetComponent<T>();
 	}
 
-	[Fact]
-	public void SingleplayerStartsTheServerAndGetsIntoTheWorld()
+	private static void InMainMenu()
 	{
-		BootOnce();
-		Find<ColonySurvival.Client.Scenes.MainMenu.Base.ManagementObject>("ManagementObject").OnButtonSingleplayer();
-		PlayerLoopHost.Frame();
-		Find<UnityEngine.UI.InputField>("WorldName").text = "client-" + Guid.NewGuid().ToString("N").Substring(0, 8);
-		Find<WorldGenerationSettings>("SinglePlayer").OnButtonPlay();
+		Assert.True(RunUntil(() => SceneManagerWrapper.GetStateGeneral() == SceneManagerWrapper.SceneStateGeneral.MainMenu && GameObject.Find("ManagementObject") != null, 20));
+	}
+
+	private static void InGameWithTheWorld()
+	{
 		Assert.True(RunUntil(() => SceneManagerWrapper.GetStateGeneral() == SceneManagerWrapper.SceneStateGeneral.Ingame, 60));
 		ushort type = 0;
 		Assert.True(RunUntil(() => Data.World != null && Data.World.TryGetTypeAt(new Vector3Int(0, 0, 0), out type), 60));
 		Assert.Equal(BlockTypes.Builtin.BuiltinBlocks.StoneBlock, type);
+	}
+
+	private static void LocalHost()
+	{
+		InMainMenu();
+		Find<ColonySurvival.Client.Scenes.MainMenu.Base.ManagementObject>("ManagementObject").OnButtonMultiplayer();
+		PlayerLoopHost.Frame();
+		Find<ColonySurvival.Client.Scenes.MainMenu.Multiplayer.ManagementObject>("Multiplayer").OnButtonLocalHost();
+	}
+
+	[Fact]
+	public void ConnectsToALocalHostServerAndReturnsToTheMainMenu()
+	{
+		using (ServerProcess server = new ServerProcess("client-" + Guid.NewGuid().ToString("N").Substring(0, 8)))
+		{
+			Assert.True(server.WaitFor("Listening for players"), server.Output);
+			LocalHost();
+			InGameWithTheWorld();
+			using (TestConnection other = new TestConnection(server.Port, 76561197960287960UL, VersionTrackerClient.CurrentVersion))
+			{
+				Assert.NotNull(other.Receive(ClientMessageType.ConnectionAccepted));
+				other.Send(ServerMessageType.Chat, b => b.Write("hello from the other player"));
+				Assert.True(RunUntil(() => Array.Exists(GameObject.Find("InGameMenu").GetComponentInChildren<ColonySurvival.Client.UI.Ingame.ChatBox>(true).GetComponentsInChildren<Text>(true), t => t.text != null && t.text.Contains("hello from the other player")), 20), server.Output);
+			}
+			SceneManagerWrapper.OnEscape();
+			Find<ColonySurvival.Client.Scenes.Ingame.EscapeMenu.ManagementObject>("EscapeMenu").OnButtonReturnToMainMenu();
+			InMainMenu();
+			Assert.Null(Data.World);
+			Assert.True(server.WaitFor("Disconnected player: LocalHost"), server.Output);
+			Assert.True(server.Quit(), server.Output);
+		}
+	}
+
+	[Fact]
+	public void FileTableDownloadsOnlyTheFilesMissingFromTheCache()
+	{
+		string cache = Path.Combine(ServerProcess.GameFolder, "gamedata", "cache");
+		using (ServerProcess server = new ServerProcess("client-" + Guid.NewGuid().ToString("N").Substring(0, 8)))
+		{
+			Assert.True(server.WaitFor("Listening for players"), server.Output);
+			string[] cached = Directory.GetFiles(cache, "*", SearchOption.AllDirectories);
+			Assert.NotEmpty(cached);
+			File.Delete(cached[0]);
+			log.Clear();
+			LocalHost();
+			InGameWithTheWorld();
+			Assert.Contains("Sending 1 hashes back", log);
+			Assert.True(File.Exists(cached[0]));
+			GameManager.ReloadToMainMenu();
+			Assert.True(server.Quit(), server.Output);
+		}
+	}
+
+	[Fact]
+	public void RefusedForItsVersionItEndsBackInTheMainMenu()
+	{
+		VersionTracker.Version current = VersionTrackerClient.CurrentVersion;
+		using (ServerProcess server = new ServerProcess("client-" + Guid.NewGuid().ToString("N").Substring(0, 8)))
+		{
+			Assert.True(server.WaitFor("Listening for players"), server.Output);
+			VersionTrackerClient.CurrentVersion = new VersionTracker.Version(0, 4, 5);
+			try
+			{
+				log.Clear();
+				LocalHost();
+				Assert.True(RunUntil(() => log.Contains("Connection refused, version mismatch according to the client.\nReturning to main menu in 5 seconds."), 20));
+				InMainMenu();
+			}
+			finally
+			{
+				VersionTrackerClient.CurrentVersion = current;
+			}
+			Assert.True(server.Quit(), server.Output);
+		}
+	}
+
+	[Fact]
+	public void SingleplayerStartsTheServerGetsIntoTheWorldAndQuitEndsBothPrograms()
+	{
+		InMainMenu();
+		Find<ColonySurvival.Client.Scenes.MainMenu.Base.ManagementObject>("ManagementObject").OnButtonSingleplayer();
+		PlayerLoopHost.Frame();
+		Find<InputField>("WorldName").text = "client-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+		Find<WorldGenerationSettings>("SinglePlayer").OnButtonPlay();
+		InGameWithTheWorld();
+		SceneManagerWrapper.OnEscape();
+		Find<ColonySurvival.Client.Scenes.Ingame.EscapeMenu.ManagementObject>("EscapeMenu").OnButtonQuitToDesktop();
+		Assert.True(RunUntil(() => false, 10) == false && PlayerLoopHost.HasQuit);
+		Stopwatch watch = Stopwatch.StartNew();
+		bool serverGone = false;
+		while (!serverGone && watch.Elapsed.TotalSeconds < 30)
+		{
+			try
+			{
+				File.Open(Path.Combine(ServerProcess.GameFolder, "gamedata/savegames/serverlock"), FileMode.OpenOrCreate, FileAccess.Read, FileShare.None).Close();
+				serverGone = true;
+			}
+			catch (IOException)
+			{
+				System.Threading.Thread.Sleep(100);
+			}
+		}
+		Assert.True(serverGone);
 	}
 }

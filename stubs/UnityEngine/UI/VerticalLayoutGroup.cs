@@ -1,6 +1,7 @@
 // Stand-in of Unity's engine API: UnityEngine.UI.VerticalLayoutGroup, which stacks its children's rects (nothing is laid out without a display).
 namespace UnityEngine.UI
 {
+	[RequireComponent(typeof(RectTransform))]
 	public class VerticalLayoutGroup : MonoBehaviour
 	{
 		public float spacing { get; set; }
