@@ -60,33 +60,27 @@ namespace Welremex
 			return (int)System.Math.Floor(value + 0.5f);
 		}
 
-		static float Clamp01(float t)
-		{
-			return t < 0f ? 0f : (t > 1f ? 1f : t);
-		}
-
 		/// <summary>
 		/// The Lerp overloads clamp t to 0..1.
 		/// </summary>
 		public static float Lerp(float a, float b, float t)
 		{
-			return a + (b - a) * Clamp01(t);
+			return Mathf.Lerp(a, b, t);
 		}
 
 		public static long Lerp(long a, long b, float t)
 		{
-			return a + (long)((b - a) * (double)Clamp01(t));
+			return a + (long)((b - a) * (double)Mathf.Clamp01(t));
 		}
 
 		public static Vector3 Lerp(Vector3 a, Vector3 b, float t)
 		{
-			t = Clamp01(t);
-			return new Vector3(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t);
+			return Vector3.Lerp(a, b, t);
 		}
 
 		public static Quaternion Lerp(Quaternion a, Quaternion b, float t)
 		{
-			return Quaternion.Lerp(a, b, Clamp01(t));
+			return Quaternion.Lerp(a, b, t);
 		}
 
 		/// <summary>

@@ -43,15 +43,7 @@ namespace Welremex
 
 		public string ToStringReadable()
 		{
-			if (this == Server)
-			{
-				return "Server";
-			}
-			if (this == LocalHost)
-			{
-				return "LocalHost";
-			}
-			return steamID.m_SteamID.ToString();
+			return this == LocalHost ? "LocalHost" : ToString();
 		}
 
 		/// <summary>

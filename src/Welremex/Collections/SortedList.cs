@@ -30,6 +30,31 @@ namespace Welremex.Collections
 		/// </summary>
 		public void Add(K key, V value)
 		{
+			int i = UpperBound(key);
+			keys.Insert(i, key);
+			values.Insert(i, value);
+		}
+
+		/// <summary>
+		/// Inserts the pair unless an equal key is already present; returns whether it was added.
+		/// </summary>
+		public bool AddIfUnique(K key, V value)
+		{
+			int i = UpperBound(key);
+			if (i > 0 && comparison(keys[i - 1], key) == 0)
+			{
+				return false;
+			}
+			keys.Insert(i, key);
+			values.Insert(i, value);
+			return true;
+		}
+
+		/// <summary>
+		/// The first index whose key compares greater than key.
+		/// </summary>
+		int UpperBound(K key)
+		{
 			int low = 0;
 			int high = keys.Count;
 			while (low < high)
@@ -44,37 +69,7 @@ namespace Welremex.Collections
 					high = mid;
 				}
 			}
-			keys.Insert(low, key);
-			values.Insert(low, value);
-		}
-
-		/// <summary>
-		/// Inserts the pair unless an equal key is already present; returns whether it was added.
-		/// </summary>
-		public bool AddIfUnique(K key, V value)
-		{
-			int low = 0;
-			int high = keys.Count;
-			while (low < high)
-			{
-				int mid = (low + high) / 2;
-				int compared = comparison(keys[mid], key);
-				if (compared == 0)
-				{
-					return false;
-				}
-				if (compared < 0)
-				{
-					low = mid + 1;
-				}
-				else
-				{
-					high = mid;
-				}
-			}
-			keys.Insert(low, key);
-			values.Insert(low, value);
-			return true;
+			return low;
 		}
 
 		public void RemoveAt(int index)

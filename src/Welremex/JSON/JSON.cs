@@ -4,6 +4,7 @@ using System.IO;
 using System.Text;
 using System.Text.Encodings.Web;
 using System.Text.Json;
+using Welremex.Helpers;
 
 namespace Welremex.JSON;
 
@@ -65,11 +66,7 @@ public static class JSON
 	/// </summary>
 	public static void Serialize(string path, JSONNode node, int indent)
 	{
-		string folder = Path.GetDirectoryName(path);
-		if (!string.IsNullOrEmpty(folder))
-		{
-			Directory.CreateDirectory(folder);
-		}
+		IOHelper.CreateDirectoryFromFile(path);
 		File.WriteAllBytes(path, ToUtf8(node, indent));
 	}
 

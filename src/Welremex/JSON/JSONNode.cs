@@ -343,18 +343,9 @@ public class JSONNode
 			}
 			return NewValue(ValueKind.Number, text);
 		}
-		switch (Type.GetTypeCode(value.GetType()))
+		if (IsNumberType(Type.GetTypeCode(value.GetType())))
 		{
-			case TypeCode.SByte:
-			case TypeCode.Byte:
-			case TypeCode.Int16:
-			case TypeCode.UInt16:
-			case TypeCode.Int32:
-			case TypeCode.UInt32:
-			case TypeCode.Int64:
-			case TypeCode.UInt64:
-			case TypeCode.Decimal:
-				return NewValue(ValueKind.Number, Convert.ToString(value, CultureInfo.InvariantCulture));
+			return NewValue(ValueKind.Number, Convert.ToString(value, CultureInfo.InvariantCulture));
 		}
 		throw new NotSupportedException("Cannot store a value of type " + value.GetType() + " in a JSON node");
 	}
@@ -402,19 +393,15 @@ public class JSONNode
 		{
 			return DateTime.Parse(valueText, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind);
 		}
-		switch (Type.GetTypeCode(type))
+		if (IsNumberType(Type.GetTypeCode(type)))
 		{
-			case TypeCode.SByte:
-			case TypeCode.Byte:
-			case TypeCode.Int16:
-			case TypeCode.UInt16:
-			case TypeCode.Int32:
-			case TypeCode.UInt32:
-			case TypeCode.Int64:
-			case TypeCode.UInt64:
-			case TypeCode.Decimal:
-				return Convert.ChangeType(decimal.Parse(valueText, NumberStyles.Float, CultureInfo.InvariantCulture), type, CultureInfo.InvariantCulture);
+			return Convert.ChangeType(decimal.Parse(valueText, NumberStyles.Float, CultureInfo.InvariantCulture), type, CultureInfo.InvariantCulture);
 		}
 		throw new InvalidCastException("Cannot read a JSON value as " + type);
+	}
+
+	private static bool IsNumberType(TypeCode code)
+	{
+		return (code >= TypeCode.SByte && code <= TypeCode.UInt64) || code == TypeCode.Decimal;
 	}
 }

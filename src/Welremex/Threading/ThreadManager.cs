@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Threading;
 using Welremex.Collections;
 
@@ -15,7 +14,6 @@ namespace Welremex.Threading
 		static readonly object queueLock = new object();
 		static readonly Queue<Action> queued = new Queue<Action>();
 		static readonly BinaryHeap<double, Action> delayed = new BinaryHeap<double, Action>(16, (a, b) => a < b);
-		static readonly Stopwatch clock = Stopwatch.StartNew();
 
 		/// <summary>
 		/// Records the calling thread as the main thread.
@@ -41,7 +39,7 @@ namespace Welremex.Threading
 		/// </summary>
 		public static void InvokeOnMainThread(Action action, double secondsDelay)
 		{
-			double runAt = clock.Elapsed.TotalSeconds + secondsDelay;
+			double runAt = Time.SecondsSinceStartDouble + secondsDelay;
 			lock (queueLock)
 			{
 				delayed.Add(runAt, action);
@@ -54,7 +52,7 @@ namespace Welremex.Threading
 		/// </summary>
 		public static void ExecuteMainThread()
 		{
-			double now = clock.Elapsed.TotalSeconds;
+			double now = Time.SecondsSinceStartDouble;
 			int count;
 			lock (queueLock)
 			{
