@@ -276,7 +276,10 @@ public static class Players
         Player player = GetPlayer (id);
         player.IsConnected = true;
         player.IsDisconnecting = false;
-        playersConnected.Add (player);
+        if (!playersConnected.Contains (player))
+        {
+            playersConnected.Add (player);
+        }
         DebugStats.SetStat (DebugStats.NumberType.PlayerCount, playersConnected.Count);
         Log.Write ("Connected player: {0} (previously named {1})", id.ToStringReadable (), player.Name);
         // Callbacks run after the player is already in the connected list and counted, so they can
@@ -420,6 +423,28 @@ public static class Players
         }
     }
 
+    /// <summary>
+    /// Player file names: "Server" or "0" is the server, "Player" the local host, else a Steam id.
+    /// False (and an invalid id) when the name is none of these and not a number.
+    /// </summary>
+    public static bool TryGetIDFromFileName (string fileName, out NetworkID id)
+    {
+        if (fileName == "Server" || fileName == "0")
+        {
+            id = NetworkID.Server;
+            return true;
+        }
+        if (fileName == "Player")
+        {
+            id = NetworkID.LocalHost;
+            return true;
+        }
+        ulong steamID;
+        bool isNumber = ulong.TryParse (fileName, out steamID);
+        id = new NetworkID (new Steamworks.CSteamID (steamID));
+        return isNumber;
+    }
+
     [ModLoader.ModCallback (ModLoader.EModCallbackType.AfterItemTypesDefined, "welremex.server.loadplayers")]
     static void InitializePlayerData ()
     {
@@ -462,21 +487,10 @@ public static class Players
                         string fileName = System.IO.Path.GetFileNameWithoutExtension (file);
                         // File names map to ids: "Server" or "0" is the server, "Player" is the
                         // local host, and any other name must parse as a 64-bit Steam id.
-                        if (fileName == "Server" || fileName == "0")
+                        // A file whose name is not a number is skipped without logging.
+                        if (!TryGetIDFromFileName (fileName, out networkID))
                         {
-                            networkID = NetworkID.Server;
-                        } else if (fileName == "Player")
-                        {
-                            networkID = NetworkID.LocalHost;
-                        } else
-                        {
-                            ulong steamID;
-                            // A file whose name is not a number is skipped without logging.
-                            if (!ulong.TryParse (fileName, out steamID))
-                            {
-                                return;
-                            }
-                            networkID = new NetworkID (new Steamworks.CSteamID (steamID));
+                            return;
                         }
 
                         JSONNode root;

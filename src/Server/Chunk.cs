@@ -143,15 +143,20 @@ public partial class Chunk
 	/// S->C ReceiveChunk: u16 message id, Vector3Int chunk position (3 x s32), then the blocks as
 	/// SimpleCompression.CompressChunkData writes them (see WriteCompressed), 4096 in all.
 	/// </summary>
-	public void SendTo(Players.Player player)
+	public byte[] GetPacket()
 	{
 		using (ByteBuilder builder = ByteBuilder.Get())
 		{
 			builder.Write((ushort)ClientMessageType.ReceiveChunk);
 			builder.Write(position);
 			WriteCompressed(builder);
-			NetworkWrapper.Send(builder.ToArray(), player, NetworkMessageReliability.ReliableWithBuffering);
+			return builder.ToArray();
 		}
+	}
+
+	public void SendTo(Players.Player player)
+	{
+		NetworkWrapper.Send(GetPacket(), player, NetworkMessageReliability.ReliableWithBuffering);
 	}
 
 	public void SendToReceivingPlayers()
@@ -162,9 +167,10 @@ public partial class Chunk
 			players = receivingPlayers.ToArray();
 			receivingPlayers.Clear();
 		}
+		byte[] packet = players.Length > 0 ? GetPacket() : null;
 		for (int i = 0; i < players.Length; i++)
 		{
-			SendTo(players[i]);
+			NetworkWrapper.Send(packet, players[i], NetworkMessageReliability.ReliableWithBuffering);
 		}
 	}
 }

@@ -107,7 +107,7 @@ public partial class Chunk
 			{
 				for (int c = 0; c < HEIGHT; c++)
 				{
-					buffer.Set(a, c, b, GetSolidFlag(a, c, b));
+					buffer.Set(a, c, b, ItemTypes.Solids[blocks[new Vector3Byte(a, c, b).Index]] ? TraversabilityBuffer.EFlags.IsSolid : TraversabilityBuffer.EFlags.None);
 				}
 				buffer.Set(a, -1, b, GetSolidFlag(a, -1, b));
 				buffer.Set(a, HEIGHT, b, GetSolidFlag(a, HEIGHT, b));

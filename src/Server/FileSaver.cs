@@ -69,7 +69,12 @@ public class FileSaver
 			{
 				Region region = GetRegion(position.ToRegion());
 				region.chunks[position] = data;
+				bool writeQueued = region.isDirty;
 				region.isDirty = true;
+				if (writeQueued)
+				{
+					return;
+				}
 			}
 		}
 		Enqueue(WriteDirtyRegions);

@@ -150,7 +150,12 @@ public static partial class ModLoader
 				{
 					try
 					{
-						Players.Player player = Players.GetPlayer(IDFromFileName(pair.Key));
+						NetworkID id;
+						if (!Players.TryGetIDFromFileName(pair.Key, out id))
+						{
+							throw new FormatException("Not a player file name: " + pair.Key);
+						}
+						Players.Player player = Players.GetPlayer(id);
 						foreach (JSONNode node in pair.Value.LoopArray())
 						{
 							Add((T)new T().InitializeFromJSON(player, node));
@@ -333,22 +338,6 @@ public static partial class ModLoader
 					return a.y.CompareTo(b.y);
 				}
 				return a.z.CompareTo(b.z);
-			}
-
-			/// <summary>
-			/// Player file names: "Server" or "0" is the server, "Player" the local host, else a Steam id.
-			/// </summary>
-			static NetworkID IDFromFileName(string fileName)
-			{
-				if (fileName == "Server" || fileName == "0")
-				{
-					return NetworkID.Server;
-				}
-				if (fileName == "Player")
-				{
-					return NetworkID.LocalHost;
-				}
-				return new NetworkID(new Steamworks.CSteamID(ulong.Parse(fileName)));
 			}
 		}
 	}

@@ -1,7 +1,6 @@
 using static ModLoader.Helpers;
 using static ModLoader;
 using Welremex;
-using Welremex.JSON;
 
 /// <summary>
 /// Tracks the crates each player placed (block handlers of "crate"), saved like banners and beds,
@@ -21,13 +20,6 @@ public static class StockpileBlockTracker
 		public Crate()
 			: base()
 		{
-		}
-
-		public override ITrackableBlock InitializeFromJSON(Players.Player player, JSONNode node)
-		{
-			this.owner = player;
-			this.position = (Vector3Int)node;
-			return this;
 		}
 	}
 

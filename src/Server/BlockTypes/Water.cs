@@ -47,12 +47,9 @@ public static class Water
 			return;
 		}
 		nextSpread = now + SpreadIntervalMS;
-		lock (queued)
-		{
-			List<Vector3Int> swap = spreading;
-			spreading = queued;
-			queued = swap;
-		}
+		List<Vector3Int> swap = spreading;
+		spreading = queued;
+		queued = swap;
 		for (int i = 0; i < spreading.Count; i++)
 		{
 			Vector3Int position = spreading[i];
@@ -75,9 +72,6 @@ public static class Water
 
 	static void Queue(Vector3Int position)
 	{
-		lock (queued)
-		{
-			queued.Add(position);
-		}
+		queued.Add(position);
 	}
 }

@@ -112,8 +112,10 @@ namespace Server.TerrainGeneration
 			double fz = z - z0;
 			fx = fx * fx * (3.0 - 2.0 * fx);
 			fz = fz * fz * (3.0 - 2.0 * fz);
-			double a = Hash(x0, z0, layer) + (Hash(x0 + 1, z0, layer) - Hash(x0, z0, layer)) * fx;
-			double b = Hash(x0, z0 + 1, layer) + (Hash(x0 + 1, z0 + 1, layer) - Hash(x0, z0 + 1, layer)) * fx;
+			double h00 = Hash(x0, z0, layer);
+			double h01 = Hash(x0, z0 + 1, layer);
+			double a = h00 + (Hash(x0 + 1, z0, layer) - h00) * fx;
+			double b = h01 + (Hash(x0 + 1, z0 + 1, layer) - h01) * fx;
 			return a + (b - a) * fz;
 		}
 
