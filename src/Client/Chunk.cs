@@ -47,10 +47,7 @@ public class Chunk
 	{
 		ushort[] newBlocks = new ushort[4096];
 		SimpleCompression.DecompressChunkData(reader, ref newBlocks);
-		if (blocks != null)
-		{
-			SpecialRemoveAll();
-		}
+		SpecialRemoveAll();
 		blockLock.EnterWriter();
 		try
 		{
@@ -238,6 +235,10 @@ public class Chunk
 
 	void SpecialRemoveAll()
 	{
+		if (blocks == null)
+		{
+			return;
+		}
 		for (int i = 0; i < 4096; i++)
 		{
 			ushort type = blocks[i];
@@ -253,10 +254,7 @@ public class Chunk
 	/// </summary>
 	public void Unload()
 	{
-		if (blocks != null)
-		{
-			SpecialRemoveAll();
-		}
+		SpecialRemoveAll();
 		Release();
 	}
 

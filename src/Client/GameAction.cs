@@ -116,18 +116,13 @@ public static class GameAction
 
 	/// <summary>
 	/// The server sends this player no BlockChange for its own changes, so they are put in the
-	/// client world through the same reader (Vector3Int, u16 type).
+	/// client world here.
 	/// </summary>
 	private static void SetLocal(Vector3Int position, ushort type)
 	{
-		using (ByteBuilder b = ByteBuilder.Get())
+		if (Data.World != null)
 		{
-			b.Write(position);
-			b.Write(type);
-			using (ByteReader r = ByteReader.Get(b.ToArray()))
-			{
-				World.ReceiveBlockChange(r);
-			}
+			Data.World.SetTypeAt(position, type);
 		}
 	}
 }

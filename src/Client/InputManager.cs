@@ -82,6 +82,29 @@ public static class InputManager
 
 	private static float lastBuildTime;
 
+	// Checked in this order every frame the cursor is locked: held keys, then newly pressed ones.
+	private static readonly (KeyEntries key, System.Action action)[] heldKeyActions =
+	{
+		(KeyEntries.MoveForward, PlayerController.MoveForward),
+		(KeyEntries.MoveLeft, PlayerController.MoveLeft),
+		(KeyEntries.MoveBack, PlayerController.MoveBack),
+		(KeyEntries.MoveRight, PlayerController.MoveRight),
+		(KeyEntries.Jump, PlayerController.Jump),
+		(KeyEntries.FlyUp, PlayerController.FlyUp),
+		(KeyEntries.FlyDown, PlayerController.FlyDown),
+		(KeyEntries.FlyFast, () => FlyingSpeedQuickLast = Time.realtimeSinceStartup),
+		(KeyEntries.FlySlow, () => FlyingSpeedSlowLast = Time.realtimeSinceStartup),
+	};
+	private static readonly (KeyEntries key, System.Action action)[] downKeyActions =
+	{
+		(KeyEntries.ToggleFlight, PlayerController.ToggleFly),
+		(KeyEntries.ToggleLight, PlayerController.ToggleTorch),
+		(KeyEntries.ToggleAutoFocus, PlayerController.ToggleAutofocus),
+		(KeyEntries.ToggleFocusPoint, SmoothMouseLook.ToggleFocusPoint),
+		(KeyEntries.ToggleExtraSmoothMouse, SmoothMouseLook.ToggleSpecialSmoothing),
+		(KeyEntries.RotateObject, Rotating.Rotate),
+	};
+
 	public static bool GetKeyState(KeyEntries key)
 	{
 		KeyCode code;
@@ -137,65 +160,19 @@ public static class InputManager
 			return;
 		}
 
-		if (GetKeyState(KeyEntries.MoveForward))
+		foreach ((KeyEntries key, System.Action action) in heldKeyActions)
 		{
-			PlayerController.MoveForward();
+			if (GetKeyState(key))
+			{
+				action();
+			}
 		}
-		if (GetKeyState(KeyEntries.MoveLeft))
+		foreach ((KeyEntries key, System.Action action) in downKeyActions)
 		{
-			PlayerController.MoveLeft();
-		}
-		if (GetKeyState(KeyEntries.MoveBack))
-		{
-			PlayerController.MoveBack();
-		}
-		if (GetKeyState(KeyEntries.MoveRight))
-		{
-			PlayerController.MoveRight();
-		}
-		if (GetKeyState(KeyEntries.Jump))
-		{
-			PlayerController.Jump();
-		}
-		if (GetKeyState(KeyEntries.FlyUp))
-		{
-			PlayerController.FlyUp();
-		}
-		if (GetKeyState(KeyEntries.FlyDown))
-		{
-			PlayerController.FlyDown();
-		}
-		if (GetKeyState(KeyEntries.FlyFast))
-		{
-			FlyingSpeedQuickLast = Time.realtimeSinceStartup;
-		}
-		if (GetKeyState(KeyEntries.FlySlow))
-		{
-			FlyingSpeedSlowLast = Time.realtimeSinceStartup;
-		}
-		if (GetKeyDown(KeyEntries.ToggleFlight))
-		{
-			PlayerController.ToggleFly();
-		}
-		if (GetKeyDown(KeyEntries.ToggleLight))
-		{
-			PlayerController.ToggleTorch();
-		}
-		if (GetKeyDown(KeyEntries.ToggleAutoFocus))
-		{
-			PlayerController.ToggleAutofocus();
-		}
-		if (GetKeyDown(KeyEntries.ToggleFocusPoint))
-		{
-			SmoothMouseLook.ToggleFocusPoint();
-		}
-		if (GetKeyDown(KeyEntries.ToggleExtraSmoothMouse))
-		{
-			SmoothMouseLook.ToggleSpecialSmoothing();
-		}
-		if (GetKeyDown(KeyEntries.RotateObject))
-		{
-			Rotating.Rotate();
+			if (GetKeyDown(key))
+			{
+				action();
+			}
 		}
 		// Keys 1 to 8 pick the hotbar slots 0 to 7; 9 and 0 the special spots -1 (command tool) and
 		// -2 (construction tool).

@@ -32,10 +32,10 @@ public static class VoxelPhysics
 		hit = default(VoxelRayCastHit);
 		Vector3 dir = direction.normalized;
 		Vector3Int voxel = new Vector3Int(start);
-		float[] s = { start.x, start.y, start.z };
-		float[] d = { dir.x, dir.y, dir.z };
-		int[] v = { voxel.x, voxel.y, voxel.z };
-		float[] tNext = new float[3];
+		Span<float> s = stackalloc float[] { start.x, start.y, start.z };
+		Span<float> d = stackalloc float[] { dir.x, dir.y, dir.z };
+		Span<int> v = stackalloc int[] { voxel.x, voxel.y, voxel.z };
+		Span<float> tNext = stackalloc float[3];
 		for (int a = 0; a < 3; a++)
 		{
 			tNext[a] = d[a] == 0f ? float.PositiveInfinity : (v[a] + Math.Sign(d[a]) * 0.5f - s[a]) / d[a];
@@ -92,11 +92,11 @@ public static class VoxelPhysics
 		Vector3 dir = direction.normalized;
 		Vector3 minV = center - size * 0.5f;
 		Vector3 maxV = center + size * 0.5f;
-		float[] min = { minV.x, minV.y, minV.z };
-		float[] max = { maxV.x, maxV.y, maxV.z };
-		float[] d = { dir.x, dir.y, dir.z };
-		int[] next = new int[3];
-		float[] tNext = new float[3];
+		Span<float> min = stackalloc float[] { minV.x, minV.y, minV.z };
+		Span<float> max = stackalloc float[] { maxV.x, maxV.y, maxV.z };
+		Span<float> d = stackalloc float[] { dir.x, dir.y, dir.z };
+		Span<int> next = stackalloc int[3];
+		Span<float> tNext = stackalloc float[3];
 		for (int a = 0; a < 3; a++)
 		{
 			if (d[a] > 0f)
@@ -114,8 +114,8 @@ public static class VoxelPhysics
 				tNext[a] = float.PositiveInfinity;
 			}
 		}
-		int[] from = new int[3];
-		int[] to = new int[3];
+		Span<int> from = stackalloc int[3];
+		Span<int> to = stackalloc int[3];
 		while (true)
 		{
 			int a = MinIndex(tNext);
@@ -165,7 +165,7 @@ public static class VoxelPhysics
 		return ((int)type & kind) != 0;
 	}
 
-	static int MinIndex(float[] t)
+	static int MinIndex(ReadOnlySpan<float> t)
 	{
 		return t[0] <= t[1] ? (t[0] <= t[2] ? 0 : 2) : (t[1] <= t[2] ? 1 : 2);
 	}

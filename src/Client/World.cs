@@ -203,7 +203,7 @@ public class World
 		LightWrappers.UpdateNearChunk(position);
 	}
 
-	void SetTypeAt(Vector3Int position, ushort type)
+	public void SetTypeAt(Vector3Int position, ushort type)
 	{
 		Vector3Int chunkPosition = position.ToChunk();
 		Chunk chunk = GetChunk(chunkPosition);

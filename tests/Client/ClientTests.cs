@@ -68,6 +68,11 @@ public class ClientTests
 		return go.GetComponent<T>();
 	}
 
+	private static string NewWorld()
+	{
+		return "client-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+	}
+
 	private static void InMainMenu()
 	{
 		Assert.True(RunUntil(() => SceneManagerWrapper.GetStateGeneral() == SceneManagerWrapper.SceneStateGeneral.MainMenu && GameObject.Find("ManagementObject") != null, 20));
@@ -92,7 +97,7 @@ public class ClientTests
 	[Fact]
 	public void ConnectsToALocalHostServerAndReturnsToTheMainMenu()
 	{
-		using (ServerProcess server = new ServerProcess("client-" + Guid.NewGuid().ToString("N").Substring(0, 8)))
+		using (ServerProcess server = new ServerProcess(NewWorld()))
 		{
 			Assert.True(server.WaitFor("Listening for players"), server.Output);
 			LocalHost();
@@ -116,7 +121,7 @@ public class ClientTests
 	public void FileTableDownloadsOnlyTheFilesMissingFromTheCache()
 	{
 		string cache = Path.Combine(ServerProcess.GameFolder, "gamedata", "cache");
-		using (ServerProcess server = new ServerProcess("client-" + Guid.NewGuid().ToString("N").Substring(0, 8)))
+		using (ServerProcess server = new ServerProcess(NewWorld()))
 		{
 			Assert.True(server.WaitFor("Listening for players"), server.Output);
 			string[] cached = Directory.GetFiles(cache, "*", SearchOption.AllDirectories);
@@ -136,7 +141,7 @@ public class ClientTests
 	public void RefusedForItsVersionItEndsBackInTheMainMenu()
 	{
 		VersionTracker.Version current = VersionTrackerClient.CurrentVersion;
-		using (ServerProcess server = new ServerProcess("client-" + Guid.NewGuid().ToString("N").Substring(0, 8)))
+		using (ServerProcess server = new ServerProcess(NewWorld()))
 		{
 			Assert.True(server.WaitFor("Listening for players"), server.Output);
 			VersionTrackerClient.CurrentVersion = new VersionTracker.Version(0, 4, 5);
@@ -161,7 +166,7 @@ public class ClientTests
 		InMainMenu();
 		Find<ColonySurvival.Client.Scenes.MainMenu.Base.ManagementObject>("ManagementObject").OnButtonSingleplayer();
 		PlayerLoopHost.Frame();
-		Find<InputField>("WorldName").text = "client-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+		Find<InputField>("WorldName").text = NewWorld();
 		Find<WorldGenerationSettings>("SinglePlayer").OnButtonPlay();
 		InGameWithTheWorld();
 		SceneManagerWrapper.OnEscape();
