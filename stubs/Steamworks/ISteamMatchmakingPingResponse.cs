@@ -7,13 +7,10 @@ namespace Steamworks
 
 		public delegate void ServerFailedToRespond();
 
-		readonly ServerResponded m_ServerResponded;
-
 		readonly ServerFailedToRespond m_ServerFailedToRespond;
 
 		public ISteamMatchmakingPingResponse(ServerResponded onServerResponded, ServerFailedToRespond onServerFailedToRespond)
 		{
-			this.m_ServerResponded = onServerResponded;
 			this.m_ServerFailedToRespond = onServerFailedToRespond;
 		}
 

@@ -11,42 +11,25 @@ namespace Steamworks
 
 		public static HServerQuery PingServer(uint unIP, ushort usPort, ISteamMatchmakingPingResponse pRequestServersResponse)
 		{
-			lock (pendingPings)
-			{
-				int query = nextQuery++;
-				pendingPings.Add(query, pRequestServersResponse);
-				return new HServerQuery(query);
-			}
+			int query = nextQuery++;
+			pendingPings.Add(query, pRequestServersResponse);
+			return new HServerQuery(query);
 		}
 
 		public static void CancelServerQuery(HServerQuery hServerQuery)
 		{
-			lock (pendingPings)
-			{
-				pendingPings.Remove(hServerQuery.m_HServerQuery);
-			}
+			pendingPings.Remove(hServerQuery.m_HServerQuery);
 		}
 
 		// Answers the pings made before this call; a ping cancelled by an earlier answer's callback is not answered.
 		internal static void RunCallbacks()
 		{
-			int[] queries;
-			lock (pendingPings)
+			foreach (int query in new List<int>(pendingPings.Keys))
 			{
-				queries = new int[pendingPings.Count];
-				pendingPings.Keys.CopyTo(queries, 0);
-			}
-			foreach (int query in queries)
-			{
-				ISteamMatchmakingPingResponse response;
-				lock (pendingPings)
+				if (pendingPings.Remove(query, out ISteamMatchmakingPingResponse response))
 				{
-					if (!pendingPings.Remove(query, out response))
-					{
-						continue;
-					}
+					response.FailedToRespond();
 				}
-				response.FailedToRespond();
 			}
 		}
 	}

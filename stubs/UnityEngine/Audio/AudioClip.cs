@@ -9,7 +9,6 @@ namespace UnityEngine
 		internal byte[] data;
 
 		public int samples { get; private set; }
-		public int channels { get; private set; }
 		public int frequency { get; private set; }
 
 		public float length
@@ -22,12 +21,11 @@ namespace UnityEngine
 			AudioClip clip = new AudioClip();
 			clip.name = name;
 			clip.samples = lengthSamples;
-			clip.channels = channels;
 			clip.frequency = frequency;
 			return clip;
 		}
 
-		// Channels and rate from the identification header, samples from the last page's granule position; all 0 when the data is not Ogg Vorbis.
+		// The rate from the identification header, samples from the last page's granule position; all 0 when the data is not Ogg Vorbis.
 		internal static AudioClip FromOggVorbis(byte[] data)
 		{
 			AudioClip clip = new AudioClip();
@@ -37,7 +35,6 @@ namespace UnityEngine
 			int at = 27 + data[26];
 			if (at + 16 > data.Length || data[at] != 1 || System.Text.Encoding.ASCII.GetString(data, at + 1, 6) != "vorbis")
 				return clip;
-			clip.channels = data[at + 11];
 			clip.frequency = BitConverter.ToInt32(data, at + 12);
 			for (int last = data.Length - 27; last >= 0; last--)
 			{

@@ -21,13 +21,6 @@ namespace UnityEngine
 		// The playback position in the clip, in seconds.
 		public float time
 		{
-			get
-			{
-				if (!playing || clip == null || clip.length <= 0f)
-					return stoppedTime;
-				float elapsed = Time.time - startedAt;
-				return loop ? elapsed % clip.length : System.Math.Min(elapsed, clip.length);
-			}
 			set
 			{
 				stoppedTime = value;

@@ -43,13 +43,9 @@ namespace UnityEngine
 		}
 	}
 
-	// Operations here finish before they are returned, so isDone is always true.
+	// Operations here finish before they are returned.
 	public class AsyncOperation : YieldInstruction
 	{
-		public bool isDone
-		{
-			get { return true; }
-		}
 	}
 
 	public static partial class PlayerLoopHost

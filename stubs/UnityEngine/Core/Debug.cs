@@ -15,24 +15,9 @@ namespace UnityEngine
 			Write(string.Format(format, args));
 		}
 
-		public static void LogWarning(object message)
-		{
-			Write(message);
-		}
-
-		public static void LogWarningFormat(string format, params object[] args)
-		{
-			Write(string.Format(format, args));
-		}
-
 		public static void LogError(object message)
 		{
 			Write(message);
-		}
-
-		public static void LogErrorFormat(string format, params object[] args)
-		{
-			Write(string.Format(format, args));
 		}
 
 		public static void LogException(Exception exception)

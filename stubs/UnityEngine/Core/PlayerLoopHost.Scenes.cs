@@ -13,7 +13,12 @@ namespace UnityEngine
 		// As in Unity, a scene's name is the last part of its path.
 		internal string Name
 		{
-			get { return path.Substring(path.LastIndexOf('/') + 1); }
+			get { return NameOf(path); }
+		}
+
+		internal static string NameOf(string path)
+		{
+			return path.Substring(path.LastIndexOf('/') + 1);
 		}
 
 		internal bool Matches(string nameOrPath)
@@ -57,11 +62,6 @@ namespace UnityEngine
 				}
 				return activeScene;
 			}
-		}
-
-		internal static IEnumerable<LoadedScene> LoadedScenes
-		{
-			get { return loadedScenes; }
 		}
 
 		internal static bool LoadScene(string name, bool single)
@@ -111,7 +111,7 @@ namespace UnityEngine
 				return name;
 			foreach (string path in sceneBuilders.Keys)
 			{
-				if (path.Substring(path.LastIndexOf('/') + 1) == name)
+				if (LoadedScene.NameOf(path) == name)
 					return path;
 			}
 			return null;
@@ -158,16 +158,6 @@ namespace UnityEngine
 			}
 			resources[path] = cached;
 			return cached;
-		}
-
-		static void ResetScenes()
-		{
-			foreach (LoadedScene s in loadedScenes)
-				s.loaded = false;
-			loadedScenes.Clear();
-			activeScene = null;
-			buildingScene = null;
-			coroutines.Clear();
 		}
 	}
 }

@@ -50,7 +50,8 @@ namespace UnityEngine
 				inFrame = true;
 				try
 				{
-					foreach (MonoBehaviour b in behaviours.ToArray())
+					MonoBehaviour[] live = behaviours.ToArray();
+					foreach (MonoBehaviour b in live)
 					{
 						if (!b.started && b.enabledSent && !b.destroyed)
 						{
@@ -58,12 +59,12 @@ namespace UnityEngine
 							b.Send("Start");
 						}
 					}
-					Pass("FixedUpdate");
+					Pass(live, "FixedUpdate");
 					Physics.Simulate(Time.deltaTime);
-					Pass("Update");
+					Pass(live, "Update");
 					StepCoroutines();
-					Pass("LateUpdate");
-					Pass("OnGUI");
+					Pass(live, "LateUpdate");
+					Pass(live, "OnGUI");
 				}
 				finally
 				{
@@ -83,22 +84,9 @@ namespace UnityEngine
 			return false;
 		}
 
-		// Destroys every object and clears the quit flag, so a new program run can start in this process.
-		public static void Reset()
+		static void Pass(MonoBehaviour[] live, string message)
 		{
-			DestroyAll();
-			ResetScenes();
-			HasQuit = false;
-			Application.quitRequested = false;
-			Application.targetFrameRate = -1;
-			Time.Reset();
-			Input.Reset();
-			nextFrameAt = 0;
-		}
-
-		static void Pass(string message)
-		{
-			foreach (MonoBehaviour b in behaviours.ToArray())
+			foreach (MonoBehaviour b in live)
 			{
 				if (b.Runs)
 					b.Send(message);
@@ -163,6 +151,8 @@ namespace UnityEngine
 
 		static void DestroyPending()
 		{
+			if (pendingDestroy.Count == 0)
+				return;
 			while (pendingDestroy.Count > 0)
 			{
 				Object[] now = pendingDestroy.ToArray();
@@ -185,7 +175,6 @@ namespace UnityEngine
 		{
 			gameObjects.RemoveAll(go => go.destroyed);
 			behaviours.RemoveAll(b => b.destroyed);
-			coroutines.RemoveAll(c => c.owner.destroyed);
 		}
 
 		// Messages are found by name and argument count, whatever their access, on the class or a base class.

@@ -14,7 +14,7 @@ namespace UnityEngine
 		public static float deltaTime { get; private set; }
 		public static int frameCount { get; private set; }
 
-		public static float fixedDeltaTime { get; set; } = 0.02f;
+		public static float fixedDeltaTime { get; } = 0.02f;
 
 		// Time.timeScale is never changed here, so unscaled and scaled time agree.
 		public static float unscaledDeltaTime
@@ -47,16 +47,6 @@ namespace UnityEngine
 				time += deltaTime;
 			lastFrameAt = now;
 			frameCount++;
-		}
-
-		internal static void Reset()
-		{
-			clock.Restart();
-			lastFrameAt = 0;
-			time = 0;
-			deltaTime = 0;
-			frameCount = 0;
-			fixedDeltaTime = 0.02f;
 		}
 	}
 }

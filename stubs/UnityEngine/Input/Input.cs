@@ -8,7 +8,7 @@ namespace UnityEngine
 		internal static readonly HashSet<KeyCode> held = new HashSet<KeyCode>();
 		internal static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
 		static readonly HashSet<KeyCode> pressedSinceFrame = new HashSet<KeyCode>();
-		static HashSet<KeyCode> pressedThisFrame = new HashSet<KeyCode>();
+		static readonly HashSet<KeyCode> pressedThisFrame = new HashSet<KeyCode>();
 		static string typedSinceFrame = "";
 
 		public static Vector3 mousePosition { get; internal set; }
@@ -27,12 +27,7 @@ namespace UnityEngine
 			return pressedThisFrame.Contains(key);
 		}
 
-		// Without a device there is no smoothing: both give the value set for the axis (0 when unset).
-		public static float GetAxis(string axisName)
-		{
-			return GetAxisRaw(axisName);
-		}
-
+		// The value set for the axis (0 when unset).
 		public static float GetAxisRaw(string axisName)
 		{
 			return axes.TryGetValue(axisName, out float v) ? v : 0f;
@@ -54,21 +49,11 @@ namespace UnityEngine
 		// Presses and typing since the last frame start belong to the frame that starts now.
 		internal static void BeginFrame()
 		{
-			pressedThisFrame = new HashSet<KeyCode>(pressedSinceFrame);
+			pressedThisFrame.Clear();
+			pressedThisFrame.UnionWith(pressedSinceFrame);
 			pressedSinceFrame.Clear();
 			inputString = typedSinceFrame;
 			typedSinceFrame = "";
-		}
-
-		internal static void Reset()
-		{
-			held.Clear();
-			axes.Clear();
-			pressedSinceFrame.Clear();
-			pressedThisFrame.Clear();
-			typedSinceFrame = "";
-			inputString = "";
-			mousePosition = Vector3.zero;
 		}
 	}
 

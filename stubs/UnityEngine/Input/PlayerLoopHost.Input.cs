@@ -9,7 +9,7 @@ namespace UnityEngine
 			Input.SetKey(key, down);
 		}
 
-		// The value Input.GetAxis/GetAxisRaw give for the axis ("Mouse X", "Mouse Y", ...) until set again.
+		// The value Input.GetAxisRaw gives for the axis ("Mouse X", "Mouse Y", ...) until set again.
 		public static void SetAxis(string axisName, float value)
 		{
 			Input.axes[axisName] = value;

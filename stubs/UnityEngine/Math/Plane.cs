@@ -15,13 +15,6 @@ namespace UnityEngine
 		public Vector3 normal
 		{
 			get { return m_Normal; }
-			set { m_Normal = value; }
-		}
-
-		public float distance
-		{
-			get { return m_Distance; }
-			set { m_Distance = value; }
 		}
 
 		public float GetDistanceToPoint(Vector3 point)

@@ -91,11 +91,7 @@ namespace UnityEngine
 		// Component-wise along the shorter arc, then normalized; t is clamped to 0..1.
 		public static Quaternion Lerp(Quaternion a, Quaternion b, float t)
 		{
-			t = Mathf.Clamp01(t);
-			float sign = a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w < 0f ? -1f : 1f;
-			Quaternion q = new Quaternion(a.x + (sign * b.x - a.x) * t, a.y + (sign * b.y - a.y) * t, a.z + (sign * b.z - a.z) * t, a.w + (sign * b.w - a.w) * t);
-			float m = (float)Math.Sqrt(q.x * q.x + q.y * q.y + q.z * q.z + q.w * q.w);
-			return new Quaternion(q.x / m, q.y / m, q.z / m, q.w / m);
+			return LerpUnclamped(a, b, Mathf.Clamp01(t));
 		}
 
 		public static Quaternion LerpUnclamped(Quaternion a, Quaternion b, float t)

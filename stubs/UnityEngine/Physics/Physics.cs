@@ -110,7 +110,7 @@ namespace UnityEngine
 		// Moves the non-kinematic bodies of active objects by their velocity, which gravity and drag change; there are no contacts.
 		public static void Simulate(float step)
 		{
-			foreach (Rigidbody body in Rigidbody.live.ToArray())
+			foreach (Rigidbody body in Rigidbody.live)
 			{
 				if (body.isKinematic || !body.gameObject.activeInHierarchy)
 					continue;

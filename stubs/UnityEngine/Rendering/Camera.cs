@@ -6,18 +6,16 @@ namespace UnityEngine
 	public class Camera : Behaviour
 	{
 		static readonly List<Camera> cameras = new List<Camera>();
-		float? aspectValue;
 
 		public float fieldOfView { get; set; } = 60f;
 		public float nearClipPlane { get; set; } = 0.3f;
 		public float farClipPlane { get; set; } = 1000f;
 		public RenderTexture targetTexture { get; set; }
 
-		// The screen's width over height unless set.
+		// The screen's width over height.
 		public float aspect
 		{
-			get { return aspectValue ?? (float)Screen.width / Screen.height; }
-			set { aspectValue = value; }
+			get { return (float)Screen.width / Screen.height; }
 		}
 
 		// The first enabled camera of an active GameObject tagged "MainCamera".

@@ -70,7 +70,8 @@ namespace UnityEngine
 
 		public void SetVertices(List<Vector3> inVertices)
 		{
-			vertices = inVertices.ToArray();
+			vertexArray = inVertices.ToArray();
+			RecalculateBounds();
 		}
 
 		public void SetUVs(int channel, List<Vector3> uvs)

@@ -4,15 +4,12 @@ namespace UnityEngine.UI
 	[RequireComponent(typeof(RectTransform))]
 	public class VerticalLayoutGroup : MonoBehaviour
 	{
-		public float spacing { get; set; }
-
-		// The height of the active children stacked with spacing between them: a Text's preferred height, else its rect's height.
+		// The height of the active children stacked: a Text's preferred height, else its rect's height.
 		public float preferredHeight
 		{
 			get
 			{
 				float height = 0f;
-				int count = 0;
 				for (int i = 0; i < transform.childCount; i++)
 				{
 					GameObject child = transform.GetChild(i).gameObject;
@@ -21,9 +18,8 @@ namespace UnityEngine.UI
 					Text text = child.GetComponent<Text>();
 					RectTransform rect = child.transform as RectTransform;
 					height += text != null ? text.preferredHeight : (rect != null ? rect.sizeDelta.y : 0f);
-					count++;
 				}
-				return count > 0 ? height + spacing * (count - 1) : 0f;
+				return height;
 			}
 		}
 	}
