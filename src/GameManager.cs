@@ -63,6 +63,7 @@ public class GameManager : MonoBehaviour
         // Runs before any relative path is used, because SillyCheck and later file access resolve
         // against the current directory.
         FixWorkingDirectory();
+        variables = new VariablesHelper("gamedata/settings/client.json", "Screenshots");
         SillyCheck();
         SetVersionToAPI();
         VersionTrackerClient.CheckVersion();
@@ -167,7 +168,7 @@ public class GameManager : MonoBehaviour
         General.Application.Kill();
     }
 
-    private VariablesHelper variables = new VariablesHelper("gamedata/settings/client.json", "Screenshots");
+    private VariablesHelper variables;
 
     public static float ScreenshotMultiplier = 2f;
 

@@ -40,6 +40,7 @@ public class PlayerController : MonoBehaviour {
     {
         instance = this;
         postBehaviour = GetComponent<PostProcessingBehaviour>();
+        GetComponent<Camera>().fieldOfView = SavedVariables.Get.FieldOfView;
         layerMask = LayerMask.GetMask("NPCRoughCollider");
     }
 

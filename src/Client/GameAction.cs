@@ -55,6 +55,11 @@ public static class GameAction
 		if (!isPrimaryAction)
 		{
 			Inventory.SubtractSelected();
+			string onPlaceAudio = ItemTypes.GetType(data.typeToBuild).OnPlaceAudio;
+			if (onPlaceAudio != null)
+			{
+				AudioManager.Play(data.VoxelBuild.Vector, onPlaceAudio, 1f);
+			}
 		}
 		SetLocal(action.position, isPrimaryAction ? (ushort)0 : data.typeToBuild);
 	}

@@ -103,7 +103,21 @@ public static class InputManager
 		(KeyEntries.ToggleFocusPoint, SmoothMouseLook.ToggleFocusPoint),
 		(KeyEntries.ToggleExtraSmoothMouse, SmoothMouseLook.ToggleSpecialSmoothing),
 		(KeyEntries.RotateObject, Rotating.Rotate),
+		(KeyEntries.IncreaseFieldOfView, () => SetFieldOfView(SavedVariables.Get.FieldOfView + 5)),
+		(KeyEntries.DecreaseFieldOfView, () => SetFieldOfView(SavedVariables.Get.FieldOfView - 5)),
+		(KeyEntries.ResetFieldOfView, () => SetFieldOfView(60)),
 	};
+
+	/// <summary>
+	/// Saves the field of view (kept within the camera's 1 to 179 degrees) and gives it to the main
+	/// camera.
+	/// </summary>
+	private static void SetFieldOfView(int degrees)
+	{
+		SavedVariables.Get.FieldOfView = Mathf.Clamp(degrees, 1, 179);
+		SavedVariables.Get.Serialize();
+		Camera.main.fieldOfView = SavedVariables.Get.FieldOfView;
+	}
 
 	public static bool GetKeyState(KeyEntries key)
 	{

@@ -41,6 +41,7 @@ public class NetworkLocal : NetworkAbstracter
 			byte[] packet;
 			while (receiving.TryReadPacket(out packet))
 			{
+				General.Networking.Statistics.NetworkStatistics.ReceiveBytes(packet.Length);
 				this.messageQueueIn.Enqueue(new Message(packet, NetworkID.Server));
 			}
 		}) { IsBackground = true }.Start();
@@ -55,6 +56,7 @@ public class NetworkLocal : NetworkAbstracter
 		lock (this.connection)
 		{
 			this.connection.TrySendPacket(data);
+			General.Networking.Statistics.NetworkStatistics.SendBytes(data.Length);
 		}
 	}
 

@@ -1,4 +1,4 @@
-// Stand-in of the Time of Day asset's TOD_Sky: the sky's time (Cycle), place (World), day and night light settings, and whether the sun is up; nothing is drawn.
+// Stand-in of the Time of Day asset's TOD_Sky: the sky's time (Cycle), place (World), day and night light settings, and whether the sun is up; each frame it applies the day's or night's light intensity to its light source and ambient multiplier to the ambient light, as the asset does; nothing is drawn.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -51,6 +51,13 @@ public class TOD_Sky : MonoBehaviour
 	void OnDisable()
 	{
 		instances.Remove(this);
+	}
+
+	void LateUpdate()
+	{
+		bool day = IsDay;
+		Components.LightSource.intensity = day ? Day.LightIntensity : Night.LightIntensity;
+		RenderSettings.ambientIntensity = day ? Day.AmbientMultiplier : Night.AmbientMultiplier;
 	}
 }
 

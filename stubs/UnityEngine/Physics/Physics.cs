@@ -1,4 +1,4 @@
-// Stand-in of Unity's engine API: UnityEngine's physics components (Rigidbody, Collider, BoxCollider, Collision), Physics.Raycast against box colliders, Physics.Simulate (bodies fall and move, nothing collides), and LayerMask.
+// Stand-in of Unity's engine API: UnityEngine's physics components (Rigidbody, Collider, BoxCollider, Collision), Physics.Raycast against box colliders, Physics.Simulate (bodies fall and move; one with a collider that enters a box collider raises OnCollisionEnter), and LayerMask.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -107,7 +107,7 @@ namespace UnityEngine
 	{
 		public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
 
-		// Moves the non-kinematic bodies of active objects by their velocity, which gravity and drag change; there are no contacts.
+		// Moves the non-kinematic bodies of active objects by their velocity, which gravity and drag change; a body with a collider whose move enters an enabled box collider of another active object raises OnCollisionEnter on both objects' scripts (the body moves on).
 		public static void Simulate(float step)
 		{
 			foreach (Rigidbody body in Rigidbody.live)
@@ -119,7 +119,25 @@ namespace UnityEngine
 					v += gravity * step;
 				v *= System.Math.Max(0f, 1f - body.drag * step);
 				body.velocity = v;
-				body.transform.position += v * step;
+				Vector3 move = v * step;
+				foreach (Collider c in Collider.live)
+				{
+					if (body.GetComponent<Collider>() != null && c.enabled && c.gameObject != body.gameObject && c.gameObject.activeInHierarchy && c.Raycast(body.transform.position, move.normalized, out float distance) && distance <= move.magnitude)
+					{
+						CollisionEnter(body.gameObject, c.gameObject, v);
+						CollisionEnter(c.gameObject, body.gameObject, v);
+					}
+				}
+				body.transform.position += move;
+			}
+		}
+
+		static void CollisionEnter(GameObject go, GameObject other, Vector3 relativeVelocity)
+		{
+			foreach (Component c in go.components.ToArray())
+			{
+				if (c is MonoBehaviour b && b.Runs)
+					b.Send("OnCollisionEnter", new Collision { gameObject = other, relativeVelocity = relativeVelocity });
 			}
 		}
 

@@ -1,4 +1,4 @@
-// Stand-in of Unity's engine API: UnityEngine.Camera, which keeps its view settings; nothing is rendered.
+// Stand-in of Unity's engine API: UnityEngine.Camera, which keeps its view settings and command buffers; nothing is rendered.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -30,6 +30,13 @@ namespace UnityEngine
 				}
 				return null;
 			}
+		}
+
+		internal readonly List<(Rendering.CameraEvent, Rendering.CommandBuffer)> commandBuffers = new List<(Rendering.CameraEvent, Rendering.CommandBuffer)>();
+
+		public void AddCommandBuffer(Rendering.CameraEvent evt, Rendering.CommandBuffer buffer)
+		{
+			commandBuffers.Add((evt, buffer));
 		}
 
 		// Renders the view into targetTexture in Unity; there is nothing to draw here.

@@ -1,4 +1,5 @@
-// Stand-in of Unity's engine API: UnityEngine.Graphics and UnityEngine.Rendering.CommandBuffer; there is no GPU, so draws and copies draw and copy nothing.
+// Stand-in of Unity's engine API: UnityEngine.Graphics and UnityEngine.Rendering.CommandBuffer and CameraEvent; there is no GPU, so draws and copies draw and copy nothing, and a command buffer keeps its commands as data.
+using System.Collections.Generic;
 using UnityEngine.Rendering;
 
 namespace UnityEngine
@@ -35,26 +36,38 @@ namespace UnityEngine
 
 namespace UnityEngine.Rendering
 {
-	// A list of rendering commands for a camera to run; no camera renders here, so nothing is recorded.
+	// A list of rendering commands for a camera to run; no camera renders here, so the commands (a name and the arguments) are only kept.
 	public class CommandBuffer
 	{
+		internal readonly List<object[]> commands = new List<object[]>();
+
 		public string name { get; set; } = "";
 
 		public void Clear()
 		{
+			commands.Clear();
 		}
 
 		public void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int submeshIndex, int shaderPass, MaterialPropertyBlock properties)
 		{
+			commands.Add(new object[] { "DrawMesh", mesh, matrix, material, submeshIndex, shaderPass, properties });
 		}
 
 		public void DrawMeshInstanced(Mesh mesh, int submeshIndex, Material material, int shaderPass, Matrix4x4[] matrices, int count, MaterialPropertyBlock properties)
 		{
+			commands.Add(new object[] { "DrawMeshInstanced", mesh, submeshIndex, material, shaderPass, matrices.Clone(), count, properties });
 		}
 
 		public void CopyTexture(Texture src, int srcElement, int srcMip, Texture dst, int dstElement, int dstMip)
 		{
+			commands.Add(new object[] { "CopyTexture", src, srcElement, srcMip, dst, dstElement, dstMip });
 		}
+	}
+
+	// Where in a camera's rendering a command buffer runs.
+	public enum CameraEvent
+	{
+		AfterLighting = 7
 	}
 
 	public enum ShadowCastingMode

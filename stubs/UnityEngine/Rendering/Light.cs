@@ -35,6 +35,7 @@ namespace UnityEngine
 		public static float fogStartDistance { get; set; }
 		public static float fogEndDistance { get; set; } = 300f;
 		public static FogMode fogMode { get; set; } = FogMode.ExponentialSquared;
+		public static float ambientIntensity { get; set; } = 1f;
 	}
 
 	public enum FogMode
