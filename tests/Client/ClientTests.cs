@@ -10,6 +10,7 @@ using Welremex;
 using Xunit;
 using Xunit.Abstractions;
 using Xunit.Sdk;
+using Shared;
 using Vector3Int = Welremex.Vector3Int;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -160,8 +161,7 @@ public class ClientTests
 		}
 	}
 
-	[Fact]
-	public void SingleplayerStartsTheServerGetsIntoTheWorldAndQuitEndsBothPrograms()
+	private static void Singleplayer()
 	{
 		InMainMenu();
 		Find<ColonySurvival.Client.Scenes.MainMenu.Base.ManagementObject>("ManagementObject").OnButtonSingleplayer();
@@ -169,23 +169,85 @@ public class ClientTests
 		Find<InputField>("WorldName").text = NewWorld();
 		Find<WorldGenerationSettings>("SinglePlayer").OnButtonPlay();
 		InGameWithTheWorld();
-		SceneManagerWrapper.OnEscape();
-		Find<ColonySurvival.Client.Scenes.Ingame.EscapeMenu.ManagementObject>("EscapeMenu").OnButtonQuitToDesktop();
-		Assert.True(RunUntil(() => false, 10) == false && PlayerLoopHost.HasQuit);
+	}
+
+	private static bool ServerGone()
+	{
 		Stopwatch watch = Stopwatch.StartNew();
-		bool serverGone = false;
-		while (!serverGone && watch.Elapsed.TotalSeconds < 30)
+		while (watch.Elapsed.TotalSeconds < 30)
 		{
 			try
 			{
 				File.Open(Path.Combine(ServerProcess.GameFolder, "gamedata/savegames/serverlock"), FileMode.OpenOrCreate, FileAccess.Read, FileShare.None).Close();
-				serverGone = true;
+				return true;
 			}
 			catch (IOException)
 			{
 				System.Threading.Thread.Sleep(100);
 			}
 		}
-		Assert.True(serverGone);
+		return false;
+	}
+
+	private static void Place(Vector3Int at, ushort type)
+	{
+		PlayerClickedData data = new PlayerClickedData { typeSelected = type, typeToBuild = type };
+		data.rayCastHit.voxelHit = at;
+		GameAction.MakeBlock(ref data, false);
+	}
+
+	private static void Press(KeyCode key)
+	{
+		PlayerLoopHost.SetKey(key, true);
+		PlayerLoopHost.Frame();
+		PlayerLoopHost.SetKey(key, false);
+		PlayerLoopHost.Frame();
+	}
+
+	/// <summary>
+	/// In singleplayer: the saved field of view and its keys, a placed torch's sound for the placer and its light's
+	/// shadow texture filled by the camera's pass, and an arrow shot at a recruited colonist, which
+	/// the server takes as a hit (the colonist dies).
+	/// </summary>
+	[Fact]
+	public void InSingleplayerTheViewKeysTorchAndArrowWork()
+	{
+		SavedVariables.Get.FieldOfView = 70;
+		Singleplayer();
+		Assert.Equal(70f, Camera.main.fieldOfView);
+		Press(KeyCode.KeypadPlus);
+		Assert.Equal(75f, Camera.main.fieldOfView);
+		Press(KeyCode.KeypadMinus);
+		Press(KeyCode.KeypadMinus);
+		Assert.Equal(65, SavedVariables.Get.FieldOfView);
+		Press(KeyCode.KeypadMultiply);
+		Assert.Equal(60f, Camera.main.fieldOfView);
+
+		Vector3Int at = new Vector3Int(PlayerBody.PositionReal);
+		Place(at.Add(2, 0, 0), BlockTypes.Builtin.BuiltinBlocks.Torch);
+		Transform sources = (Transform)typeof(AudioManager).GetField("pooledParent", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+		Assert.Contains(sources.GetComponentsInChildren<AudioSource>(true), s => s.outputAudioMixerGroup.name == "BlockEditing" && s.transform.position == FloatingOrigin.RealToFake(at.Add(2, 0, 0).Vector));
+		System.Reflection.MethodInfo slice = typeof(Texture2DArray).GetMethod("Slice", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+		Assert.True(RunUntil(() => CustomLightSystem.Instance.Lists.Count == 1 && Array.IndexOf((byte[])slice.Invoke(CustomLightSystem.Instance.Lists[0].texArray, new object[] { 0 }), byte.MaxValue) >= 0, 10));
+
+		Place(at.Add(0, 0, 3), BlockTypes.Builtin.BuiltinBlocks.Banner);
+		Place(at.Add(-3, 0, 0), BlockTypes.Builtin.BuiltinBlocks.BedXP);
+		Stockpile.Add(new InventoryItem(BlockTypes.Builtin.BuiltinBlocks.Bread, 100));
+		GameObject.Find("InGameMenu").GetComponentInChildren<ColonySurvival.Client.UI.Ingame.PopupBanner>(true).RecruitColonist();
+		Assert.True(RunUntil(() => GameObject.Find("NPCID:1") != null, 20));
+		Projectile.New(ProjectileType.Arrow, GameObject.Find("NPCID:1").transform.position + new Vector3(0f, 3f, 0f), new Vector3(0f, -30f, 0f));
+		Assert.True(RunUntil(() => !NPC.NPCManager.Exists(1), 10));
+		GameManager.ReloadToMainMenu();
+		Assert.True(ServerGone());
+	}
+
+	[Fact]
+	public void SingleplayerStartsTheServerGetsIntoTheWorldAndQuitEndsBothPrograms()
+	{
+		Singleplayer();
+		SceneManagerWrapper.OnEscape();
+		Find<ColonySurvival.Client.Scenes.Ingame.EscapeMenu.ManagementObject>("EscapeMenu").OnButtonQuitToDesktop();
+		Assert.True(RunUntil(() => false, 10) == false && PlayerLoopHost.HasQuit);
+		Assert.True(ServerGone());
 	}
 }
