@@ -120,9 +120,10 @@ namespace UnityEngine
 				v *= System.Math.Max(0f, 1f - body.drag * step);
 				body.velocity = v;
 				Vector3 move = v * step;
+				bool collides = body.GetComponent<Collider>() != null;
 				foreach (Collider c in Collider.live)
 				{
-					if (body.GetComponent<Collider>() != null && c.enabled && c.gameObject != body.gameObject && c.gameObject.activeInHierarchy && c.Raycast(body.transform.position, move.normalized, out float distance) && distance <= move.magnitude)
+					if (collides && c.enabled && c.gameObject != body.gameObject && c.gameObject.activeInHierarchy && c.Raycast(body.transform.position, move.normalized, out float distance) && distance <= move.magnitude)
 					{
 						CollisionEnter(body.gameObject, c.gameObject, v);
 						CollisionEnter(c.gameObject, body.gameObject, v);
