@@ -4,7 +4,9 @@ using System.Diagnostics;
 using System.IO;
 using ColonySurvival.Client.Scenes;
 using General.Networking;
+using ColonySurvival.Client.UI.Ingame;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Welremex;
 using Xunit;
@@ -132,6 +134,46 @@ public class ClientTests
 			InGameWithTheWorld();
 			Assert.Contains("Sending 1 hashes back", log);
 			Assert.True(File.Exists(cached[0]));
+			GameManager.ReloadToMainMenu();
+			Assert.True(server.Quit(), server.Output);
+		}
+	}
+
+	[Fact]
+	public void InventoryMenuCraftsFillsTheStockpileGridSetsALimitAndSelectsResearch()
+	{
+		Environment.SetEnvironmentVariable("DOTNET_STARTUP_HOOKS", Path.Combine(ServerProcess.GameFolder, "ClientMod.dll"));
+		using (ServerProcess server = new ServerProcess(NewWorld()))
+		{
+			Environment.SetEnvironmentVariable("DOTNET_STARTUP_HOOKS", null);
+			Assert.True(server.WaitFor("Listening for players"), server.Output);
+			LocalHost();
+			InGameWithTheWorld();
+			ushort logs = ItemTypes.IndexLookup.GetIndex("logtemperate"), planks = ItemTypes.IndexLookup.GetIndex("planks");
+			Inventory.SetAt(0, logs, 3);
+			ColonySurvival.Client.Scenes.Ingame.FirstPerson.ManagementObject.ActivatePopup("Inventory");
+			PlayerLoopHost.Frame();
+			PointerEventData click = new PointerEventData(null) { button = PointerEventData.InputButton.Left };
+			Find<ListEntry>("planks").OnPointerClick(click);
+			Assert.Equal(new InventoryItem(planks, 4), Stockpile.DraggedItems);
+			Assert.Equal(2, Inventory.GetAmount(logs));
+			Transform grid = GameObject.Find("Grid").transform;
+			grid.GetChild(0).GetComponent<StockpileItem>().OnPointerClick(click);
+			Assert.True(RunUntil(() => grid.GetChild(0).GetComponentInChildren<Text>().text == "4", 20), server.Output);
+			Assert.Equal(planks, Stockpile.GetAt(0).Type);
+
+			InGameMenu.Instance.GetPopup<InventoryMenu>().SetTabIndex(1);
+			Assert.True(RunUntil(() => GameObject.Find("test.research") != null, 20), server.Output);
+			Find<ListEntry>("test.research").OnPointerClick(click);
+			Assert.True(RunUntil(() => GameObject.Find("test.research").GetComponent<Text>().text == "test.research: 0/10 (active)", 20), server.Output);
+
+			ColonySurvival.Client.UI.Ingame.PopupCraftingLimit.SetDesiredType("test.bench");
+			ColonySurvival.Client.Scenes.Ingame.FirstPerson.ManagementObject.ActivatePopup("CraftingLimits");
+			Assert.True(RunUntil(() => GameObject.Find("test.planks") != null, 20), server.Output);
+			InputField limit = Find<InputField>("Limit");
+			limit.text = "7";
+			limit.onEndEdit.Invoke(limit.text);
+			Assert.True(RunUntil(() => InGameMenu.Instance.GetPopup("CraftingLimits").GetComponentInChildren<Text>().text.Contains("test.planks: limit 7, priority 0"), 20), server.Output);
 			GameManager.ReloadToMainMenu();
 			Assert.True(server.Quit(), server.Output);
 		}

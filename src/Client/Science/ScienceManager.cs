@@ -19,9 +19,43 @@ namespace Client.Science
 
 		public Researchable ActiveResearchable { get; private set; }
 
+		/// <summary>
+		/// Raised on every message received, so a view knows to show the topics again.
+		/// </summary>
+		public int Version { get; private set; }
+
 		void Awake()
 		{
 			GameManager.Instance.ScienceManager = this;
+		}
+
+		/// <summary>
+		/// The game scene is loaded: asks for this player's progress (C->S RequestPersonalScience).
+		/// </summary>
+		void Start()
+		{
+			Send(General.Networking.ServerMessageType.RequestPersonalScience, null);
+		}
+
+		/// <summary>
+		/// C->S SetSelectedResearch: string key; the server answers with the player's state.
+		/// </summary>
+		public void Select(string key)
+		{
+			Send(General.Networking.ServerMessageType.SetSelectedResearch, key);
+		}
+
+		static void Send(General.Networking.ServerMessageType type, string key)
+		{
+			using (ByteBuilder builder = ByteBuilder.Get())
+			{
+				builder.Write((ushort)type);
+				if (key != null)
+				{
+					builder.Write(key);
+				}
+				ClientWrapper.Send(builder.ToArray(), NetworkMessageReliability.ReliableWithBuffering);
+			}
 		}
 
 		/// <summary>
@@ -32,6 +66,7 @@ namespace Client.Science
 		{
 			Researchables.Clear();
 			ActiveResearchable = null;
+			Version++;
 			while (reader.ReadBool())
 			{
 				Researchable researchable = new Researchable();
@@ -57,6 +92,7 @@ namespace Client.Science
 		/// </summary>
 		public void ReceivePersonal(ByteReader reader)
 		{
+			Version++;
 			if (reader.ReadU8() == PlayerScienceStateInitial)
 			{
 				foreach (Researchable researchable in Researchables.Values)

@@ -28,6 +28,8 @@ namespace ColonySurvival.Client.UI.Ingame
 
 		[SerializeField]
 		private Text recipesText;
+		[SerializeField]
+		private Transform entriesParent;
 
 		/// <summary>
 		/// Asks the server for the limits of the given limit type (C->S RequestLimits).
@@ -43,6 +45,23 @@ namespace ColonySurvival.Client.UI.Ingame
 				builder.Write(limitType);
 				ClientWrapper.Send(builder.ToArray(), NetworkMessageReliability.ReliableWithBuffering);
 			}
+		}
+
+		/// <summary>
+		/// C->S SetCraftingLimit: string recipe name, s32 limit, s32 priority; then asks for the
+		/// limits again, so the popup shows what the server kept.
+		/// </summary>
+		public static void SetLimit(string recipeName, int limit, int priority)
+		{
+			using (ByteBuilder builder = ByteBuilder.Get())
+			{
+				builder.Write((ushort)General.Networking.ServerMessageType.SetCraftingLimit);
+				builder.Write(recipeName);
+				builder.Write(limit);
+				builder.Write(priority);
+				ClientWrapper.Send(builder.ToArray(), NetworkMessageReliability.ReliableWithBuffering);
+			}
+			SetDesiredType(desiredType);
 		}
 
 		/// <summary>
@@ -90,6 +109,34 @@ namespace ColonySurvival.Client.UI.Ingame
 				text.AppendFormat("{0}: limit {1}, priority {2}\n", Recipes[i].Name, Recipes[i].Limit, Recipes[i].Priority);
 			}
 			recipesText.text = text.ToString();
+			// One entry per recipe, its limit and priority inputs; ending an edit sends both.
+			ListEntry.Clear(entriesParent);
+			for (int i = 0; i < Recipes.Count; i++)
+			{
+				LimitRecipe recipe = Recipes[i];
+				GameObject entry = ListEntry.Add(entriesParent, recipe.Name, recipe.Name, null);
+				InputField limit = NewInput(entry.transform, "Limit", recipe.Limit);
+				InputField priority = NewInput(entry.transform, "Priority", recipe.Priority);
+				UnityEngine.Events.UnityAction<string> send = delegate
+				{
+					int newLimit, newPriority;
+					if (int.TryParse(limit.text, out newLimit) && int.TryParse(priority.text, out newPriority))
+					{
+						SetLimit(recipe.Name, newLimit, newPriority);
+					}
+				};
+				limit.onEndEdit.AddListener(send);
+				priority.onEndEdit.AddListener(send);
+			}
+		}
+
+		static InputField NewInput(Transform parent, string name, int value)
+		{
+			GameObject go = new GameObject(name);
+			go.transform.SetParent(parent);
+			InputField input = go.AddComponent<InputField>();
+			input.text = value.ToString();
+			return input;
 		}
 	}
 }
