@@ -367,6 +367,29 @@ public static class SavedVariables
 			{
 				Serialize();
 			}
+			// The audio manager applies the volumes again when this changes.
+			VolumeVersion++;
+		}
+
+		/// <summary>
+		/// A change made in the settings menu: the AutoVariable field or the key binding of that
+		/// name takes the text, read as a default value is read; the file is written and loaded
+		/// again, as a reload does.
+		/// </summary>
+		public void Set(string name, string text)
+		{
+			InputManager.KeyEntries key;
+			if (Enum.TryParse(name, out key))
+			{
+				KeyBindings[key] = text.ChangeType<KeyCode>();
+			}
+			else
+			{
+				System.Reflection.FieldInfo field = GetType().GetField(name);
+				field.SetValue(this, typeof(Extensions).GetMethod("ChangeType").MakeGenericMethod(field.FieldType).Invoke(null, new object[] { text }));
+			}
+			Serialize();
+			ReloadSettings();
 		}
 
 		public void Serialize()

@@ -203,6 +203,44 @@ public class ClientTests
 	}
 
 	[Fact]
+	public void SettingsMenuChangesTheMasterVolumeAndTheJumpKey()
+	{
+		InMainMenu();
+		Find<ColonySurvival.Client.Scenes.MainMenu.Base.ManagementObject>("ManagementObject").OnButtonSettings();
+		PlayerLoopHost.Frame();
+		foreach (string[] change in new[] { new[] { "MasterVolume", "-12" }, new[] { "Jump", "J" } })
+		{
+			InputField input = Find<InputField>(change[0]);
+			input.text = change[1];
+			input.onEndEdit.Invoke(input.text);
+		}
+		PlayerLoopHost.Frame();
+		float volume;
+		UnityEngine.Audio.AudioMixer mixer = (UnityEngine.Audio.AudioMixer)typeof(AudioManager).GetField("mixerRoot", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(Find<AudioManager>("AudioManager"));
+		Assert.True(mixer.GetFloat("MasterVolume", out volume));
+		Assert.Equal(-12f, volume);
+		Welremex.JSON.JSONNode saved;
+		Assert.True(Welremex.JSON.JSON.Deserialize(Path.Combine(ServerProcess.GameFolder, "gamedata/savegames/client.json"), out saved, false));
+		Assert.Equal(-12f, saved.GetAs<float>("MasterVolume"));
+		Assert.Equal("J", saved["controls"].GetAs<string>("Jump"));
+		using (ServerProcess server = new ServerProcess(NewWorld()))
+		{
+			Assert.True(server.WaitFor("Listening for players"), server.Output);
+			LocalHost();
+			InGameWithTheWorld();
+			RunUntil(() => false, 3);
+			float ground = PlayerBody.PositionReal.y;
+			PlayerLoopHost.SetKey(KeyCode.J, true);
+			Assert.True(RunUntil(() => PlayerBody.PositionReal.y > ground + 0.2f, 5));
+			PlayerLoopHost.SetKey(KeyCode.J, false);
+			GameManager.ReloadToMainMenu();
+			Assert.True(server.Quit(), server.Output);
+		}
+		SavedVariables.Get.Set("MasterVolume", "0");
+		SavedVariables.Get.Set("Jump", "Space");
+	}
+
+	[Fact]
 	public void SingleplayerStartsTheServerGetsIntoTheWorldAndQuitEndsBothPrograms()
 	{
 		InMainMenu();

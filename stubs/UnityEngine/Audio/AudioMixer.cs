@@ -1,4 +1,4 @@
-// Stand-in of Unity's engine API: UnityEngine.Audio.AudioMixer and AudioMixerGroup; a mixer keeps its groups, nothing is mixed.
+// Stand-in of Unity's engine API: UnityEngine.Audio.AudioMixer and AudioMixerGroup; a mixer keeps its groups and exposed parameters, nothing is mixed.
 using System.Collections.Generic;
 
 namespace UnityEngine.Audio
@@ -6,6 +6,7 @@ namespace UnityEngine.Audio
 	public sealed class AudioMixer : Object
 	{
 		readonly List<AudioMixerGroup> groups = new List<AudioMixerGroup>();
+		readonly Dictionary<string, float> parameters = new Dictionary<string, float>();
 
 		// A mixer asset: its groups by path ("Master", "Master/Effects", ...), as the asset file lists them.
 		public AudioMixer(string name, params string[] groupPaths)
@@ -17,7 +18,13 @@ namespace UnityEngine.Audio
 
 		public bool SetFloat(string name, float value)
 		{
+			parameters[name] = value;
 			return true;
+		}
+
+		public bool GetFloat(string name, out float value)
+		{
+			return parameters.TryGetValue(name, out value);
 		}
 
 		// The groups whose path contains subPath.
