@@ -234,6 +234,7 @@ public class ClientTests
 			Assert.True(RunUntil(() => PlayerBody.PositionReal.y > ground + 0.2f, 5));
 			PlayerLoopHost.SetKey(KeyCode.J, false);
 			GameManager.ReloadToMainMenu();
+			PlayerLoopHost.Frame();
 			Assert.True(server.Quit(), server.Output);
 		}
 		SavedVariables.Get.Set("MasterVolume", "0");
