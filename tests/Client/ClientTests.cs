@@ -4,7 +4,9 @@ using System.Diagnostics;
 using System.IO;
 using ColonySurvival.Client.Scenes;
 using General.Networking;
+using ColonySurvival.Client.UI.Ingame;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Welremex;
 using Xunit;
@@ -139,6 +141,46 @@ public class ClientTests
 	}
 
 	[Fact]
+	public void InventoryMenuCraftsFillsTheStockpileGridSetsALimitAndSelectsResearch()
+	{
+		Environment.SetEnvironmentVariable("DOTNET_STARTUP_HOOKS", Path.Combine(ServerProcess.GameFolder, "ClientMod.dll"));
+		using (ServerProcess server = new ServerProcess(NewWorld()))
+		{
+			Environment.SetEnvironmentVariable("DOTNET_STARTUP_HOOKS", null);
+			Assert.True(server.WaitFor("Listening for players"), server.Output);
+			LocalHost();
+			InGameWithTheWorld();
+			ushort logs = ItemTypes.IndexLookup.GetIndex("logtemperate"), planks = ItemTypes.IndexLookup.GetIndex("planks");
+			Inventory.SetAt(0, logs, 3);
+			ColonySurvival.Client.Scenes.Ingame.FirstPerson.ManagementObject.ActivatePopup("Inventory");
+			PlayerLoopHost.Frame();
+			PointerEventData click = new PointerEventData(null) { button = PointerEventData.InputButton.Left };
+			Find<ListEntry>("planks").OnPointerClick(click);
+			Assert.Equal(new InventoryItem(planks, 4), Stockpile.DraggedItems);
+			Assert.Equal(2, Inventory.GetAmount(logs));
+			Transform grid = GameObject.Find("Grid").transform;
+			grid.GetChild(0).GetComponent<StockpileItem>().OnPointerClick(click);
+			Assert.True(RunUntil(() => grid.GetChild(0).GetComponentInChildren<Text>().text == "4", 20), server.Output);
+			Assert.Equal(planks, Stockpile.GetAt(0).Type);
+
+			InGameMenu.Instance.GetPopup<InventoryMenu>().SetTabIndex(1);
+			Assert.True(RunUntil(() => GameObject.Find("test.research") != null, 20), server.Output);
+			Find<ListEntry>("test.research").OnPointerClick(click);
+			Assert.True(RunUntil(() => GameObject.Find("test.research").GetComponent<Text>().text == "test.research: 0/10 (active)", 20), server.Output);
+
+			ColonySurvival.Client.UI.Ingame.PopupCraftingLimit.SetDesiredType("test.bench");
+			ColonySurvival.Client.Scenes.Ingame.FirstPerson.ManagementObject.ActivatePopup("CraftingLimits");
+			Assert.True(RunUntil(() => GameObject.Find("test.planks") != null, 20), server.Output);
+			InputField limit = Find<InputField>("Limit");
+			limit.text = "7";
+			limit.onEndEdit.Invoke(limit.text);
+			Assert.True(RunUntil(() => InGameMenu.Instance.GetPopup("CraftingLimits").GetComponentInChildren<Text>().text.Contains("test.planks: limit 7, priority 0"), 20), server.Output);
+			GameManager.ReloadToMainMenu();
+			Assert.True(server.Quit(), server.Output);
+		}
+	}
+
+	[Fact]
 	public void RefusedForItsVersionItEndsBackInTheMainMenu()
 	{
 		VersionTracker.Version current = VersionTrackerClient.CurrentVersion;
@@ -159,6 +201,45 @@ public class ClientTests
 			}
 			Assert.True(server.Quit(), server.Output);
 		}
+	}
+
+	[Fact]
+	public void SettingsMenuChangesTheMasterVolumeAndTheJumpKey()
+	{
+		InMainMenu();
+		Find<ColonySurvival.Client.Scenes.MainMenu.Base.ManagementObject>("ManagementObject").OnButtonSettings();
+		PlayerLoopHost.Frame();
+		foreach (string[] change in new[] { new[] { "MasterVolume", "-12" }, new[] { "Jump", "J" } })
+		{
+			InputField input = Find<InputField>(change[0]);
+			input.text = change[1];
+			input.onEndEdit.Invoke(input.text);
+		}
+		PlayerLoopHost.Frame();
+		float volume;
+		UnityEngine.Audio.AudioMixer mixer = (UnityEngine.Audio.AudioMixer)typeof(AudioManager).GetField("mixerRoot", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(Find<AudioManager>("AudioManager"));
+		Assert.True(mixer.GetFloat("MasterVolume", out volume));
+		Assert.Equal(-12f, volume);
+		Welremex.JSON.JSONNode saved;
+		Assert.True(Welremex.JSON.JSON.Deserialize(Path.Combine(ServerProcess.GameFolder, "gamedata/savegames/client.json"), out saved, false));
+		Assert.Equal(-12f, saved.GetAs<float>("MasterVolume"));
+		Assert.Equal("J", saved["controls"].GetAs<string>("Jump"));
+		using (ServerProcess server = new ServerProcess(NewWorld()))
+		{
+			Assert.True(server.WaitFor("Listening for players"), server.Output);
+			LocalHost();
+			InGameWithTheWorld();
+			RunUntil(() => false, 3);
+			float ground = PlayerBody.PositionReal.y;
+			PlayerLoopHost.SetKey(KeyCode.J, true);
+			Assert.True(RunUntil(() => PlayerBody.PositionReal.y > ground + 0.2f, 5));
+			PlayerLoopHost.SetKey(KeyCode.J, false);
+			GameManager.ReloadToMainMenu();
+			PlayerLoopHost.Frame();
+			Assert.True(server.Quit(), server.Output);
+		}
+		SavedVariables.Get.Set("MasterVolume", "0");
+		SavedVariables.Get.Set("Jump", "Space");
 	}
 
 	private static void Singleplayer()
