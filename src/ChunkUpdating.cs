@@ -6,7 +6,8 @@ using Welremex.Collections.Threadsafe;
 
 /// <summary>
 /// Time-ordered heap of loaded chunks that are rechecked after a random delay and unloaded when no
-/// banner or player needs them. It also autosaves dirty chunks.
+/// banner or player needs them. It also autosaves dirty chunks and, with them, the rest of the world
+/// (OnAutoSaveWorld).
 /// </summary>
 public class ChunkUpdating
 {
@@ -151,6 +152,7 @@ public class ChunkUpdating
 			{
 				dirtyChunks.ForeachAndClear(TrySaveChunk);
 			}
+			ModLoader.TriggerCallbacks(ModLoader.EModCallbackType.OnAutoSaveWorld);
 			lastAutoSave = Time.MillisecondsSinceStart;
 		}
 	}

@@ -323,6 +323,27 @@ public class Colony
         }
     }
 
+    /// <summary>
+    /// Starts the colony over: its colonists removed, its banners taken out of the world and the
+    /// tracker, its stockpile back to the initial one; the owner is sent the new counts and banners.
+    /// </summary>
+    public void Reset()
+    {
+        for (int i = followers.Count - 1; i >= 0; i--)
+        {
+            followers[i].OnDeath();
+        }
+        Banner banner;
+        while ((banner = BannerTracker.Get(owner)) != null)
+        {
+            ServerManager.TryChangeBlock(banner.KeyLocation, 0);
+            BannerTracker.Remove(banner.KeyLocation, 0, owner);
+        }
+        UsedStockpile.Reset();
+        SendUpdate();
+        BannerTracker.SendPacket(owner);
+    }
+
     public NPC.NPCBase FindLaborer()
     {
         return FindLaborer(0);

@@ -102,6 +102,9 @@ public static class NetworkWrapper {
             case ServerMessageType.AddLaborer:
                 Colony.Get(sender).TryAddLaborer();
                 break;
+            case ServerMessageType.ResetColony:
+                Colony.Get(sender).Reset();
+                break;
             case ServerMessageType.RequestStockpile:
                 Stockpile.GetStockPile(sender).SendUpdate();
                 break;

@@ -278,6 +278,7 @@ public class UnityWrapper : MonoBehaviour
             JobTracker.Update();
             NPCTracker.Update();
             Server.Monsters.MonsterTracker.Update();
+            Server.GuidedProjectiles.GuidedProjectileTracker.Update();
 
             // Dirty stockpiles are sent after all jobs and NPCs have updated, so clients get one
             // batch per frame.

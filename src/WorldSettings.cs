@@ -76,6 +76,19 @@ public class WorldSettings : VariablesHelper
         }
     }
 
+    /// <summary>
+    /// Reads the item lists again once the item types are registered; a new world takes them from
+    /// its initial settings type in gamedata/settings/initialsettings.json.
+    /// </summary>
+    public void LoadInitialItems(bool isNew, string initialSettingsType)
+    {
+        if (isNew)
+        {
+            rootSettingsNode = JSON.Deserialize("gamedata/settings/initialsettings.json")[initialSettingsType];
+        }
+        ReloadSettingsExtension();
+    }
+
     public override void AutoSerialize()
     {
         JSONNode node = ToJSON();

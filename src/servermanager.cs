@@ -366,6 +366,7 @@ public static class ServerManager
 		Log.Write("Mod: AfterItemTypesDefined");
 
 		try {
+			WorldSettings.LoadInitialItems (isNewWorld, options.initialSettingsType);
 			Inventory.LoadInitial (isNewWorld, options.initialSettingsType);
 		} catch (Exception ex) {
 			Log.WriteException (ex);

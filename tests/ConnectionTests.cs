@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using General.Networking;
 using Welremex;
 using Welremex.JSON;
@@ -170,6 +171,48 @@ public class ConnectionTests : IClassFixture<RunningServer>
 			m.ReadU16();
 			m.ReadU8();
 			return m.ReadString().StartsWith("Disconnected");
+		}));
+	}
+
+	[Fact]
+	public void ResetColonyLeavesNoColonistsNoBannerAndTheInitialStockpile()
+	{
+		JSONNode types = ServerTests.FoundColony(this.running.First);
+		Assert.NotNull(this.running.First.Receive(ClientMessageType.DataColonistCount, match: m => m.ReadU16() > 0 && m.ReadS32() == 1));
+		ByteReader banners;
+		do
+		{
+			banners = this.running.First.Receive(ClientMessageType.ReceiveBannerPosition);
+			banners.ReadS32();
+		} while (banners.ReadS32() != 1);
+		this.running.First.Send(ServerMessageType.ResetColony);
+		Assert.NotNull(this.running.First.Receive(ClientMessageType.DataColonistCount, match: m => m.ReadU16() > 0 && m.ReadS32() == 0));
+		banners = this.running.First.Receive(ClientMessageType.ReceiveBannerPosition);
+		banners.ReadS32();
+		Assert.Equal(0, banners.ReadS32());
+		Assert.NotNull(this.running.First.Receive(ClientMessageType.StockpileUpdate, match: m =>
+		{
+			m.ReadU16();
+			Dictionary<ushort, int> items = ServerTests.Items(m);
+			return items.Count == 2 && items[types.GetAs<ushort>("bread")] == 150 && items[types.GetAs<ushort>("bed")] == 4;
+		}));
+	}
+
+	[Fact]
+	public void SetFlightReachesTheHostAndOthersLackThePermission()
+	{
+		using (TestConnection host = new TestConnection(this.running.Server.Port, 2UL, VersionTrackerServer.CurrentVersion))
+		{
+			Assert.NotNull(host.Receive(ClientMessageType.ConnectionAccepted));
+			host.Send(ServerMessageType.Chat, b => b.Write("/setflight true"));
+			Assert.True(host.Receive(ClientMessageType.SetFlight).ReadBool());
+		}
+		this.running.Second.Send(ServerMessageType.Chat, b => b.Write("/setflight true"));
+		Assert.NotNull(this.running.Second.Receive(ClientMessageType.Chat, match: m =>
+		{
+			m.ReadU16();
+			m.ReadU8();
+			return m.ReadString().Contains("permission [setflight]");
 		}));
 	}
 }

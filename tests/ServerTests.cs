@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using General.Networking;
 using Welremex;
@@ -122,5 +123,86 @@ public class ServerTests
 		{
 			File.Delete(blacklist);
 		}
+	}
+
+	[Fact]
+	public void ANewPlayerGetsTheStartingItemsAndItsColonistEatsAndIsBackAfterARestart()
+	{
+		string world = "test-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+		using (ServerProcess server = new ServerProcess(world))
+		{
+			Assert.True(server.WaitFor("Listening for players"), server.Output);
+			using (TestConnection player = new TestConnection(server.Port, 76561197960287934UL, VersionTrackerServer.CurrentVersion))
+			{
+				Assert.NotNull(player.Receive(ClientMessageType.ConnectionAccepted));
+				player.Send(ServerMessageType.RequestInventory);
+				Dictionary<ushort, int> inventory = Items(player.Receive(ClientMessageType.InventoryUpdate));
+				player.Send(ServerMessageType.RequestStockpile);
+				Dictionary<ushort, int> stockpile = Items(player.Receive(ClientMessageType.StockpileUpdate));
+				JSONNode types = FoundColony(player);
+				Assert.Equal(1, inventory[types.GetAs<ushort>("bannertool")]);
+				Assert.Equal(4, stockpile[types.GetAs<ushort>("bed")]);
+				Assert.Equal(150, stockpile[types.GetAs<ushort>("bread")]);
+				// 25 bread recruit the colonist, then it eats one.
+				Assert.NotNull(player.Receive(ClientMessageType.StockpileUpdate, match: m =>
+				{
+					m.ReadU16();
+					return Items(m)[types.GetAs<ushort>("bread")] == 124;
+				}));
+			}
+			Assert.True(server.Quit(), server.Output);
+		}
+		using (ServerProcess server = new ServerProcess(world))
+		{
+			Assert.True(server.WaitFor("Listening for players"), server.Output);
+			Assert.Contains("Loaded 1 colonists", server.Output);
+			using (TestConnection player = new TestConnection(server.Port, 76561197960287934UL, VersionTrackerServer.CurrentVersion))
+			{
+				Assert.NotNull(player.Receive(ClientMessageType.ConnectionAccepted));
+				player.Send(ServerMessageType.RequestColonistCount);
+				Assert.Equal(1, player.Receive(ClientMessageType.DataColonistCount).ReadS32());
+			}
+			Assert.True(server.Quit(), server.Output);
+		}
+	}
+
+	/// <summary>
+	/// Places a banner on the surface at the origin and a bed above it, recruits a colonist and
+	/// returns the type mapping.
+	/// </summary>
+	internal static JSONNode FoundColony(TestConnection player)
+	{
+		player.Send(ServerMessageType.RequestWorld);
+		JSONNode types = player.Receive(ClientMessageType.ReceiveTypeMapping).ReadJSON();
+		ushort surface;
+		Vector3Int spot = TestWorld.SurfaceBlock(player, out surface);
+		foreach (KeyValuePair<Vector3Int, string> build in new Dictionary<Vector3Int, string> { { spot, "banner" }, { spot.Add(0, 4, 2), "bedx+" } })
+		{
+			player.Send(ServerMessageType.ChangeBlock, b =>
+			{
+				b.Write(false);
+				b.Write(build.Key);
+				b.Write((byte)VoxelSide.yPlus);
+				b.Write(types.GetAs<ushort>(build.Value));
+				b.Write(types.GetAs<ushort>(build.Value));
+			});
+			Assert.True(player.Receive(ClientMessageType.BlockChangeRequestResult).ReadBool());
+		}
+		player.Send(ServerMessageType.AddLaborer);
+		return types;
+	}
+
+	/// <summary>
+	/// The amounts by type of a stockpile or inventory update.
+	/// </summary>
+	internal static Dictionary<ushort, int> Items(ByteReader update)
+	{
+		Dictionary<ushort, int> items = new Dictionary<ushort, int>();
+		for (int i = update.ReadS32(); i > 0; i--)
+		{
+			InventoryItem item = new InventoryItem(update);
+			items[item.Type] = item.Amount;
+		}
+		return items;
 	}
 }

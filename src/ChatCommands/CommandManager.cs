@@ -14,6 +14,7 @@ namespace ChatCommands
 		{
 			commands = new List<IChatCommand>();
 			commands.Add(new Implementations.WhiteBlackList());
+			commands.Add(new Implementations.SetFlight());
 		}
 
 		/// <summary>

@@ -112,7 +112,9 @@ public class NetworkLocal : NetworkAbstracter
 		{
 			return ConnectionRefusalReason.NotOnWhiteList;
 		}
-		if (Players.CountConnected >= ServerManager.ServerVariables.MaxPlayerCount)
+		Players.Player player;
+		// A reconnecting id replaces its own connection, so it is not counted against the maximum.
+		if (Players.CountConnected >= ServerManager.ServerVariables.MaxPlayerCount && !(Players.TryGetPlayer(id, out player) && player.IsConnected))
 		{
 			return ConnectionRefusalReason.MaxPlayerCount;
 		}

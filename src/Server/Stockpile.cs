@@ -70,6 +70,16 @@ public class Stockpile
 	}
 
 	/// <summary>
+	/// Back to the world's initial stockpile, as when its colony starts over.
+	/// </summary>
+	public void Reset()
+	{
+		items.Clear();
+		items.AddRange(initialItems);
+		SetDirty();
+	}
+
+	/// <summary>
 	/// Reads the "stockpile" array of a player file ([{type, amount}]); unknown types are dropped.
 	/// </summary>
 	public static void Load(Players.Player player, JSONNode node)

@@ -38,8 +38,7 @@ namespace Server.GuidedProjectiles
             float deltaTime = (float)(newTime - GuidedProjectileTracker.lastUpdate);
             GuidedProjectileTracker.lastUpdate = newTime;
 
-            // Iterates backward so RemoveAt does not shift entries not yet visited; the index only
-            // moves on when the projectile survives.
+            // Iterates backward so RemoveAt does not shift entries not yet visited.
             int index = GuidedProjectileTracker.projectiles.Count - 1;
             while (index >= 0)
             {
@@ -51,6 +50,7 @@ namespace Server.GuidedProjectiles
                 }
                 GuidedProjectileTracker.projectiles.RemoveAt(index);
                 GuidedProjectileTracker.projectilesByID.Remove(current.ID);
+                index--;
             }
         }
     }

@@ -8,7 +8,9 @@ namespace NPC
 {
     /// <summary>
     /// A colonist of a colony. A laborer without a job stands at its spot by the banner; with a job
-    /// it walks to where the job's goal says and tells the job when it arrives. NPCTracker runs it.
+    /// it walks to where the job's goal says and tells the job when it arrives. At night a laborer
+    /// sleeps in the closest free bed of its colony. It eats its colony's food use per game hour
+    /// from the stockpile. NPCTracker runs it.
     /// </summary>
     public class NPCBase
     {
@@ -30,7 +32,8 @@ namespace NPC
             Idle,
             Walking,
             AtJob,
-            AtStockpile
+            AtStockpile,
+            Sleeping
         }
 
         const float MaxHealth = 100f;
@@ -39,6 +42,7 @@ namespace NPC
         /// </summary>
         const double PauseSeconds = 1.0;
         const int SendRange = 150;
+        const float IndicatorSeconds = 3f;
 
         readonly int id;
         readonly Colony colony;
@@ -56,13 +60,21 @@ namespace NPC
         double pauseTill;
         double nextSend;
         bool movedSinceSend = true;
+        BedBlock bed;
+        /// <summary>
+        /// Nutrition eaten and not yet used up.
+        /// </summary>
+        float food;
 
-        public NPCBase(NPCType type, Vector3 position, Colony colony)
+        /// <summary>
+        /// An id of 0 takes the next free one; a loaded colonist keeps its saved id.
+        /// </summary>
+        public NPCBase(NPCType type, Vector3 position, Colony colony, int id = 0)
         {
             this.npcType = type;
             this.position = position;
             this.colony = colony;
-            this.id = NPCTracker.GetNextID();
+            this.id = id == 0 ? NPCTracker.GetNextID() : id;
             colony.RegisterNPC(this);
             NPCTracker.Add(this);
         }
@@ -141,14 +153,24 @@ namespace NPC
             health -= damage;
             if (health <= 0f)
             {
-                OnDeath();
+                OnDeath(true);
+            }
+            else
+            {
+                SendIndicator(id, Position, NPCIndicatorType.Health, IndicatorSeconds, health / MaxHealth);
             }
         }
 
-        /// <summary>
-        /// Leaves its job, disappears for the players and is removed from its colony and the tracker.
-        /// </summary>
         public void OnDeath()
+        {
+            OnDeath(false);
+        }
+
+        /// <summary>
+        /// Leaves its job and bed, disappears for the players (as a ragdoll when killed by a hit) and
+        /// is removed from its colony and the tracker.
+        /// </summary>
+        void OnDeath(bool killedByHit)
         {
             if (!isValid)
             {
@@ -162,14 +184,46 @@ namespace NPC
                 job = null;
                 oldJob.OnRemovedNPC();
             }
+            if (bed != null)
+            {
+                bed.SetUnUsed();
+            }
+            SendRemoval(id, killedByHit);
+            NPCTracker.Remove(this);
+            colony.RemoveNPC(this);
+        }
+
+        /// <summary>
+        /// NPCRagdoll or NPCRemoval (s32 id) to every player; monsters are sent the same way.
+        /// </summary>
+        public static void SendRemoval(int id, bool asRagdoll)
+        {
             using (ByteBuilder b = ByteBuilder.Get())
             {
-                b.Write((ushort)ClientMessageType.NPCRemoval);
+                b.Write((ushort)(asRagdoll ? ClientMessageType.NPCRagdoll : ClientMessageType.NPCRemoval));
                 b.Write(id);
                 Players.SendToAll(b.ToArray());
             }
-            NPCTracker.Remove(this);
-            colony.RemoveNPC(this);
+        }
+
+        /// <summary>
+        /// NPCIndicator to the players nearby: u8 type, s32 id, f32 duration, and for Health the
+        /// health fraction; monsters are sent the same way.
+        /// </summary>
+        public static void SendIndicator(int id, Vector3Int position, NPCIndicatorType type, float duration, float healthFraction = 0f)
+        {
+            using (ByteBuilder b = ByteBuilder.Get())
+            {
+                b.Write((ushort)ClientMessageType.NPCIndicator);
+                b.Write((byte)type);
+                b.Write(id);
+                b.Write(duration);
+                if (type == NPCIndicatorType.Health)
+                {
+                    b.Write(healthFraction);
+                }
+                Players.SendToNearby(position, b.ToArray(), SendRange);
+            }
         }
 
         /// <summary>
@@ -186,11 +240,36 @@ namespace NPC
                 colony.SendUpdate();
             }
 
+            food -= colony.FoodUsePerHour * deltaTime * (float)TimeCycle.variables.HoursPerSecond;
+            if (food < 0f)
+            {
+                colony.UsedStockpile.TryRemoveFood(ref food, 0f);
+            }
+
+            bool sleepTime = !TimeCycle.IsDay && npcType.IsLaborer;
+            if (bed != null && (!sleepTime || !bed.IsValid))
+            {
+                bed.SetUnUsed();
+                if (state == NPCState.Sleeping)
+                {
+                    position = bed.KeyLocation.Vector;
+                    movedSinceSend = true;
+                    state = NPCState.Idle;
+                }
+                bed = null;
+            }
+            if (sleepTime && bed == null && (bed = BedBlockTracker.GetClosest(colony.Owner.ID, Position)) != null)
+            {
+                bed.SetUsed();
+                ClearPath();
+                pauseTill = 0;
+            }
+
             if (state == NPCState.Walking && path != null)
             {
                 Walk(deltaTime * GetMovementSpeed());
             }
-            else if (now >= pauseTill)
+            else if (now >= pauseTill && state != NPCState.Sleeping)
             {
                 PickGoal(now);
             }
@@ -198,11 +277,11 @@ namespace NPC
 
         /// <summary>
         /// Sends the position (NPCPosition) to the players nearby when it changed, at most every
-        /// 0.2 seconds, and at least every 5 seconds for new viewers.
+        /// 0.2 seconds, and at least every 4 seconds, within the client's 5 second timeout.
         /// </summary>
         public void SendPositionIfDue(double now)
         {
-            if (now < nextSend || (!movedSinceSend && now < nextSend + 4.8))
+            if (now < nextSend || (!movedSinceSend && now < nextSend + 3.8))
             {
                 return;
             }
@@ -240,7 +319,7 @@ namespace NPC
         void PickGoal(double now)
         {
             Vector3Int target;
-            if (job != null)
+            if (job != null && bed == null)
             {
                 goal = job.CalculateGoal(ref state);
                 if (goal == NPCGoal.Job)
@@ -259,7 +338,7 @@ namespace NPC
             else
             {
                 goal = NPCGoal.None;
-                target = colony.GetLaborerPosition(this);
+                target = bed != null ? bed.KeyLocation : colony.GetLaborerPosition(this);
             }
 
             pauseTill = now + PauseSeconds;
@@ -277,12 +356,17 @@ namespace NPC
                 OnArrived();
                 return;
             }
-            Path found;
-            if (AIManager.NPCPathFinder != null && AIManager.NPCPathFinder.TryFindPath(Position, target, out found) == EPathFindingResult.Success)
+            Path found = null;
+            EPathFindingResult result = AIManager.NPCPathFinder == null ? EPathFindingResult.None : AIManager.NPCPathFinder.TryFindPath(Position, target, out found);
+            if (result == EPathFindingResult.Success)
             {
                 path = found;
                 pathIndex = 0;
                 state = NPCState.Walking;
+            }
+            else if (result == EPathFindingResult.Fail)
+            {
+                SendIndicator(id, Position, NPCIndicatorType.NoPath, IndicatorSeconds);
             }
         }
 
@@ -327,6 +411,13 @@ namespace NPC
                 inventory.Dump(colony.UsedStockpile);
                 state = NPCState.AtStockpile;
                 job.OnNPCAtStockpile(ref state);
+            }
+            else if (bed != null)
+            {
+                position = bed.KeyLocation.Vector;
+                bed.GetSleepData(ref position, out rotation);
+                movedSinceSend = true;
+                state = NPCState.Sleeping;
             }
             else
             {
