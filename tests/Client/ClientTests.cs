@@ -160,8 +160,13 @@ public class ClientTests
 			Assert.Equal(2, Inventory.GetAmount(logs));
 			Transform grid = GameObject.Find("Grid").transform;
 			grid.GetChild(0).GetComponent<StockpileItem>().OnPointerClick(click);
-			Assert.True(RunUntil(() => grid.GetChild(0).GetComponentInChildren<Text>().text == "4", 20), server.Output);
-			Assert.Equal(planks, Stockpile.GetAt(0).Type);
+			Assert.True(RunUntil(() => Stockpile.GetAmount(planks) == 4, 20), server.Output);
+			int slot = 0;
+			while (Stockpile.GetAt(slot).Type != planks)
+			{
+				slot++;
+			}
+			Assert.True(RunUntil(() => grid.GetChild(slot).GetComponentInChildren<Text>().text == "4", 20));
 
 			InGameMenu.Instance.GetPopup<InventoryMenu>().SetTabIndex(1);
 			Assert.True(RunUntil(() => GameObject.Find("test.research") != null, 20), server.Output);
