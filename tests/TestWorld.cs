@@ -35,16 +35,16 @@ public static class TestWorld
 	}
 
 	/// <summary>
-	/// The highest solid block of the column at the world's origin.
+	/// The highest solid block of the column at x, z (the world's origin by default).
 	/// </summary>
-	public static Vector3Int SurfaceBlock(TestConnection player, out ushort type)
+	public static Vector3Int SurfaceBlock(TestConnection player, out ushort type, int x = 0, int z = 0)
 	{
 		for (int y = 63; y >= 0; y--)
 		{
-			type = BlockAt(player, new Vector3Int(0, y, 0));
+			type = BlockAt(player, new Vector3Int(x, y, z));
 			if (type != 0)
 			{
-				return new Vector3Int(0, y, 0);
+				return new Vector3Int(x, y, z);
 			}
 		}
 		type = 0;

@@ -38,6 +38,14 @@ namespace Server.NPCs
                 maskColor0 = new Color32(120, 30, 30, 255),
                 maskColor1 = new Color32(40, 40, 40, 255)
             });
+            AddSettings(new NPCTypeStandardSettings
+            {
+                type = 3,
+                keyName = "welremex.monsters.zombie",
+                printName = "Zombie",
+                movementSpeed = 2f,
+                isMonster = true
+            });
         }
 
         public NPCType(ushort type)

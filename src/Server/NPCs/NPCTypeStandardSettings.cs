@@ -13,9 +13,10 @@ namespace Server.NPCs
         public static string SpecialTexture1 = "gamedata/textures/materials/npcs/special.png";
 
         /// <summary>
-        /// Entry kind byte the client reads before the settings (Normal; Monster is 1).
+        /// Entry kind byte the client reads before the settings.
         /// </summary>
         const byte ClientKindNormal = 0;
+        const byte ClientKindMonster = 1;
 
         public ushort type;
         public string keyName;
@@ -27,6 +28,10 @@ namespace Server.NPCs
         /// Colonists of a laborer type take the open jobs of their colony.
         /// </summary>
         public bool isLaborer;
+        /// <summary>
+        /// Monsters are sent as the Monster kind: the speed and the three textures, no colours.
+        /// </summary>
+        public bool isMonster;
 
         public ushort Type
         {
@@ -45,6 +50,15 @@ namespace Server.NPCs
 
         public void WriteTo(ByteBuilder b)
         {
+            if (isMonster)
+            {
+                b.Write(ClientKindMonster);
+                b.Write(movementSpeed);
+                b.Write(AlbedoTexture);
+                b.Write(NormalTexture);
+                b.Write(SpecialTexture1);
+                return;
+            }
             b.Write(ClientKindNormal);
             b.Write(movementSpeed);
             b.Write(maskColor0);
