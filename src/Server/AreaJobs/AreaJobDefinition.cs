@@ -178,7 +178,11 @@ public class AreaJobDefinition : IAreaJobDefinition
 		return World.TryGetTypeAt(position, out type) && type == ItemTypes.IndexLookup.GetIndex(grown) && !GrowableBlockManager.TryGetGrowableBlock(position, out growing);
 	}
 
+	/// <summary>
+	/// Loading the jobs looks up their owners, so the players are loaded before.
+	/// </summary>
 	[ModLoader.ModCallback(ModLoader.EModCallbackType.AfterItemTypesDefined, "welremex.server.registerareajobs")]
+	[ModLoader.ModCallbackDependsOn("welremex.server.loadplayers")]
 	[ModLoader.ModCallbackProvidesFor("welremex.server.loadareajobs")]
 	static void Register()
 	{
