@@ -113,18 +113,7 @@ namespace Server.Monsters
             if (now >= nextSend)
             {
                 nextSend = now + 0.2;
-                using (ByteBuilder b = ByteBuilder.Get())
-                {
-                    b.Write((ushort)ClientMessageType.NPCPosition);
-                    b.Write(ZombieType.Type);
-                    b.Write(id);
-                    b.Write(position);
-                    b.Write((byte)127);
-                    b.Write((byte)127);
-                    b.Write((byte)127);
-                    b.Write((byte)254);
-                    Players.SendToNearby(at, b.ToArray(), 150, NetworkMessageReliability.Unreliable);
-                }
+                NPCBase.SendPosition(ZombieType.Type, id, position, Quaternion.identity);
             }
             return true;
         }
@@ -137,7 +126,7 @@ namespace Server.Monsters
             ClearPath();
             if (health > 0f)
             {
-                SendID(ClientMessageType.NPCRemoval);
+                NPCBase.SendRemoval(id, false);
             }
         }
 
@@ -155,7 +144,7 @@ namespace Server.Monsters
 
         public void OnRagdoll()
         {
-            SendID(ClientMessageType.NPCRagdoll);
+            NPCBase.SendRemoval(id, true);
         }
 
         public BoxedDictionary GetTempValues(bool allocateIfNull = false)
@@ -170,16 +159,6 @@ namespace Server.Monsters
         public void SetTempValues(BoxedDictionary dict)
         {
             tempValues = dict;
-        }
-
-        void SendID(ClientMessageType type)
-        {
-            using (ByteBuilder b = ByteBuilder.Get())
-            {
-                b.Write((ushort)type);
-                b.Write(id);
-                Players.SendToAll(b.ToArray());
-            }
         }
 
         void ClearPath()

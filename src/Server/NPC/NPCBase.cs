@@ -287,17 +287,25 @@ namespace NPC
             }
             nextSend = now + 0.2;
             movedSinceSend = false;
+            SendPosition(npcType.Type, id, position, rotation);
+        }
+
+        /// <summary>
+        /// NPCPosition (u16 type, s32 id, Vector3, rotation as 4 bytes) to the players nearby; monsters are sent the same way.
+        /// </summary>
+        public static void SendPosition(ushort type, int id, Vector3 position, Quaternion rotation)
+        {
             using (ByteBuilder b = ByteBuilder.Get())
             {
                 b.Write((ushort)ClientMessageType.NPCPosition);
-                b.Write(npcType.Type);
+                b.Write(type);
                 b.Write(id);
                 b.Write(position);
                 b.Write(RotationPart(rotation.x));
                 b.Write(RotationPart(rotation.y));
                 b.Write(RotationPart(rotation.z));
                 b.Write(RotationPart(rotation.w));
-                Players.SendToNearby(Position, b.ToArray(), SendRange, NetworkMessageReliability.Unreliable);
+                Players.SendToNearby(new Vector3Int(position), b.ToArray(), SendRange, NetworkMessageReliability.Unreliable);
             }
         }
 
