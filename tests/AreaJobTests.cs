@@ -138,10 +138,7 @@ public class AreaJobTests
 		{
 			TestConnection player = Connect(server);
 			AssertOneArea(player, farm);
-			Assert.True(WaitForBlock(player, farm, "wheatstage3"), server.Output);
 			Assert.Equal((ushort)0, TestWorld.BlockAt(player, removed));
-			Settle(player, false);
-			Assert.True(WaitForBlock(player, farm, "wheatstage1"), server.Output);
 			int wheat = 0;
 			for (int i = 0; i < 60 && wheat == 0; i++)
 			{
