@@ -293,7 +293,7 @@ public class ClientTests
 	/// <summary>
 	/// In singleplayer: the saved field of view and its keys, a placed torch's sound for the placer and its light's
 	/// shadow texture filled by the camera's pass, and an arrow shot at a recruited colonist, which
-	/// the server takes as a hit (the colonist dies).
+	/// the server takes as a hit (the colonist dies) and which stays stuck in its body.
 	/// </summary>
 	[Fact]
 	public void InSingleplayerTheViewKeysTorchAndArrowWork()
@@ -321,8 +321,10 @@ public class ClientTests
 		Stockpile.Add(new InventoryItem(BlockTypes.Builtin.BuiltinBlocks.Bread, 100));
 		GameObject.Find("InGameMenu").GetComponentInChildren<ColonySurvival.Client.UI.Ingame.PopupBanner>(true).RecruitColonist();
 		Assert.True(RunUntil(() => GameObject.Find("NPCID:1") != null, 20));
-		Projectile.New(ProjectileType.Arrow, GameObject.Find("NPCID:1").transform.position + new Vector3(0f, 3f, 0f), new Vector3(0f, -30f, 0f));
+		Transform body = GameObject.Find("NPCID:1").transform;
+		Projectile.New(ProjectileType.Arrow, body.position + new Vector3(0f, 3f, 0f), new Vector3(0f, -30f, 0f));
 		Assert.True(RunUntil(() => !NPC.NPCManager.Exists(1), 10));
+		Assert.Contains(GameObject.Find("projectile").transform, body.GetComponentsInChildren<Transform>(true));
 		GameManager.ReloadToMainMenu();
 		Assert.True(ServerGone());
 	}

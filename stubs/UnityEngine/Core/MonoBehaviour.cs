@@ -8,6 +8,8 @@ namespace UnityEngine
 		internal bool awoken;
 		internal bool enabledSent;
 		internal bool started;
+		// Destroy was called: no more Update or collision messages, though the object goes at the frame's end.
+		internal bool destroyCalled;
 
 		internal override void Attach(GameObject go)
 		{
@@ -56,7 +58,7 @@ namespace UnityEngine
 
 		internal bool Runs
 		{
-			get { return started && enabledSent && !destroyed; }
+			get { return started && enabledSent && !destroyed && !destroyCalled; }
 		}
 
 		internal void Send(string message, params object[] args)

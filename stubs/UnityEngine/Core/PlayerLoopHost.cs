@@ -142,6 +142,8 @@ namespace UnityEngine
 			}
 			if (inFrame)
 			{
+				if (obj is MonoBehaviour b)
+					b.destroyCalled = true;
 				pendingDestroy.Add(obj);
 				return;
 			}
