@@ -340,6 +340,7 @@ public class Colony
             BannerTracker.Remove(banner.KeyLocation, 0, owner);
         }
         UsedStockpile.Reset();
+        Inventory.GetInventory(owner).Reset();
         SendUpdate();
         BannerTracker.SendPacket(owner);
     }

@@ -136,11 +136,6 @@ public class Recipe
         return 0;//signaling nothing found
     }
 
-    static int ScaleLimit (int limit, int amount)
-    {
-        return (int)Welremex.Math.Min ((long)limit * amount, 2000000000L);
-    }
-
     public virtual bool IsPossible (Stockpile pile, NPC.NPCInventory inventory)
     {
         if (!inventory.Contains (Requirements))
@@ -157,7 +152,7 @@ public class Recipe
                 // Converts a limit given in crafts into an item count. For example, 10 crafts of a
                 // recipe making 4 items gives 40. Limits of 2 billion or more are left unscaled and
                 // the product is capped at 2 billion.
-                limit = ScaleLimit (limit, item.Amount);
+                limit = (int)Welremex.Math.Min ((long)limit * item.Amount, 2000000000L);
             }
 
             if (pile.Contains (item.Type, limit))
@@ -186,7 +181,7 @@ public class Recipe
             int limit = playerStorage.GetRecipeSetting (Name, this).Limit;
             if (limit < 2000000000)
             {
-                limit = ScaleLimit (limit, Results [i].Amount);
+                limit = (int)Welremex.Math.Min ((long)limit * Results [i].Amount, 2000000000L);
             }
 
             if (limit >= current)

@@ -79,14 +79,28 @@ public class AreaJobTests
 		return TestWorld.BlockAt(player, position) == Type(type);
 	}
 
-	private static void AssertOneArea(TestConnection player, Vector3Int position)
+	private static void AssertAreas(TestConnection player, params Vector3Int[] positions)
 	{
 		player.Send(ServerMessageType.RequestAreaData);
 		ByteReader areas = player.Receive(ClientMessageType.ReceiveAreaData);
-		Assert.Equal((byte)1, areas.ReadU8());
-		Assert.Equal(position, areas.ReadVector3Int());
-		Assert.Equal(position, areas.ReadVector3Int());
+		foreach (Vector3Int position in positions)
+		{
+			Assert.Equal((byte)1, areas.ReadU8());
+			Assert.Equal(position, areas.ReadVector3Int());
+			Assert.Equal(position, areas.ReadVector3Int());
+		}
 		Assert.Equal((byte)0, areas.ReadU8());
+	}
+
+	private static void MakeFarm(TestConnection player, string key, Vector3Int min, Vector3Int max)
+	{
+		player.Send(ServerMessageType.SelectionMade, b =>
+		{
+			b.Write((ushort)SelectionType.MakeFarmer);
+			b.Write(key);
+			b.Write(min);
+			b.Write(max);
+		});
 	}
 
 	private static void EditSettings(string world, Action<JSONNode> edit)
@@ -98,37 +112,32 @@ public class AreaJobTests
 		JSON.Serialize(file, settings, 2);
 	}
 
+	/// <summary>
+	/// The worked wheat farm keeps its colonist over the restart, though a hollyhock farm made later
+	/// waits for one.
+	/// </summary>
 	[Fact]
 	public void AWheatFarmIsPlantedGrowsOverARestartAndItsHarvestReachesTheStockpile()
 	{
 		string world = "test-" + Guid.NewGuid().ToString("N").Substring(0, 8);
 		Vector3Int farm;
+		Vector3Int waiting;
 		Vector3Int removed;
 		using (ServerProcess server = new ServerProcess(world, extra: "+server.seed 5"))
 		{
 			TestConnection player = Connect(server);
 			Settle(player, true);
 			farm = TestWorld.SurfaceBlock(player, out ushort ground).Add(0, 1, 0);
-			player.Send(ServerMessageType.SelectionMade, b =>
-			{
-				b.Write((ushort)SelectionType.MakeFarmer);
-				b.Write("welremex.wheatfarm");
-				b.Write(farm);
-				b.Write(farm);
-			});
-			player.Send(ServerMessageType.SelectionMade, b =>
-			{
-				b.Write((ushort)SelectionType.MakeFarmer);
-				b.Write("welremex.flaxfarm");
-				b.Write(farm);
-				b.Write(farm.Add(1, 0, 0));
-			});
+			MakeFarm(player, "welremex.wheatfarm", farm, farm);
+			MakeFarm(player, "welremex.flaxfarm", farm, farm.Add(1, 0, 0));
 			removed = TestWorld.SurfaceBlock(player, out ground, -3, 0);
 			Change(player, false, removed, "wheatstage1");
 			removed = removed.Add(0, 1, 0);
 			Change(player, true, removed, "air");
 			Assert.True(WaitForBlock(player, farm, "wheatstage1"), server.Output);
-			AssertOneArea(player, farm);
+			waiting = TestWorld.SurfaceBlock(player, out ground, 0, -3).Add(0, 1, 0);
+			MakeFarm(player, "welremex.hollyhockfarm", waiting, waiting);
+			AssertAreas(player, farm, waiting);
 			player.Dispose();
 			Assert.True(server.Quit(), server.Output);
 		}
@@ -137,7 +146,7 @@ public class AreaJobTests
 		using (ServerProcess server = new ServerProcess(world))
 		{
 			TestConnection player = Connect(server);
-			AssertOneArea(player, farm);
+			AssertAreas(player, farm, waiting);
 			Assert.Equal((ushort)0, TestWorld.BlockAt(player, removed));
 			int wheat = 0;
 			for (int i = 0; i < 60 && wheat == 0; i++)

@@ -174,10 +174,15 @@ public class ConnectionTests : IClassFixture<RunningServer>
 		}));
 	}
 
+	/// <summary>
+	/// The banner tool, used up by the banner, is back in the inventory after the reset, and a new
+	/// banner recruits again.
+	/// </summary>
 	[Fact]
-	public void ResetColonyLeavesNoColonistsNoBannerAndTheInitialStockpile()
+	public void ResetColonyLeavesNoColonistsNoBannerAndTheInitialStockpileAndInventory()
 	{
 		JSONNode types = ServerTests.FoundColony(this.running.First);
+		this.running.First.Send(ServerMessageType.SetInventory, b => b.Write(0));
 		Assert.NotNull(this.running.First.Receive(ClientMessageType.DataColonistCount, match: m => m.ReadU16() > 0 && m.ReadS32() == 1));
 		ByteReader banners;
 		do
@@ -196,6 +201,20 @@ public class ConnectionTests : IClassFixture<RunningServer>
 			Dictionary<ushort, int> items = ServerTests.Items(m);
 			return items.Count == 2 && items[types.GetAs<ushort>("bread")] == 150 && items[types.GetAs<ushort>("bed")] == 4;
 		}));
+		Assert.Equal(1, ServerTests.Items(this.running.First.Receive(ClientMessageType.InventoryUpdate))[types.GetAs<ushort>("bannertool")]);
+		ushort surface;
+		Vector3Int spot = TestWorld.SurfaceBlock(this.running.First, out surface);
+		this.running.First.Send(ServerMessageType.ChangeBlock, b =>
+		{
+			b.Write(false);
+			b.Write(spot);
+			b.Write((byte)VoxelSide.yPlus);
+			b.Write(types.GetAs<ushort>("banner"));
+			b.Write(types.GetAs<ushort>("banner"));
+		});
+		Assert.True(this.running.First.Receive(ClientMessageType.BlockChangeRequestResult).ReadBool());
+		this.running.First.Send(ServerMessageType.AddLaborer);
+		Assert.NotNull(this.running.First.Receive(ClientMessageType.DataColonistCount, match: m => m.ReadU16() > 0 && m.ReadS32() == 1));
 	}
 
 	[Fact]

@@ -90,6 +90,16 @@ public class Inventory
 	}
 
 	/// <summary>
+	/// Back to the world's initial inventory, as when its colony starts over; sent to the player.
+	/// </summary>
+	public void Reset()
+	{
+		items = new List<InventoryItem>(initialItems);
+		owner.ShouldSave = true;
+		SendUpdate();
+	}
+
+	/// <summary>
 	/// C->S SetInventory: s32 count, InventoryItem (u16 type, s32 amount) x count; replaces all
 	/// slots.
 	/// </summary>

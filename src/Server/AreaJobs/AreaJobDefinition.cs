@@ -8,9 +8,10 @@ using Welremex.JSON;
 
 /// <summary>
 /// A farm or forest: on the layer above fertile ground it plants its first stage on every
-/// spacing-th column and harvests grown blocks that no longer grow into the worker's inventory
-/// (a tree is felled with its leaves). Jobs are kept in gamedata/savegames/(world)/areajobs/(key).json as
-/// {ownerID: [{min, max}, ...]}.
+/// spacing-th column from offsetX along x and harvests grown blocks that no longer grow into the
+/// worker's inventory (a tree is felled with its leaves). Jobs are kept in
+/// gamedata/savegames/(world)/areajobs/(key).json as {ownerID: [{min, max, npcID}, ...]}, npcID
+/// being the worker's id (0 for none), who takes the job again on load.
 /// </summary>
 [ModLoader.ModManager]
 public class AreaJobDefinition : IAreaJobDefinition
@@ -20,15 +21,17 @@ public class AreaJobDefinition : IAreaJobDefinition
 	readonly string grown;
 	readonly int spacing;
 	readonly string leaves;
+	readonly int offsetX;
 	JSONNode saving;
 
-	public AreaJobDefinition(string identifier, string plant, string grown, int spacing = 1, string leaves = null)
+	public AreaJobDefinition(string identifier, string plant, string grown, int spacing = 1, string leaves = null, int offsetX = 0)
 	{
 		this.identifier = identifier;
 		this.plant = plant;
 		this.grown = grown;
 		this.spacing = spacing;
 		this.leaves = leaves;
+		this.offsetX = offsetX;
 	}
 
 	public string Identifier
@@ -50,12 +53,18 @@ public class AreaJobDefinition : IAreaJobDefinition
 	{
 		AreaJob job = new AreaJob(this, owner, min, max);
 		JobTracker.Add(job);
+		NPCBase npc;
+		if (NPCTracker.TryGetNPC(npcID, out npc) && npc.Job == null)
+		{
+			npc.TakeJob(job);
+			job.OnAssignedNPC(npc);
+		}
 		return job;
 	}
 
 	public IAreaJob CreateAreaJob(Players.Player owner, JSONNode node)
 	{
-		return CreateAreaJob(owner, (Vector3Int)node["min"], (Vector3Int)node["max"]);
+		return CreateAreaJob(owner, (Vector3Int)node["min"], (Vector3Int)node["max"], node.GetAsOrDefault("npcID", 0));
 	}
 
 	public void SaveJob(Players.Player owner, JSONNode node)
@@ -114,7 +123,7 @@ public class AreaJobDefinition : IAreaJobDefinition
 	public void CalculateSubPosition(IAreaJob job, ref Vector3Int positionSub)
 	{
 		Vector3Int min = job.Minimum;
-		for (int x = min.x; x <= job.Maximum.x; x += spacing)
+		for (int x = min.x + offsetX; x <= job.Maximum.x; x += spacing)
 		{
 			for (int z = min.z; z <= job.Maximum.z; z += spacing)
 			{
@@ -191,7 +200,7 @@ public class AreaJobDefinition : IAreaJobDefinition
 		AreaJobTracker.RegisterAreaJobDefinition(new AreaJobDefinition("welremex.alkanetfarm", "alkanetstage1", "alkanetstage2"));
 		AreaJobTracker.RegisterAreaJobDefinition(new AreaJobDefinition("welremex.hollyhockfarm", "hollyhockstage1", "hollyhockstage2"));
 		AreaJobTracker.RegisterAreaJobDefinition(new AreaJobDefinition("welremex.wolfsbanefarm", "wolfsbanestage1", "wolfsbanestage2"));
-		AreaJobTracker.RegisterAreaJobDefinition(new AreaJobDefinition("welremex.berryfarm", "berrybush", "berrybush"));
+		AreaJobTracker.RegisterAreaJobDefinition(new AreaJobDefinition("welremex.berryfarm", "berrybush", "berrybush", 2, offsetX: 1));
 		AreaJobTracker.RegisterAreaJobDefinition(new AreaJobDefinition("welremex.temperateforest", "sappling", "logtemperate", 3, "leavestemperate"));
 	}
 }
@@ -237,7 +246,7 @@ public class AreaJob : IAreaJob, IJob
 
 	public void SaveAreaJob()
 	{
-		definition.SaveJob(owner, new JSONNode().SetAs("min", (JSONNode)minimum).SetAs("max", (JSONNode)maximum));
+		definition.SaveJob(owner, new JSONNode().SetAs("min", (JSONNode)minimum).SetAs("max", (JSONNode)maximum).SetAs("npcID", usedNPC == null ? 0 : usedNPC.ID));
 	}
 
 	public void OnAssignedNPC(NPCBase npc)

@@ -161,11 +161,27 @@ namespace Server.FileTable
                 if (File.Exists(path))
                     using (MD5 md5 = MD5.Create())
                     {
-                        byte[] all = File.ReadAllBytes(path);
-                        byte[] pathNameBytes = System.Text.Encoding.UTF8.GetBytes(path);
-                        md5.TransformBlock(all, 0, all.Length, null, 0);
-                        md5.TransformFinalBlock(pathNameBytes, 0, pathNameBytes.Length);
-                        byte[] hash = md5.Hash;
+                        byte[] all = null;
+
+                        using (var streamRead = File.OpenRead(path))
+                        {
+                            byte[] pathNameBytes = System.Text.Encoding.UTF8.GetBytes(path);
+                            int prev = (int)streamRead.Length;
+                            all = new byte[prev + pathNameBytes.Length];
+                            // The path bytes are placed after the file data, and the read loop
+                            // fills only the first prev bytes.
+                            Buffer.BlockCopy(pathNameBytes, 0, all, prev, pathNameBytes.Length);
+
+                            int read = 0;
+                            int pos = 0;
+                            while ((read = streamRead.Read(all, pos, prev - pos)) > 0)
+                            {
+                                pos += read;
+                            }
+                        }
+
+                        byte[] hash = md5.ComputeHash(all);
+                        Array.Resize(ref all, all.Length - System.Text.Encoding.UTF8.GetByteCount(path));
 
                         HashedFile ctf = new HashedFile(path, all, hash, type);
 
