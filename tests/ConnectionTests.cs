@@ -203,16 +203,7 @@ public class ConnectionTests : IClassFixture<RunningServer>
 		}));
 		Assert.Equal(1, ServerTests.Items(this.running.First.Receive(ClientMessageType.InventoryUpdate))[types.GetAs<ushort>("bannertool")]);
 		ushort surface;
-		Vector3Int spot = TestWorld.SurfaceBlock(this.running.First, out surface);
-		this.running.First.Send(ServerMessageType.ChangeBlock, b =>
-		{
-			b.Write(false);
-			b.Write(spot);
-			b.Write((byte)VoxelSide.yPlus);
-			b.Write(types.GetAs<ushort>("banner"));
-			b.Write(types.GetAs<ushort>("banner"));
-		});
-		Assert.True(this.running.First.Receive(ClientMessageType.BlockChangeRequestResult).ReadBool());
+		ServerTests.Place(this.running.First, types, TestWorld.SurfaceBlock(this.running.First, out surface), "banner");
 		this.running.First.Send(ServerMessageType.AddLaborer);
 		Assert.NotNull(this.running.First.Receive(ClientMessageType.DataColonistCount, match: m => m.ReadU16() > 0 && m.ReadS32() == 1));
 	}

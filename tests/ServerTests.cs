@@ -178,18 +178,26 @@ public class ServerTests
 		Vector3Int spot = TestWorld.SurfaceBlock(player, out surface);
 		foreach (KeyValuePair<Vector3Int, string> build in new Dictionary<Vector3Int, string> { { spot, "banner" }, { spot.Add(0, 4, 2), "bedx+" } })
 		{
-			player.Send(ServerMessageType.ChangeBlock, b =>
-			{
-				b.Write(false);
-				b.Write(build.Key);
-				b.Write((byte)VoxelSide.yPlus);
-				b.Write(types.GetAs<ushort>(build.Value));
-				b.Write(types.GetAs<ushort>(build.Value));
-			});
-			Assert.True(player.Receive(ClientMessageType.BlockChangeRequestResult).ReadBool());
+			Place(player, types, build.Key, build.Value);
 		}
 		player.Send(ServerMessageType.AddLaborer);
 		return types;
+	}
+
+	/// <summary>
+	/// Builds a block of the type on top of the hit block, which the server must accept.
+	/// </summary>
+	internal static void Place(TestConnection player, JSONNode types, Vector3Int hit, string type)
+	{
+		player.Send(ServerMessageType.ChangeBlock, b =>
+		{
+			b.Write(false);
+			b.Write(hit);
+			b.Write((byte)VoxelSide.yPlus);
+			b.Write(types.GetAs<ushort>(type));
+			b.Write(types.GetAs<ushort>(type));
+		});
+		Assert.True(player.Receive(ClientMessageType.BlockChangeRequestResult).ReadBool());
 	}
 
 	/// <summary>
