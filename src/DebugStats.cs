@@ -156,13 +156,9 @@ public class DebugStats : MonoBehaviour
   {
     if (!IsRunning) return;
     int i = (int)t;
-    // Only a changed value sets the flag. An unchanged one leaves Update to plot this graph's
-    // stopwatch instead.
-    if (graphValue[i] != value)
-    {
-      graphUpdatable[i] = true;
-      graphValue[i] = value;
-    }
+    // Every value sets the flag, an unchanged one too, so Update plots it and not the stopwatch.
+    graphUpdatable[i] = true;
+    graphValue[i] = value;
   }
   public static void StartGraph(GraphType t)
   {

@@ -14,6 +14,7 @@ public class Graph : MonoBehaviour
     if (this.sizeX == 0) return;
     // Values at or above 1 fill the column. Zero or negative values leave it all white.
     if (percent >= 1.0) percent = 1;
+    else if (percent < 0) percent = 0;
     //move index
     xIndex = (xIndex + 1) % sizeX;
     int nextXIndex = (xIndex + 1) % sizeX;
@@ -42,6 +43,7 @@ public class Graph : MonoBehaviour
     sizeX = Mathf.FloorToInt(rectTransform.rect.width);
     sizeY = Mathf.FloorToInt(rectTransform.rect.height);
 
+    if (usedTexture != null) Destroy(usedTexture);
     usedTexture = new Texture2D(sizeX, sizeY, TextureFormat.RGB24, false, false);
     usedTexture.name = "Graph texture";
     usedTexture.filterMode = FilterMode.Point;

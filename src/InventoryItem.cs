@@ -73,8 +73,9 @@ public struct InventoryItem
   {
     unchecked
     {
-      // Negative amounts hash as 0.
-      return ((805306457 * (Amount < 0 ? 0 : Amount)) ^ (201326611 * Type));
+      // Air and empty stacks equal each other, so they all hash as 0.
+      if (Type == 0 || Amount <= 0) return 0;
+      return ((805306457 * Amount) ^ (201326611 * Type));
     }
   }
 

@@ -228,11 +228,11 @@ public static class ItemTypes
       b.WriteOptionalString(SideZPlus);
       b.WriteOptionalString(SideZMinus);
 
-      // Only r, g and b are compared. When all three are 255, no color is written and reading
-      // restores Color.white.
+      // When r, g, b and a are all 255, no color is written and reading restores Color.white.
       if (Color.r != 255 ||
           Color.g != 255 ||
-          Color.b != 255)
+          Color.b != 255 ||
+          Color.a != 255)
       {
         b.Write(true);
         b.Write(Color.r);

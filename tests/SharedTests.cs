@@ -5,6 +5,7 @@ using System.Threading;
 using General;
 using General.Settings;
 using UnityEngine;
+using UnityEngine.UI;
 using Welremex;
 using Welremex.JSON;
 using Welremex.Threading;
@@ -79,8 +80,9 @@ public class SharedTests
 		settings.Count = 12;
 		settings.AutoSerialize();
 		JSONNode written = JSON.Deserialize(file);
-		Assert.Equal(12, written.GetAs<int>("Count"));
-		Assert.Equal("Early", written.GetAs<string>("Mode"));
+		Assert.Equal(12, written["Mine"].GetAs<int>("Count"));
+		Assert.Equal("Early", written["Mine"].GetAs<string>("Mode"));
+		Assert.Equal(1, written["Other"].GetAs<int>("Count"));
 
 		TestSettings missing = new TestSettings(Path.Combine(dir, "none.json"), null);
 		Assert.Equal(7, missing.Count);
@@ -131,6 +133,38 @@ public class SharedTests
 			Assert.True(r.AtEnd);
 			Assert.ThrowsAny<Exception>(() => r.ReadU8());
 		}
+	}
+
+	[Fact]
+	public void PacketReadFailsWhenThePeerClosesMidPacket()
+	{
+		System.Net.Sockets.TcpListener listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+		listener.Start();
+		using (Welremex.Networking.TcpClient client = new Welremex.Networking.TcpClient(System.Net.IPAddress.Loopback, ((System.Net.IPEndPoint)listener.LocalEndpoint).Port, null))
+		{
+			using (System.Net.Sockets.TcpClient peer = listener.AcceptTcpClient())
+			{
+				peer.GetStream().Write(new byte[] { 10, 0, 0, 0, 1, 2, 3 }, 0, 7);
+			}
+			listener.Stop();
+			bool read = true;
+			Thread reader = new Thread(() => read = client.TryReadPacket(out byte[] packet)) { IsBackground = true };
+			reader.Start();
+			Assert.True(reader.Join(5000));
+			Assert.False(read);
+		}
+	}
+
+	[Fact]
+	public void GraphDrawsANegativeValueAsAWhiteColumn()
+	{
+		Graph graph = new GameObject("graph", typeof(RectTransform), typeof(RawImage)).AddComponent<Graph>();
+		graph.Start();
+		graph.Update();
+		graph.AddValue(-0.5);
+		graph.Update();
+		// Column 1, row 0: three white bytes.
+		Assert.Equal(new byte[] { 255, 255, 255 }, ((Texture2D)graph.GetComponent<RawImage>().texture).GetRawTextureData()[3..6]);
 	}
 
 	[Fact]

@@ -116,6 +116,13 @@ namespace General.Settings
 
 		public virtual void AutoSerialize()
 		{
+			if (this.subNode != null)
+			{
+				// The fields go into the sub-node in place; the rest of the file stays.
+				this.subNode.SetAs<JSONNode>(this.ToJSON());
+				JSON.Serialize(this.file, this.rootSettingsNode, 2);
+				return;
+			}
 			JSON.Serialize(this.file, this.ToJSON(), 2);
 		}
 

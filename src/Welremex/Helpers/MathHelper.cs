@@ -17,6 +17,6 @@ namespace Welremex.Helpers
 			return v.x;
 		}
 
-		public static Vector3 minusOneVector = new Vector3(-1f, -1f, 1f);
+		public static Vector3 minusOneVector = new Vector3(-1f, -1f, -1f);
 	}
 }

@@ -149,6 +149,11 @@ namespace Welremex.Networking
 						}
 						else
 						{
+							// Readable with nothing available: the peer has closed mid-packet.
+							if (this.client.Client.Poll(0, SelectMode.SelectRead) && this.client.Available == 0)
+							{
+								throw new EndOfStreamException();
+							}
 							ThreadManager.Sleep(0);
 						}
 					}
@@ -181,7 +186,7 @@ namespace Welremex.Networking
 
 		public void Dispose()
 		{
-			if (this.IsConnected)
+			if (this.client != null)
 			{
 				this.client.Close();
 				this.client = null;
