@@ -248,8 +248,8 @@ public class AudioManager : MonoBehaviour
 
         public ClipWrapper GetRandomClip()
         {
-            // If the collection is empty, Range(0, 0) returns 0 and the indexing throws.
-            return Some[UnityEngine.Random.Range(0, Some.Count)];
+            // An empty collection, whose files all failed to load, gives a wrapper without a clip.
+            return Some.Count == 0 ? default(ClipWrapper) : Some[UnityEngine.Random.Range(0, Some.Count)];
         }
     }
 
@@ -440,8 +440,15 @@ public class AudioManager : MonoBehaviour
             source.transform.SetParent(obj.transform);
             source.transform.localPosition = Vector3.zero;
 
-            // This throws if the loop type was never loaded as a collection.
-            ClipWrapper wrapper = clipCollections[type].GetRandomClip();
+            // A loop type that was never loaded, or whose files all failed to load, has no clip; its
+            // source goes back to the pool and nothing plays.
+            AudioCollection collection;
+            ClipWrapper wrapper = clipCollections.TryGetValue(type, out collection) ? collection.GetRandomClip() : default(ClipWrapper);
+            if (wrapper.Clip == null)
+            {
+                ReturnAudioSource(source);
+                return null;
+            }
             source.rolloffMode = AudioRolloffMode.Custom;
             source.maxDistance = 8f;
             source.minDistance = 2f;
@@ -507,8 +514,8 @@ public class AudioManager : MonoBehaviour
             AmbientAudioPlayer player;
             KeyValuePair<int, string> key = new KeyValuePair<int, string>(time, biome);
             // Only the first registration for a key creates a player. Later registrations for that
-            // key are ignored.
-            if (!playersDict.TryGetValue(key, out player))
+            // key are ignored, and so is one without a clip.
+            if (clip.Clip != null && !playersDict.TryGetValue(key, out player))
             {
                 player = new AmbientAudioPlayer(string.Format("Ambient{0}{1}", biome, time), clip);
                 playersDict[key] = player;

@@ -292,7 +292,8 @@ public class ClientTests
 
 	/// <summary>
 	/// In singleplayer: the saved field of view and its keys, a placed torch's sound for the placer and its light's
-	/// shadow texture filled by the camera's pass, and an arrow shot at a recruited colonist, which
+	/// shadow texture filled by the camera's pass, under an audio mapping whose forest ambience and torch files
+	/// failed to load (it loads, the desert ambience plays and the torch's loop stays silent), and an arrow shot at a recruited colonist, which
 	/// the server takes as a hit (the colonist dies) and which stays stuck in its body.
 	/// </summary>
 	[Fact]
@@ -310,11 +311,20 @@ public class ClientTests
 		Assert.Equal(60f, Camera.main.fieldOfView);
 
 		Vector3Int at = new Vector3Int(PlayerBody.PositionReal);
+		using (ByteBuilder mapping = ByteBuilder.Get())
+		{
+			mapping.Write("[{\"clipCollectionName\": \"ambientTemperateForest\", \"ambientBiomes\": [{\"time\": 3, \"biome\": \"TemperateForest\"}], \"fileList\": [{\"path\": \"gamedata/audio/missing.ogg\"}]}, "
+				+ "{\"clipCollectionName\": \"ambientDesert\", \"ambientBiomes\": [{\"time\": 3, \"biome\": \"Desert\"}], \"fileList\": [{\"path\": \"gamedata/audio/blank.ogg\"}]}, "
+				+ "{\"clipCollectionName\": \"torch\", \"fileList\": [{\"path\": \"gamedata/audio/missing.ogg\"}]}]");
+			AudioManager.Initialize(ByteReader.Get(mapping.ToArray()));
+		}
+		Assert.NotNull(GameObject.Find("AmbientDesert3"));
 		Place(at.Add(2, 0, 0), BlockTypes.Builtin.BuiltinBlocks.Torch);
 		Transform sources = (Transform)typeof(AudioManager).GetField("pooledParent", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
 		Assert.Contains(sources.GetComponentsInChildren<AudioSource>(true), s => s.outputAudioMixerGroup.name == "BlockEditing" && s.transform.position == FloatingOrigin.RealToFake(at.Add(2, 0, 0).Vector));
 		System.Reflection.MethodInfo slice = typeof(Texture2DArray).GetMethod("Slice", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
 		Assert.True(RunUntil(() => CustomLightSystem.Instance.Lists.Count == 1 && Array.IndexOf((byte[])slice.Invoke(CustomLightSystem.Instance.Lists[0].texArray, new object[] { 0 }), byte.MaxValue) >= 0, 10));
+		Assert.Null(Record.Exception(() => AudioManager.Update()));
 
 		Place(at.Add(0, 0, 3), BlockTypes.Builtin.BuiltinBlocks.Banner);
 		Place(at.Add(-3, 0, 0), BlockTypes.Builtin.BuiltinBlocks.BedXP);
@@ -325,6 +335,22 @@ public class ClientTests
 		Projectile.New(ProjectileType.Arrow, body.position + new Vector3(0f, 3f, 0f), new Vector3(0f, -30f, 0f));
 		Assert.True(RunUntil(() => !NPC.NPCManager.Exists(1), 10));
 		Assert.Contains(GameObject.Find("projectile").transform, body.GetComponentsInChildren<Transform>(true));
+		GameManager.ReloadToMainMenu();
+		Assert.True(ServerGone());
+	}
+
+	/// <summary>
+	/// In singleplayer, the save tool's first corner and a hover past it: the blocks between the corners are
+	/// highlighted with a material.
+	/// </summary>
+	[Fact]
+	public void InSingleplayerTheSaveToolHighlightsTheBlocksBetweenItsCorners()
+	{
+		Singleplayer();
+		Vector3Int at = new Vector3Int(PlayerBody.PositionReal);
+		Welremex.Tools.SaveTool.SetPosition(at.Add(-3, -3, -3));
+		Welremex.Tools.SaveTool.SetHover(at.Add(3, 1, 3));
+		Assert.NotNull(typeof(Welremex.Tools.SaveTool).GetField("material", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null));
 		GameManager.ReloadToMainMenu();
 		Assert.True(ServerGone());
 	}

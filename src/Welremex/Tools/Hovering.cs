@@ -208,6 +208,7 @@ namespace Welremex.Tools
 				{
 					GameObject obj = GameObject.CreatePrimitive(PrimitiveType.Cube);
 					mesh = obj.GetComponent<MeshFilter>().mesh;
+					material = new Material(Shader.Find("Custom/PBSSimple"));
 					GameObject.Destroy(obj);
 				}
 
@@ -231,7 +232,7 @@ namespace Welremex.Tools
 									// Each cube is scaled to 1.1 so the highlight sits just
 									// outside the block faces.
 									Matrix4x4 transform = Matrix4x4.TRS(FloatingOrigin.RealToFake(pos).Vector, Quaternion.identity, Vector3.one * 1.1f);
-									Graphics.DrawMesh(mesh, transform, null, 0);
+									Graphics.DrawMesh(mesh, transform, material, 0);
 								}
 							}
 						}
