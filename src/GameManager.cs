@@ -308,8 +308,10 @@ public class GameManager : MonoBehaviour
                 RenderTexture.active = temporary;
                 Texture2D texture2D = new Texture2D(width, height, TextureFormat.RGB24, false);
                 texture2D.ReadPixels(new Rect(0f, 0f, (float)width, (float)height), 0, 0);
-                // Restored before release so the camera never targets a freed texture.
+                // Restored before release so neither the camera nor later reads target a freed
+                // texture.
                 UnityEngine.Camera.main.targetTexture = null;
+                RenderTexture.active = null;
                 RenderTexture.ReleaseTemporary(temporary);
                 byte[] bytes = null;
                 if (variables.GetAs<string>("NoInterfaceFileType") == "png")

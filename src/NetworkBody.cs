@@ -28,7 +28,7 @@ public class NetworkBody
 	BodyInterpolator extraPolator = new BodyInterpolator(0.16f);
 
 	bool hasName = false;
-	private static Material usedMaterial;
+	private Material usedMaterial;
 
 	NetworkBody(NPCType npcType, Vector3 position, NetworkID id, Quaternion rotation)
 	{
@@ -37,7 +37,7 @@ public class NetworkBody
 			NetworkBodyPrefab = Resources.Load<GameObject>("GenericBody");
 		}
 
-		// The material comes from the first body created and is shared by every later body.
+		// The material is the one of this body's NPC type.
 		if (usedMaterial == null)
 		{
 			usedMaterial = NPCMaterial.Get(npcType);

@@ -785,6 +785,8 @@ public static class ToolActionManager
 
             public static void OnToolConstruction(ref PlayerClickedData data)
             {
+                if (data.IsConsumed) return;
+
                 data.consumedType = PlayerClickedData.ConsumedType.TriggeredUI;
                 ToolConstruction.OnRightClick(data.VoxelHit, data.VoxelBuild);
             }

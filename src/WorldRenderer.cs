@@ -55,7 +55,7 @@ public static class WorldRenderer
 		ERenderCondition renderCondition;
 		ushort renderOnlyIfSelectedType;
 		Mesh mesh;
-		Material material;
+		public Material material;
 
 		/// <summary>
 		/// Positions are grouped by chunk, so one frustum test can skip every block in a chunk.
@@ -205,12 +205,17 @@ public static class WorldRenderer
 
 	/// <summary>
 	/// Pooled renderers are forgotten without being destroyed, and the parent transform is dropped
-	/// so the next GetRenderer makes a new one.
+	/// so the next GetRenderer makes a new one. The meshed block renderers' material copies are
+	/// destroyed.
 	/// </summary>
 	public static void Release()
 	{
 		UnusedRenderers.Clear();
 		ParentObject = null;
+		foreach (MeshedBlockListRenderer renderer in MeshesBlocksRenderers.Values)
+		{
+			Object.Destroy(renderer.material);
+		}
 		MeshesBlocksRenderers.Clear();
 	}
 

@@ -275,6 +275,10 @@ namespace Client.FileTable
                     data = File.ReadAllBytes(CachePath);
                     ConnectionScreenManager.RestartTimeout();
                 }
+                catch (Exception e)
+                {
+                    Log.WriteException(e);
+                }
                 finally
                 {
                     ThreadManager.InvokeOnMainThread(new Action(OnCompletedData));

@@ -442,12 +442,11 @@ namespace Welremex.Tools
 
 				CheckSelection();
 
-				// The bounds are built before selectionMaximum gets the new hover position, so
-				// what is shown lags the cursor by one frame. Sizes add 1 because both corners
-				// count as blocks.
-				BoundsInt bounds = new BoundsInt(Vector3Int.Min(selectionMinimum, selectionMaximum), Vector3Int.Max(selectionMinimum, selectionMaximum));
-
+				// selectionMaximum takes the hover position before the bounds are built, so what
+				// is shown follows the cursor. Sizes add 1 because both corners count as blocks.
 				selectionMaximum = locationHit;
+
+				BoundsInt bounds = new BoundsInt(Vector3Int.Min(selectionMinimum, selectionMaximum), Vector3Int.Max(selectionMinimum, selectionMaximum));
 
 				int sizeX = bounds.Size.x + 1;
 				int sizeY = bounds.Size.y + 1;

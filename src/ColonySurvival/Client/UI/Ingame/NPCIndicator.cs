@@ -170,6 +170,7 @@ namespace ColonySurvival.Client.UI.Ingame
                     break;
                 case NPCIndicatorType.ScienceProgress:
                     happy = true;
+                    SetIcon(0);
                     TryUpdateIcon();
                     break;
                 case NPCIndicatorType.Health:
@@ -201,6 +202,7 @@ namespace ColonySurvival.Client.UI.Ingame
                 if (researchable != null)
                 {
                     icon.texture = ItemTypesClient.GetIconByPath(researchable.Icon);
+                    icon.color = Color.white;
                 }
             }
         }
