@@ -208,6 +208,7 @@ namespace Welremex.Tools
 				{
 					GameObject obj = GameObject.CreatePrimitive(PrimitiveType.Cube);
 					mesh = obj.GetComponent<MeshFilter>().mesh;
+					material = new Material(Shader.Find("Custom/PBSSimple"));
 					GameObject.Destroy(obj);
 				}
 
@@ -231,7 +232,7 @@ namespace Welremex.Tools
 									// Each cube is scaled to 1.1 so the highlight sits just
 									// outside the block faces.
 									Matrix4x4 transform = Matrix4x4.TRS(FloatingOrigin.RealToFake(pos).Vector, Quaternion.identity, Vector3.one * 1.1f);
-									Graphics.DrawMesh(mesh, transform, null, 0);
+									Graphics.DrawMesh(mesh, transform, material, 0);
 								}
 							}
 						}
@@ -441,12 +442,11 @@ namespace Welremex.Tools
 
 				CheckSelection();
 
-				// The bounds are built before selectionMaximum gets the new hover position, so
-				// what is shown lags the cursor by one frame. Sizes add 1 because both corners
-				// count as blocks.
-				BoundsInt bounds = new BoundsInt(Vector3Int.Min(selectionMinimum, selectionMaximum), Vector3Int.Max(selectionMinimum, selectionMaximum));
-
+				// selectionMaximum takes the hover position before the bounds are built, so what
+				// is shown follows the cursor. Sizes add 1 because both corners count as blocks.
 				selectionMaximum = locationHit;
+
+				BoundsInt bounds = new BoundsInt(Vector3Int.Min(selectionMinimum, selectionMaximum), Vector3Int.Max(selectionMinimum, selectionMaximum));
 
 				int sizeX = bounds.Size.x + 1;
 				int sizeY = bounds.Size.y + 1;
