@@ -31,7 +31,7 @@ public static class AreaJobTracker
 			if (AreaJobTracker.registeredAreaJobDefinitions[i].Identifier == identifier)
 			{
 				IAreaJob job = AreaJobTracker.registeredAreaJobDefinitions[i].CreateAreaJob(player, min, max, 0);
-				if (!AreaJobTracker.RegisterAreaJob(job))
+				if (!AreaJobTracker.RegisterAreaJob(job) && job != null)
 				{
 					job.OnRemove();
 				}

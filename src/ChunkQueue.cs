@@ -77,9 +77,11 @@ public static class ChunkQueue
                 ToRecalculate = true;
             }
         }
-        // Reads the active heap reference without locking, so an add that races with a swap can
-        // land in the heap being drained by RecalculateTo.
-        IncomingRequestActive.Add(chunkToSend.Desire, chunkToSend);
+        // Locked against a swap, so an add cannot land in the heap being drained by RecalculateTo.
+        lock (threadEvent)
+        {
+            IncomingRequestActive.Add(chunkToSend.Desire, chunkToSend);
+        }
     }
 
     public static void PokeThread()
@@ -103,15 +105,18 @@ public static class ChunkQueue
                         ToRecalculate = false;
                         // The active reference is switched before entries are moved, so new
                         // requests go straight into the destination heap.
-                        if (IncomingRequestActive == IncomingRequests1)
+                        lock (threadEvent)
                         {
-                            IncomingRequestActive = IncomingRequests2;
-                            IncomingRequests1.RecalculateTo(IncomingRequests2, c => c.GetUpdatedDesire());
-                        }
-                        else
-                        {
-                            IncomingRequestActive = IncomingRequests1;
-                            IncomingRequests2.RecalculateTo(IncomingRequests1, c => c.GetUpdatedDesire());
+                            if (IncomingRequestActive == IncomingRequests1)
+                            {
+                                IncomingRequestActive = IncomingRequests2;
+                                IncomingRequests1.RecalculateTo(IncomingRequests2, c => c.GetUpdatedDesire());
+                            }
+                            else
+                            {
+                                IncomingRequestActive = IncomingRequests1;
+                                IncomingRequests2.RecalculateTo(IncomingRequests1, c => c.GetUpdatedDesire());
+                            }
                         }
                         ThisActive.Reset();
                         ThisActive.Start();

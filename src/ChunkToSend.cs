@@ -34,9 +34,8 @@ public struct ChunkToSend
         position = ChunkPosition;
         isBanner = false;
         goalPlayer = player;
-        // The first priority is a plain squared distance, but GetUpdatedDesire weights x and z by
-        // 5. Offsets (10,0,0) give 100 here and 500 after a recalculation.
-        desire = (player.ShouldSendData ? (position.Vector - player.Position).sqrMagnitude : 0f);
+        // The first priority is the same weighted distance that a recalculation gives.
+        desire = GetUpdatedDesire();
     }
 
     public Vector3Int Position

@@ -113,8 +113,8 @@ public class Colony
     }
 
     /// <summary>
-    /// Counts hits within the last totalRangeAllowed ms. At 8 of them a random colonist dies and
-    /// the window is reset.
+    /// Counts hits within the last totalRangeAllowed ms. At 8 of them, if there are colonists, a
+    /// random one dies and the window is reset.
     /// </summary>
     public bool TakeMonsterHit(long timeHit, int totalRangeAllowed)
     {
@@ -124,11 +124,9 @@ public class Colony
         {
             bannerPunches.Dequeue();
         }
-        if (bannerPunches.Count >= 8)
+        if (bannerPunches.Count >= 8 && followers.Count > 0)
         {
             bannerPunches.Clear();
-            // Assumes at least one follower; with none, Next(0, 0) returns 0 and indexing an empty
-            // list throws.
             followers[Welremex.Random.Next(0, followers.Count)].OnDeath();
             Chat.Send(owner, "<color=red>One of your colonists died because a monster is at your banner</color>", ChatSenderType.Server);
             return true;
@@ -304,6 +302,11 @@ public class Colony
             Chat.Send(owner, "<color=red>Could not recruit a new colonist; not enough food in stockpile.</color>", ChatSenderType.Server);
             return;
         }
+        if (BannerTracker.GetClosest(owner, owner.VoxelPosition) == null)
+        {
+            Chat.Send(owner, "<color=red>Could not recruit a new colonist; no banner placed.</color>", ChatSenderType.Server);
+            return;
+        }
         float removedFood = 0f;
         // The earlier TotalFood check only gives a clear message. This removal is the real test,
         // because food can still run short when it is taken.
@@ -316,7 +319,7 @@ public class Colony
         if (closest != null)
         {
             // The constructor is expected to register the NPC with this colony, because it is not
-            // added to followers here. Food is already spent even if no banner is found.
+            // added to followers here.
             NPC.NPCBase npc = new NPC.NPCBase(Server.NPCs.NPCType.GetByKeyNameOrDefault("welremex.laborer"), closest.KeyLocation.Vector, this);
             ModLoader.TriggerCallbacks(ModLoader.EModCallbackType.OnNPCRecruited, npc);
             SendUpdate();

@@ -836,7 +836,7 @@ public static class ItemTypesServer
 
 		Server.FileTable.FileTable.Register(Server.NPCs.NPCTypeStandardSettings.AlbedoTexture, Shared.ECachedFileType.NPCTextureGamma);
 		Server.FileTable.FileTable.Register(Server.NPCs.NPCTypeStandardSettings.NormalTexture, Shared.ECachedFileType.NPCTextureLinear);
-		Server.FileTable.FileTable.Register(Server.NPCs.NPCTypeStandardSettings.SpecialTexture1, Shared.ECachedFileType.NPCTextureGamma);
+		Server.FileTable.FileTable.Register(Server.NPCs.NPCTypeStandardSettings.SpecialTexture1, Shared.ECachedFileType.NPCTextureLinear);
 	}
 
 	[ModLoader.ModCallback(ModLoader.EModCallbackType.AfterSelectedWorld, "welremex.server.registerwatertextures")]

@@ -78,7 +78,8 @@ public static class NetworkWrapper {
                 RequestChunkBox(sender, data, true);
                 break;
             case ServerMessageType.QuitServer:
-                General.Application.QueueKill();
+                if (Permissions.PermissionsManager.CheckAndWarnPermission(sender, (Permissions.PermissionsManager.Permission)"quitserver"))
+                    General.Application.QueueKill();
                 break;
             case ServerMessageType.RequestWorld:
                 ItemTypesServer.WriteTo(sender);

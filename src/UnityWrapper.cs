@@ -168,10 +168,10 @@ public class UnityWrapper : MonoBehaviour
 
                     newlyCreated.MaxPlayerCount = int.Parse(Helper.GetOrFallback(launchSettings, "+server.maxplayers", newlyCreated.MaxPlayerCount.ToString()));
                     newlyCreated.ServerGamePort = ushort.Parse(Helper.GetOrFallback(launchSettings, "+server.gameport", newlyCreated.ServerGamePort.ToString()));
-                    newlyCreated.ServerIP = Helper.GetOrFallback(launchSettings, "+server.ip", "0.0.0.0");
+                    newlyCreated.ServerIP = Helper.GetOrFallback(launchSettings, "+server.ip", newlyCreated.ServerIP);
                     newlyCreated.ServerName = Helper.GetOrFallback(launchSettings, "+server.name", newlyCreated.ServerName);
                     newlyCreated.ServerSteamPort = ushort.Parse(Helper.GetOrFallback(launchSettings, "+server.steamport", newlyCreated.ServerSteamPort.ToString()));
-                    newlyCreated.UseVAC = bool.Parse(Helper.GetOrFallback(launchSettings, "+server.usevac", "false"));
+                    newlyCreated.UseVAC = bool.Parse(Helper.GetOrFallback(launchSettings, "+server.usevac", newlyCreated.UseVAC.ToString()));
                     // The merged values are written back, so launch flags carry over to later
                     // runs.
                     newlyCreated.AutoSerialize();
@@ -187,8 +187,8 @@ public class UnityWrapper : MonoBehaviour
                         options.seedA = int.Parse(Helper.GetOrFallback(launchSettings, "+server.seed", "1"));
                     }
 
-                    // A false return is logged as a failure to take the server lock. The network
-                    // is started only after the world has loaded.
+                    // A false return (the server lock taken, or the world failing to load) is
+                    // logged and quits. The network is started only after the world has loaded.
                     if (ServerManager.Initialize(options))
                     {
                         ServerManager.InitializeNetwork(networkingType);

@@ -360,6 +360,9 @@ public static class ServerManager
         }
         catch(Exception ex){
             Log.WriteException(ex);
+            // Nothing of the world is loaded, so the quit that follows must save nothing over it.
+            WorldName = null;
+            return false;
         }
 
 		ModLoader.TriggerCallbacks(ModLoader.EModCallbackType.AfterItemTypesDefined);
@@ -398,6 +401,7 @@ public static class ServerManager
         catch (Exception ex)
         {
             Log.WriteException("Failed loading world;", ex);
+            return false;
         }
 
 		World.Initialized = true;

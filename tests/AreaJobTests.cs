@@ -137,6 +137,13 @@ public class AreaJobTests
 			Assert.True(WaitForBlock(player, farm, "wheatstage1"), server.Output);
 			waiting = TestWorld.SurfaceBlock(player, out ground, 0, -3).Add(0, 1, 0);
 			MakeFarm(player, "welremex.hollyhockfarm", waiting, waiting);
+			Vector3Int deleted = TestWorld.SurfaceBlock(player, out ground, 0, -6).Add(0, 1, 0);
+			MakeFarm(player, "welremex.hollyhockfarm", deleted, deleted);
+			player.Send(ServerMessageType.SelectionMade, b =>
+			{
+				b.Write((ushort)SelectionType.AreaDeletion);
+				b.Write(deleted);
+			});
 			AssertAreas(player, farm, waiting);
 			player.Dispose();
 			Assert.True(server.Quit(), server.Output);

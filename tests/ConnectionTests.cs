@@ -209,6 +209,20 @@ public class ConnectionTests : IClassFixture<RunningServer>
 	}
 
 	[Fact]
+	public void QuitServerFromAPlayerWithoutThePermissionLeavesTheServerRunning()
+	{
+		this.running.Second.Send(ServerMessageType.QuitServer);
+		Assert.NotNull(this.running.Second.Receive(ClientMessageType.Chat, match: m =>
+		{
+			m.ReadU16();
+			m.ReadU8();
+			return m.ReadString().Contains("permission [quitserver]");
+		}));
+		this.running.First.Send(ServerMessageType.RequestBedCount);
+		Assert.NotNull(this.running.First.Receive(ClientMessageType.DataBedCount));
+	}
+
+	[Fact]
 	public void SetFlightReachesTheHostAndOthersLackThePermission()
 	{
 		using (TestConnection host = new TestConnection(this.running.Server.Port, 2UL, VersionTrackerServer.CurrentVersion))

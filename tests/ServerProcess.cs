@@ -21,10 +21,10 @@ public sealed class ServerProcess : IDisposable
 
 	private readonly List<string> lines = new List<string>();
 
-	public ServerProcess(string world, string networkType = "LAN", string extra = "")
+	public ServerProcess(string world, string networkType = "LAN", string extra = "", bool withIP = true)
 	{
 		ProcessStartInfo info = new ProcessStartInfo(Path.Combine(GameFolder, "colonyserver.x86_64"));
-		info.Arguments = string.Format("-batchmode -nographics +server.world {0} +server.networktype {1} +server.ip 127.0.0.1 +server.gameport {2} {3}", world, networkType, this.Port, extra);
+		info.Arguments = string.Format("-batchmode -nographics +server.world {0} +server.networktype {1}{4} +server.gameport {2} {3}", world, networkType, this.Port, extra, withIP ? " +server.ip 127.0.0.1" : "");
 		info.WorkingDirectory = Path.GetTempPath();
 		info.RedirectStandardOutput = true;
 		info.UseShellExecute = false;

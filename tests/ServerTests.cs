@@ -15,7 +15,7 @@ public class ServerTests
 		string world = "test-" + Guid.NewGuid().ToString("N").Substring(0, 8);
 		Vector3Int spot;
 		ushort before;
-		using (ServerProcess server = new ServerProcess(world, extra: "+server.maxplayers 3 +server.seed 5"))
+		using (ServerProcess server = new ServerProcess(world, extra: "+server.maxplayers 3 +server.seed 5 +server.usevac true"))
 		{
 			Assert.True(server.WaitFor("Listening for players"), server.Output);
 			using (TestConnection player = new TestConnection(server.Port, 76561197960287930UL, VersionTrackerServer.CurrentVersion))
@@ -47,7 +47,8 @@ public class ServerTests
 		JSONNode saved = JSON.Deserialize(Path.Combine(ServerProcess.SaveFolder(world), "players", "76561197960287930.json"));
 		Assert.Equal(spot.x, saved["position"].ToVector3().x, 1);
 
-		using (ServerProcess server = new ServerProcess(world))
+		// Flags left out keep the stored settings.
+		using (ServerProcess server = new ServerProcess(world, withIP: false))
 		{
 			Assert.True(server.WaitFor("Listening for players"), server.Output);
 			using (TestConnection player = new TestConnection(server.Port, 76561197960287930UL, VersionTrackerServer.CurrentVersion))
@@ -58,6 +59,10 @@ public class ServerTests
 			}
 			Assert.True(server.Quit(), server.Output);
 		}
+		settings = JSON.Deserialize(Path.Combine(ServerProcess.GameFolder, "gamedata/savegames/server.json"));
+		Assert.Equal("127.0.0.1", settings.GetAs<string>("ServerIP"));
+		Assert.True(settings.GetAs<bool>("UseVAC"));
+		JSON.Serialize(Path.Combine(ServerProcess.GameFolder, "gamedata/savegames/server.json"), settings.SetAs("UseVAC", false), 2);
 	}
 
 	[Fact]
@@ -96,6 +101,23 @@ public class ServerTests
 				Assert.True(server.Quit(), server.Output);
 			}
 		}
+	}
+
+	[Fact]
+	public void AWorldWhoseItemTypeTableCannotBeReadIsNeitherOpenedNorSavedOver()
+	{
+		string world = "test-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+		string colonists = Path.Combine(ServerProcess.SaveFolder(world), "npcs.json");
+		string saved = "{\"76561197960287935\": [{\"id\": 7, \"position\": {\"x\": 1, \"y\": 40, \"z\": 3}}]}";
+		Directory.CreateDirectory(ServerProcess.SaveFolder(world));
+		File.WriteAllText(colonists, saved);
+		File.WriteAllText(Path.Combine(ServerProcess.SaveFolder(world), "itemTypeTable.json"), "{\"grass\": \"x\"}");
+		using (ServerProcess server = new ServerProcess(world))
+		{
+			Assert.True(server.WaitFor("OnQuit complete"), server.Output);
+			Assert.DoesNotContain("Listening for players", server.Output);
+		}
+		Assert.Equal(saved, File.ReadAllText(colonists));
 	}
 
 	[Fact]

@@ -388,6 +388,7 @@ namespace Server.AI
             {
                 Path.Pool.Return(path);
                 path = null;
+                RoughPathListPool.Return(pathRough);
                 roughPathingDataPool.Return(roughPathingData);
                 return result;
             }

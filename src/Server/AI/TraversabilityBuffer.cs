@@ -199,7 +199,7 @@ namespace Server.AI
 
             // When the node is solid, "above" is the standing spot and above2 is headroom, so both
             // must be readable.
-            if (!nodeWorks || !aboveWorks || aboveIsSolid || !aboveWorks2)
+            if (!nodeWorks || !aboveWorks || aboveIsSolid || nodeIsSolid && !aboveWorks2)
                 return Traversability.None;
 
             if (nodeIsSolid)

@@ -159,10 +159,9 @@ namespace Server.GrowableBlocks
         public static bool TryGetGrowableBlock<T>(Vector3Int location, out T block) where T : IGrowableBlock
         {
             IGrowableBlock growableBlock;
-            var success = blockTable.TryGetValue(location, out growableBlock);
-            // The cast runs even on a miss, where the value is null; a hit of a different type
-            // throws.
-            block = (T)growableBlock;
+            var success = blockTable.TryGetValue(location, out growableBlock) && growableBlock is T;
+            // A miss or a hit of a different type gives the default value.
+            block = success ? (T)growableBlock : default(T);
             return success;
         }
 
@@ -204,10 +203,10 @@ namespace Server.GrowableBlocks
                             if (definition.UpdateBlock(block, time, out nextUpdateTime))
                             {
                                 // Returning true re-queues at the definition's chosen time; false
-                                // also drops the position entry.
+                                // also drops the position entry if it is still this block's.
                                 blockQueue.Add(nextUpdateTime, block);
                             }
-                            else
+                            else if (blockTable.TryGetValue(block.Position, out IGrowableBlock tracked) && tracked == block)
                             {
                                 blockTable.Remove(block.Position);
                             }
