@@ -120,6 +120,49 @@ public class ServerTests
 		Assert.Equal(saved, File.ReadAllText(colonists));
 	}
 
+	/// <summary>
+	/// The content of tests/ServerMod, loaded as a mod is.
+	/// </summary>
+	[Fact]
+	public void AModsProjectilesReachTheirTargetsAndItsOtherContentBreaksNothing()
+	{
+		Environment.SetEnvironmentVariable("DOTNET_STARTUP_HOOKS", Path.Combine(ServerProcess.GameFolder, "ServerMod.dll"));
+		using (ServerProcess server = new ServerProcess("test-" + Guid.NewGuid().ToString("N").Substring(0, 8)))
+		{
+			Environment.SetEnvironmentVariable("DOTNET_STARTUP_HOOKS", null);
+			Assert.True(server.WaitFor("Listening for players"), server.Output);
+			using (TestConnection player = new TestConnection(server.Port, 76561197960287936UL, VersionTrackerServer.CurrentVersion))
+			{
+				Assert.NotNull(player.Receive(ClientMessageType.ConnectionAccepted));
+				player.Send(ServerMessageType.RequestWorld);
+				JSONNode types = player.Receive(ClientMessageType.ReceiveTypeMapping).ReadJSON();
+				Assert.True(server.WaitFor("servertests banner hits without colonists killed one: False"), server.Output);
+				Assert.True(server.WaitFor("servertests projectile hit at 2"), server.Output);
+				Assert.True(server.WaitFor("servertests projectile hit at 8"), server.Output);
+				Assert.DoesNotContain("Uncaught exception", server.Output);
+				ushort ground;
+				Vector3Int spot = TestWorld.SurfaceBlock(player, out ground);
+				Place(player, types, spot, "wheatstage1");
+				player.Send(ServerMessageType.UpdatePlayerPosition, b =>
+				{
+					b.Write(new UnityEngine.Vector3(spot.x, spot.y + 1, spot.z));
+					b.Write(0f);
+				});
+				Assert.True(server.WaitFor("servertests growable of its own type: False"), server.Output);
+				player.Send(ServerMessageType.SelectionMade, b =>
+				{
+					b.Write((ushort)SelectionType.MakeFarmer);
+					b.Write("servertests.nojob");
+					b.Write(spot);
+					b.Write(spot);
+				});
+				Assert.True(server.WaitFor("servertests made no job"), server.Output);
+				Assert.False(server.WaitFor("NullReferenceException", 3000), server.Output);
+			}
+			Assert.True(server.Quit(), server.Output);
+		}
+	}
+
 	[Fact]
 	public void ConnectionsAreRefusedForAnOldVersionAndABlacklistedId()
 	{
