@@ -149,6 +149,27 @@ public class ServerTests
 					b.Write(0f);
 				});
 				Assert.True(server.WaitFor("servertests growable of its own type: False"), server.Output);
+				// Planks placed, removed and placed again: the first one's last update leaves the
+				// second tracked.
+				Vector3Int planks = TestWorld.SurfaceBlock(player, out ground, 2, 0);
+				Place(player, types, planks, "planks");
+				player.Send(ServerMessageType.ChangeBlock, b =>
+				{
+					b.Write(true);
+					b.Write(planks.Add(0, 1, 0));
+					b.Write((byte)VoxelSide.yPlus);
+					b.Write((ushort)0);
+					b.Write((ushort)0);
+				});
+				Assert.True(player.Receive(ClientMessageType.BlockChangeRequestResult).ReadBool());
+				Place(player, types, planks, "planks");
+				System.Threading.Thread.Sleep(5000);
+				player.Send(ServerMessageType.UpdatePlayerPosition, b =>
+				{
+					b.Write(new UnityEngine.Vector3(planks.x, planks.y + 1, planks.z));
+					b.Write(0f);
+				});
+				Assert.True(server.WaitFor("servertests growable of its own type: True"), server.Output);
 				player.Send(ServerMessageType.SelectionMade, b =>
 				{
 					b.Write((ushort)SelectionType.MakeFarmer);

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using NPC;
 using Server.GrowableBlocks;
 using Server.GuidedProjectiles;
@@ -20,9 +21,9 @@ internal class StartupHook
 
 /// <summary>
 /// A mod's content: two guided projectiles sent when a player asks for the world, the second
-/// ending first; an area job definition that makes no job; a growable block type of its own,
-/// looked up where a player moves to; and banner hits of its monsters on a colony without
-/// colonists.
+/// ending first; an area job definition that makes no job; planks as a growable block of its own,
+/// which keeps its definition when it is invalid and is looked up where a player moves to; and
+/// banner hits of its monsters on a colony without colonists.
 /// </summary>
 [ModManager]
 public class ServerMod : IAreaJobDefinition
@@ -44,14 +45,46 @@ public class ServerMod : IAreaJobDefinition
 		}
 	}
 
-	class OwnBlock : GrowableDefinition.Block
+	class OwnBlock : IGrowableBlock
 	{
+		bool isValid = true;
+		public IGrowableBlockDefinition Definition { get; set; }
+		public Vector3Int Position { get; set; }
+		public float Growth { get; set; }
+		public byte CurrentStageIndex { get; set; }
+		public double LastUpdateHours { get; set; }
+		public bool IsValid { get { return isValid; } }
+		public void OnStopTracking() { isValid = false; }
+		public void SetInvalid() { isValid = false; }
+		public JSONNode GetJSON() { return null; }
+	}
+
+	/// <summary>
+	/// Its blocks are updated every 0.05 game hours (3 seconds) while they are valid.
+	/// </summary>
+	class OwnGrowable : IGrowableBlockDefinition
+	{
+		readonly List<IGrowableStage> stages = new List<IGrowableStage> { new GrowableDefinition.Stage { BlockType = "planks", BlockTypeIndex = ItemTypes.IndexLookup.GetIndex("planks") } };
+		public IList<IGrowableStage> GrowableStages { get { return stages; } }
+		public IGrowableBlock MakeGrowableBlock(Vector3Int position, ushort type, Players.Player player) { return new OwnBlock { Definition = this, Position = position }; }
+		public void PrepareSaving(IGrowableBlock block) { }
+		public void SaveBlock(IGrowableBlock block) { }
+		public void FinishSaving() { }
+		public void StartLoading() { }
+		public void FinishLoading() { }
+
+		public bool UpdateBlock(IGrowableBlock block, double timeNowHours, out double nextUpdateHours)
+		{
+			nextUpdateHours = timeNowHours + 0.05;
+			return block.IsValid;
+		}
 	}
 
 	[ModCallback(EModCallbackType.AfterWorldLoad, "servertests.addcontent")]
 	static void AddContent()
 	{
 		AreaJobTracker.RegisterAreaJobDefinition(new ServerMod());
+		GrowableBlockManager.RegisterGrowableBlockType(new OwnGrowable());
 	}
 
 	[ModCallback(EModCallbackType.OnPlayerConnectedLate, "servertests.projectiles")]
