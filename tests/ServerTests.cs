@@ -137,6 +137,7 @@ public class ServerTests
 				player.Send(ServerMessageType.RequestWorld);
 				JSONNode types = player.Receive(ClientMessageType.ReceiveTypeMapping).ReadJSON();
 				Assert.True(server.WaitFor("servertests banner hits without colonists killed one: False"), server.Output);
+				Assert.True(server.WaitFor("servertests bread crafted past its limit: False"), server.Output);
 				Assert.True(server.WaitFor("servertests projectile hit at 2"), server.Output);
 				Assert.True(server.WaitFor("servertests projectile hit at 8"), server.Output);
 				Assert.DoesNotContain("Uncaught exception", server.Output);

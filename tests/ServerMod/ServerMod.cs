@@ -23,7 +23,8 @@ internal class StartupHook
 /// A mod's content: two guided projectiles sent when a player asks for the world, the second
 /// ending first; an area job definition that makes no job; planks as a growable block of its own,
 /// which keeps its definition when it is invalid and is looked up where a player moves to; and
-/// banner hits of its monsters on a colony without colonists.
+/// banner hits of its monsters on a colony without colonists; and a bread recipe limited to 10
+/// crafts, checked against a stockpile that holds more.
 /// </summary>
 [ModManager]
 public class ServerMod : IAreaJobDefinition
@@ -80,6 +81,15 @@ public class ServerMod : IAreaJobDefinition
 		}
 	}
 
+	static Recipe bread;
+
+	[ModCallback(EModCallbackType.OnAddResearchables, "servertests.addrecipe")]
+	static void AddRecipe()
+	{
+		bread = new Recipe("servertests.bread", new List<InventoryItem>(), new List<InventoryItem> { new InventoryItem(ItemTypes.IndexLookup.GetIndex("bread"), 1) }, 10);
+		RecipeStorage.AddDefaultLimitTypeRecipe("servertests.bench", bread);
+	}
+
 	[ModCallback(EModCallbackType.AfterWorldLoad, "servertests.addcontent")]
 	static void AddContent()
 	{
@@ -98,6 +108,7 @@ public class ServerMod : IAreaJobDefinition
 			died = Colony.Get(player).TakeMonsterHit(Welremex.Time.MillisecondsSinceStart, 10000);
 		}
 		Log.Write("servertests banner hits without colonists killed one: {0}", died);
+		Log.Write("servertests bread crafted past its limit: {0}", bread.IsPossible(Stockpile.GetStockPile(player), new NPCInventory()));
 	}
 
 	[ModCallback(EModCallbackType.OnPlayerMoved, "servertests.growables")]
