@@ -15,7 +15,7 @@ public class ServerTests
 		string world = "test-" + Guid.NewGuid().ToString("N").Substring(0, 8);
 		Vector3Int spot;
 		ushort before;
-		using (ServerProcess server = new ServerProcess(world, extra: "+server.maxplayers 3 +server.seed 5"))
+		using (ServerProcess server = new ServerProcess(world, extra: "+server.maxplayers 3 +server.seed 5 +server.usevac true"))
 		{
 			Assert.True(server.WaitFor("Listening for players"), server.Output);
 			using (TestConnection player = new TestConnection(server.Port, 76561197960287930UL, VersionTrackerServer.CurrentVersion))
@@ -47,7 +47,8 @@ public class ServerTests
 		JSONNode saved = JSON.Deserialize(Path.Combine(ServerProcess.SaveFolder(world), "players", "76561197960287930.json"));
 		Assert.Equal(spot.x, saved["position"].ToVector3().x, 1);
 
-		using (ServerProcess server = new ServerProcess(world))
+		// Flags left out keep the stored settings.
+		using (ServerProcess server = new ServerProcess(world, withIP: false))
 		{
 			Assert.True(server.WaitFor("Listening for players"), server.Output);
 			using (TestConnection player = new TestConnection(server.Port, 76561197960287930UL, VersionTrackerServer.CurrentVersion))
@@ -58,6 +59,10 @@ public class ServerTests
 			}
 			Assert.True(server.Quit(), server.Output);
 		}
+		settings = JSON.Deserialize(Path.Combine(ServerProcess.GameFolder, "gamedata/savegames/server.json"));
+		Assert.Equal("127.0.0.1", settings.GetAs<string>("ServerIP"));
+		Assert.True(settings.GetAs<bool>("UseVAC"));
+		JSON.Serialize(Path.Combine(ServerProcess.GameFolder, "gamedata/savegames/server.json"), settings.SetAs("UseVAC", false), 2);
 	}
 
 	[Fact]
@@ -95,6 +100,88 @@ public class ServerTests
 				}
 				Assert.True(server.Quit(), server.Output);
 			}
+		}
+	}
+
+	[Fact]
+	public void AWorldWhoseItemTypeTableCannotBeReadIsNeitherOpenedNorSavedOver()
+	{
+		string world = "test-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+		string colonists = Path.Combine(ServerProcess.SaveFolder(world), "npcs.json");
+		string saved = "{\"76561197960287935\": [{\"id\": 7, \"position\": {\"x\": 1, \"y\": 40, \"z\": 3}}]}";
+		Directory.CreateDirectory(ServerProcess.SaveFolder(world));
+		File.WriteAllText(colonists, saved);
+		File.WriteAllText(Path.Combine(ServerProcess.SaveFolder(world), "itemTypeTable.json"), "{\"grass\": \"x\"}");
+		using (ServerProcess server = new ServerProcess(world))
+		{
+			Assert.True(server.WaitFor("OnQuit complete"), server.Output);
+			Assert.DoesNotContain("Listening for players", server.Output);
+		}
+		Assert.Equal(saved, File.ReadAllText(colonists));
+	}
+
+	/// <summary>
+	/// The content of tests/ServerMod, loaded as a mod is.
+	/// </summary>
+	[Fact]
+	public void AModsProjectilesReachTheirTargetsAndItsOtherContentBreaksNothing()
+	{
+		Environment.SetEnvironmentVariable("DOTNET_STARTUP_HOOKS", Path.Combine(ServerProcess.GameFolder, "ServerMod.dll"));
+		using (ServerProcess server = new ServerProcess("test-" + Guid.NewGuid().ToString("N").Substring(0, 8)))
+		{
+			Environment.SetEnvironmentVariable("DOTNET_STARTUP_HOOKS", null);
+			Assert.True(server.WaitFor("Listening for players"), server.Output);
+			using (TestConnection player = new TestConnection(server.Port, 76561197960287936UL, VersionTrackerServer.CurrentVersion))
+			{
+				Assert.NotNull(player.Receive(ClientMessageType.ConnectionAccepted));
+				player.Send(ServerMessageType.RequestWorld);
+				JSONNode types = player.Receive(ClientMessageType.ReceiveTypeMapping).ReadJSON();
+				Assert.True(server.WaitFor("servertests banner hits without colonists killed one: False"), server.Output);
+				Assert.True(server.WaitFor("servertests bread crafted past its limit: False"), server.Output);
+				Assert.True(server.WaitFor("servertests projectile hit at 2"), server.Output);
+				Assert.True(server.WaitFor("servertests projectile hit at 8"), server.Output);
+				Assert.DoesNotContain("Uncaught exception", server.Output);
+				ushort ground;
+				Vector3Int spot = TestWorld.SurfaceBlock(player, out ground);
+				Place(player, types, spot, "wheatstage1");
+				player.Send(ServerMessageType.UpdatePlayerPosition, b =>
+				{
+					b.Write(new UnityEngine.Vector3(spot.x, spot.y + 1, spot.z));
+					b.Write(0f);
+				});
+				Assert.True(server.WaitFor("servertests growable of its own type: False"), server.Output);
+				// Planks placed, removed and placed again: the first one's last update leaves the
+				// second tracked.
+				Vector3Int planks = TestWorld.SurfaceBlock(player, out ground, 2, 0);
+				Place(player, types, planks, "planks");
+				player.Send(ServerMessageType.ChangeBlock, b =>
+				{
+					b.Write(true);
+					b.Write(planks.Add(0, 1, 0));
+					b.Write((byte)VoxelSide.yPlus);
+					b.Write((ushort)0);
+					b.Write((ushort)0);
+				});
+				Assert.True(player.Receive(ClientMessageType.BlockChangeRequestResult).ReadBool());
+				Place(player, types, planks, "planks");
+				System.Threading.Thread.Sleep(5000);
+				player.Send(ServerMessageType.UpdatePlayerPosition, b =>
+				{
+					b.Write(new UnityEngine.Vector3(planks.x, planks.y + 1, planks.z));
+					b.Write(0f);
+				});
+				Assert.True(server.WaitFor("servertests growable of its own type: True"), server.Output);
+				player.Send(ServerMessageType.SelectionMade, b =>
+				{
+					b.Write((ushort)SelectionType.MakeFarmer);
+					b.Write("servertests.nojob");
+					b.Write(spot);
+					b.Write(spot);
+				});
+				Assert.True(server.WaitFor("servertests made no job"), server.Output);
+				Assert.False(server.WaitFor("NullReferenceException", 3000), server.Output);
+			}
+			Assert.True(server.Quit(), server.Output);
 		}
 	}
 
