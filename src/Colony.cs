@@ -302,7 +302,8 @@ public class Colony
             Chat.Send(owner, "<color=red>Could not recruit a new colonist; not enough food in stockpile.</color>", ChatSenderType.Server);
             return;
         }
-        if (BannerTracker.GetClosest(owner, owner.VoxelPosition) == null)
+        Banner closest = BannerTracker.GetClosest(owner, owner.VoxelPosition);
+        if (closest == null)
         {
             Chat.Send(owner, "<color=red>Could not recruit a new colonist; no banner placed.</color>", ChatSenderType.Server);
             return;
@@ -315,7 +316,6 @@ public class Colony
             Chat.Send(owner, "<color=red>Could not recruit a new colonist; not enough food in stockpile.</color>", ChatSenderType.Server);
             return;
         }
-        Banner closest = BannerTracker.GetClosest(owner, owner.VoxelPosition);
         if (closest != null)
         {
             // The constructor is expected to register the NPC with this colony, because it is not
