@@ -49,7 +49,7 @@ namespace UnityEngine
 
 		static bool IsPage(byte[] d, int at)
 		{
-			return d[at] == (byte)'O' && d[at + 1] == (byte)'g' && d[at + 2] == (byte)'g' && d[at + 3] == (byte)'S';
+			return d[at] == 'O' && d[at + 1] == 'g' && d[at + 2] == 'g' && d[at + 3] == 'S';
 		}
 	}
 

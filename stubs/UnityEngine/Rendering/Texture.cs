@@ -112,7 +112,7 @@ namespace UnityEngine
 			w = h = 0;
 			if (d == null)
 				return false;
-			if (d.Length >= 24 && d[0] == 0x89 && d[1] == (byte)'P' && d[2] == (byte)'N' && d[3] == (byte)'G')
+			if (d.Length >= 24 && d[0] == 0x89 && d[1] == 'P' && d[2] == 'N' && d[3] == 'G')
 			{
 				w = d[16] << 24 | d[17] << 16 | d[18] << 8 | d[19];
 				h = d[20] << 24 | d[21] << 16 | d[22] << 8 | d[23];

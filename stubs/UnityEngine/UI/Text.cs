@@ -13,7 +13,7 @@ namespace UnityEngine.UI
 		// Without glyph metrics a line is fontSize high; lines are those the text's line breaks make.
 		public float preferredHeight
 		{
-			get { return (text.Split('\n').Length) * fontSize; }
+			get { return text.Split('\n').Length * fontSize; }
 		}
 	}
 }
