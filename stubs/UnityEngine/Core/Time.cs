@@ -42,7 +42,7 @@ namespace UnityEngine
 		internal static void BeginFrame()
 		{
 			double now = Realtime;
-			deltaTime = frameCount == 0 ? 0.02f : Math.Min((float)(now - lastFrameAt), maximumDeltaTime);
+			deltaTime = frameCount == 0 ? fixedDeltaTime : Math.Min((float)(now - lastFrameAt), maximumDeltaTime);
 			if (frameCount > 0)
 				time += deltaTime;
 			lastFrameAt = now;
