@@ -8,14 +8,14 @@ namespace Welremex.Assertions
 	 */
 	public static class Assert
 	{
-		private const string DefineA = "DEVELOPMENT_BUILD";
-		private const string DefineB = "UNITY_EDITOR";
+		private const string DevelopmentBuildDefine = "DEVELOPMENT_BUILD";
+		private const string UnityEditorDefine = "UNITY_EDITOR";
 
 		/// <summary>
 		/// Calls, including their argument expressions, are compiled out unless DEVELOPMENT_BUILD
 		/// or UNITY_EDITOR is defined.
 		/// </summary>
-		[Conditional(DefineA), Conditional(DefineB)]
+		[Conditional(DevelopmentBuildDefine), Conditional(UnityEditorDefine)]
 		public static void IsNotNull<T>(T val, string warning) where T : class
 		{
 			if (val == null)
@@ -24,7 +24,7 @@ namespace Welremex.Assertions
 			}
 		}
 
-		[Conditional(DefineA), Conditional(DefineB)]
+		[Conditional(DevelopmentBuildDefine), Conditional(UnityEditorDefine)]
 		public static void IsTrue(bool val, string warning)
 		{
 			if (!val) {
