@@ -330,7 +330,7 @@ public static class SavedVariables
 		{
 			// rootSettingsNode can be null afterwards, for example when the file is absent, so
 			// later reads check for null.
-			JSON.Deserialize(file, out rootSettingsNode, mergeLists: false);
+			JSON.Deserialize(file, out rootSettingsNode, errorIfMissing: false);
 			// flag is true when LoadAutoVariables reports that the file should be rewritten. It is
 			// acted on only after resolution and key bindings are settled, so the saved file holds
 			// the final values.

@@ -50,7 +50,7 @@ namespace Scenes.ConnectionScreen
 			{
 				// 27016 is used when server.json is missing or has no ServerGamePort entry.
 				int result = 27016;
-				if (JSON.Deserialize("gamedata/savegames/server.json", out var node, mergeLists: false) && !node.TryGetAs("ServerGamePort", out result))
+				if (JSON.Deserialize("gamedata/savegames/server.json", out var node, errorIfMissing: false) && !node.TryGetAs("ServerGamePort", out result))
 				{
 					result = 27016;
 				}

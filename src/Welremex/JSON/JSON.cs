@@ -28,16 +28,15 @@ public static class JSON
 	}
 
 	/// <summary>
-	/// False when the file is missing or fails to parse (node is then null). The callers pass
-	/// "error if missing" as mergeLists: when true, a missing file is logged as an error.
-	/// A parse failure is always logged.
+	/// False when the file is missing or fails to parse (node is then null). With errorIfMissing,
+	/// a missing file is logged as an error. A parse failure is always logged.
 	/// </summary>
-	public static bool Deserialize(string path, out JSONNode node, bool mergeLists)
+	public static bool Deserialize(string path, out JSONNode node, bool errorIfMissing)
 	{
 		node = null;
 		if (!File.Exists(path))
 		{
-			if (mergeLists)
+			if (errorIfMissing)
 			{
 				Log.WriteError("JSON file [{0}] does not exist", path);
 			}
