@@ -4,16 +4,16 @@ namespace Welremex.Helpers
 	{
 		public static string ReadableByteString(long bytes)
 		{
-			int num = 0;
-			long num2 = bytes;
-			double num3 = 1.0;
-			while (bytes >= 1024L && num + 1 < StringHelper.ByteSuffixes.Length)
+			int suffixIndex = 0;
+			long totalBytes = bytes;
+			double unitSize = 1.0;
+			while (bytes >= 1024L && suffixIndex + 1 < StringHelper.ByteSuffixes.Length)
 			{
-				num++;
+				suffixIndex++;
 				bytes /= 1024L;
-				num3 *= 1024.0;
+				unitSize *= 1024.0;
 			}
-			return string.Format("{0:0.##} {1}", (double)num2 / num3, StringHelper.ByteSuffixes[num]);
+			return string.Format("{0:0.##} {1}", totalBytes / unitSize, StringHelper.ByteSuffixes[suffixIndex]);
 		}
 
 		private static readonly string[] ByteSuffixes = new string[]
