@@ -22,12 +22,12 @@ namespace General.Networking.Statistics
 
 		public static void ReceiveBytes(int count)
 		{
-			Interlocked.Add(ref NetworkStatistics.Received, (long)count);
+			Interlocked.Add(ref NetworkStatistics.Received, count);
 		}
 
 		public static void SendBytes(int count)
 		{
-			Interlocked.Add(ref NetworkStatistics.Sent, (long)count);
+			Interlocked.Add(ref NetworkStatistics.Sent, count);
 		}
 
 		private static long Received = 0L;
