@@ -6,21 +6,21 @@ namespace General.Compression
 	{
 		public static void CompressChunkData(ByteBuilder writer, ushort[] input)
 		{
-			ushort num = input[0];
-			ushort num2 = 1;
-			for (int num3 = 1; num3 < 4096; num3++)
+			ushort value = input[0];
+			ushort runLength = 1;
+			for (int i = 1; i < 4096; i++)
 			{
-				if (input[num3] != num)
+				if (input[i] != value)
 				{
-					writer.Write(num);
-					writer.Write(num2);
-					num = input[num3];
-					num2 = 0;
+					writer.Write(value);
+					writer.Write(runLength);
+					value = input[i];
+					runLength = 0;
 				}
-				num2 += 1;
+				runLength += 1;
 			}
-			writer.Write(num);
-			writer.Write(num2);
+			writer.Write(value);
+			writer.Write(runLength);
 		}
 
 		public static void DecompressChunkData(ByteReader input, ref ushort[] output)
@@ -29,13 +29,13 @@ namespace General.Compression
 			{
 				output = new ushort[4096];
 			}
-			int num = 0;
-			while (num < 4096)
+			int index = 0;
+			while (index < 4096)
 			{
-				ushort num2 = input.ReadU16();
-				for (ushort num4 = input.ReadU16(); num4 > 0; num4 -= 1)
+				ushort value = input.ReadU16();
+				for (ushort runLength = input.ReadU16(); runLength > 0; runLength -= 1)
 				{
-					output[num++] = num2;
+					output[index++] = value;
 				}
 			}
 		}
