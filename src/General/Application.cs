@@ -55,16 +55,16 @@ namespace General
 					}
 				}, action);
 			}
-			catch (Exception ex2)
+			catch (Exception ex)
 			{
-				Log.WriteException("Error executing async quit method: {0}", ex2, ex2);
+				Log.WriteException("Error executing async quit method: {0}", ex, ex);
 				Application.OnQuitWaitsToComplete--;
 			}
 		}
 
-		public static void OnQuit(int order, Action doThing, string description)
+		public static void OnQuit(int order, Action action, string description)
 		{
-			Application.OnQuitActions.Add(order, new Application.OnQuitAction(doThing, description));
+			Application.OnQuitActions.Add(order, new Application.OnQuitAction(action, description));
 		}
 
 		public static void QueueKill()
@@ -78,18 +78,18 @@ namespace General
 			{
 				Application.isQuiting = true;
 				int count = Application.OnQuitActions.Count;
-				int num = 0;
+				int index = 0;
 				while (Application.OnQuitActions.Count > 0)
 				{
 					try
 					{
-						Application.OnQuitActions.ExtractValueMin().Invoke(num, count);
+						Application.OnQuitActions.ExtractValueMin().Invoke(index, count);
 					}
 					catch (Exception ex)
 					{
 						Log.WriteException("Exception in OnQuit action: ", ex);
 					}
-					num++;
+					index++;
 				}
 				Log.Write("OnQuit complete.");
 				Application.isAlive = false;
@@ -102,14 +102,14 @@ namespace General
 			if (Application.OnQuitWaitsToComplete > 0 && Application.OnQuitWaitsToComplete > Application.OnQuitWaitsCompleted)
 			{
 				Log.Write("Waiting for {0} async quits (done {1})", Application.OnQuitWaitsToComplete, Application.OnQuitWaitsCompleted);
-				int num = Application.OnQuitWaitsToComplete - Application.OnQuitWaitsCompleted;
-				if (num > 0)
+				int remaining = Application.OnQuitWaitsToComplete - Application.OnQuitWaitsCompleted;
+				if (remaining > 0)
 				{
-					while (num > 0)
+					while (remaining > 0)
 					{
-						Log.Write("Waiting for {0} async onquits to complete", num);
+						Log.Write("Waiting for {0} async onquits to complete", remaining);
 						Thread.Sleep(100);
-						num = Application.OnQuitWaitsToComplete - Application.OnQuitWaitsCompleted;
+						remaining = Application.OnQuitWaitsToComplete - Application.OnQuitWaitsCompleted;
 					}
 				}
 				Log.Write("Completed async quits");
@@ -122,14 +122,14 @@ namespace General
 			if (Application.OnQuitWaitsToComplete > 0)
 			{
 				Log.Write("Waiting for {0} async quits (done {1})", Application.OnQuitWaitsToComplete, Application.OnQuitWaitsCompleted);
-				int num = Application.OnQuitWaitsToComplete - Application.OnQuitWaitsCompleted;
-				if (num > 0)
+				int remaining = Application.OnQuitWaitsToComplete - Application.OnQuitWaitsCompleted;
+				if (remaining > 0)
 				{
-					while (num > 0)
+					while (remaining > 0)
 					{
-						Log.Write("Waiting for {0} async onquits to complete", num);
+						Log.Write("Waiting for {0} async onquits to complete", remaining);
 						Thread.Sleep(100);
-						num = Application.OnQuitWaitsToComplete - Application.OnQuitWaitsCompleted;
+						remaining = Application.OnQuitWaitsToComplete - Application.OnQuitWaitsCompleted;
 					}
 				}
 				Log.Write("Completed async quits");
