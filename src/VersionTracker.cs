@@ -19,21 +19,21 @@ public static class VersionTracker
 	public static void CheckVersion(string file, VersionTracker.Version currentVersion)
 	{
 		VersionTracker.Version version = new VersionTracker.Version(0, 0, 0);
-		JSONNode jsonnode;
-		JSONNode jsonnode2;
-		if (JSON.Deserialize(file, out jsonnode, false) && jsonnode.TryGetChild("version", out jsonnode2))
+		JSONNode rootNode;
+		JSONNode versionNode;
+		if (JSON.Deserialize(file, out rootNode, false) && rootNode.TryGetChild("version", out versionNode))
 		{
-			version = new VersionTracker.Version(jsonnode2);
+			version = new VersionTracker.Version(versionNode);
 		}
 		if (version == new VersionTracker.Version(0, 0, 0))
 		{
-			jsonnode = new JSONNode(NodeType.Object);
-			jsonnode.SetAs<JSONNode>("logs", new JSONNode(NodeType.Array));
+			rootNode = new JSONNode(NodeType.Object);
+			rootNode.SetAs<JSONNode>("logs", new JSONNode(NodeType.Array));
 		}
-		if (VersionTracker.RunUpdater(jsonnode["logs"], version, currentVersion))
+		if (VersionTracker.RunUpdater(rootNode["logs"], version, currentVersion))
 		{
-			jsonnode.SetAs<JSONNode>("version", currentVersion.ToJSON());
-			JSON.Serialize(file, jsonnode, 2);
+			rootNode.SetAs<JSONNode>("version", currentVersion.ToJSON());
+			JSON.Serialize(file, rootNode, 2);
 		}
 		VersionTracker.versionUpdaters.Clear();
 	}
@@ -52,12 +52,12 @@ public static class VersionTracker
 			VersionTracker.VersionUpdater versionUpdater;
 			if (VersionTracker.versionUpdaters.TryGetValue(previous, out versionUpdater))
 			{
-				logFile.AddToArray(new JSONNode(NodeType.Object).SetAs<string>(string.Format("Running updater from {0} to {1}. Want to go to {2}", versionUpdater.SourceVersion, versionUpdater.GoalVersions, currentVersion)));
+				logFile.AddToArray(new JSONNode(NodeType.Object).SetAs<string>(string.Format("Running updater from {0} to {1}. Want to go to {2}", versionUpdater.SourceVersion, versionUpdater.GoalVersion, currentVersion)));
 				if (versionUpdater.Update != null)
 				{
 					versionUpdater.Update(logFile);
 				}
-				previous = versionUpdater.GoalVersions;
+				previous = versionUpdater.GoalVersion;
 			}
 			else
 			{
@@ -73,16 +73,16 @@ public static class VersionTracker
 		VersionTracker.VersionUpdater versionUpdater;
 		if (VersionTracker.versionUpdaters.TryGetValue(source, out versionUpdater))
 		{
-			if (result > versionUpdater.GoalVersions)
+			if (result > versionUpdater.GoalVersion)
 			{
-				versionUpdater.GoalVersions = result;
+				versionUpdater.GoalVersion = result;
 				versionUpdater.Update = update;
 			}
 		}
 		else
 		{
 			versionUpdater.SourceVersion = source;
-			versionUpdater.GoalVersions = result;
+			versionUpdater.GoalVersion = result;
 			versionUpdater.Update = update;
 		}
 		VersionTracker.versionUpdaters[source] = versionUpdater;
@@ -108,10 +108,10 @@ public static class VersionTracker
 
 		public Version(string version)
 		{
-			string[] array = version.Split(VersionTracker.Version.versionSplits, StringSplitOptions.RemoveEmptyEntries);
-			this.Major = int.Parse(array[0]);
-			this.Minor = int.Parse(array[1]);
-			this.Build = int.Parse(array[2]);
+			string[] parts = version.Split(VersionTracker.Version.versionSplits, StringSplitOptions.RemoveEmptyEntries);
+			this.Major = int.Parse(parts[0]);
+			this.Minor = int.Parse(parts[1]);
+			this.Build = int.Parse(parts[2]);
 		}
 
 		public override string ToString()
@@ -206,7 +206,7 @@ public static class VersionTracker
 	{
 		public VersionTracker.Version SourceVersion;
 
-		public VersionTracker.Version GoalVersions;
+		public VersionTracker.Version GoalVersion;
 
 		public Action<JSONNode> Update;
 	}
