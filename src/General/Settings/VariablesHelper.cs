@@ -78,10 +78,10 @@ namespace General.Settings
 
 		public bool TryGetAs<T>(string name, out T result)
 		{
-			JSONNode jsonnode;
-			if (this.activeNode.TryGetChild(name, out jsonnode))
+			JSONNode child;
+			if (this.activeNode.TryGetChild(name, out child))
 			{
-				result = jsonnode.GetAs<T>();
+				result = child.GetAs<T>();
 				return true;
 			}
 			result = default(T);
@@ -90,10 +90,10 @@ namespace General.Settings
 
 		public T GetAsOrDefault<T>(string name, T def)
 		{
-			JSONNode jsonnode;
-			if (this.activeNode.TryGetChild(name, out jsonnode))
+			JSONNode child;
+			if (this.activeNode.TryGetChild(name, out child))
 			{
-				return jsonnode.GetAs<T>();
+				return child.GetAs<T>();
 			}
 			return def;
 		}
@@ -128,81 +128,81 @@ namespace General.Settings
 
 		public JSONNode ToJSON()
 		{
-			JSONNode jsonnode = new JSONNode(NodeType.Object);
-			MethodInfo methodInfo = new Func<string, object, JSONNode>(jsonnode.SetAs<object>).Method.GetGenericMethodDefinition();
-			bool flag = Attribute.GetCustomAttribute(base.GetType(), typeof(AutoVariable)) != null;
-			object[] array = new object[2];
+			JSONNode node = new JSONNode(NodeType.Object);
+			MethodInfo setAsMethod = new Func<string, object, JSONNode>(node.SetAs<object>).Method.GetGenericMethodDefinition();
+			bool allFieldsAuto = Attribute.GetCustomAttribute(base.GetType(), typeof(AutoVariable)) != null;
+			object[] arguments = new object[2];
 			foreach (FieldInfo fieldInfo in base.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
 			{
 				string name = fieldInfo.Name;
-				if (!flag || Attribute.GetCustomAttribute(fieldInfo, typeof(NonAutoVariable)) == null)
+				if (!allFieldsAuto || Attribute.GetCustomAttribute(fieldInfo, typeof(NonAutoVariable)) == null)
 				{
 					AutoVariable autoVariable = Attribute.GetCustomAttribute(fieldInfo, typeof(AutoVariable)) as AutoVariable;
-					if (flag || autoVariable != null)
+					if (allFieldsAuto || autoVariable != null)
 					{
-						array[0] = name;
-						array[1] = fieldInfo.GetValue(this);
+						arguments[0] = name;
+						arguments[1] = fieldInfo.GetValue(this);
 						if (fieldInfo.FieldType.IsEnum)
 						{
-							array[1] = Welremex.Extensions.ChangeType<string>(array[1]);
-							methodInfo.MakeGenericMethod(new Type[]
+							arguments[1] = Welremex.Extensions.ChangeType<string>(arguments[1]);
+							setAsMethod.MakeGenericMethod(new Type[]
 							{
 								typeof(string)
-							}).Invoke(jsonnode, array);
+							}).Invoke(node, arguments);
 						}
 						else
 						{
-							methodInfo.MakeGenericMethod(new Type[]
+							setAsMethod.MakeGenericMethod(new Type[]
 							{
 								fieldInfo.FieldType
-							}).Invoke(jsonnode, array);
+							}).Invoke(node, arguments);
 						}
 					}
 				}
 			}
-			return jsonnode;
+			return node;
 		}
 
 		public bool LoadAutoVariables(object obj, bool errorIfNonExistent = true)
 		{
 			bool result = false;
-			MethodInfo methodInfo = typeof(JSONNode).GetMethod("GetAs", new Type[0]);
-			MethodInfo method = typeof(Welremex.Extensions).GetMethod("ChangeType", new Type[]
+			MethodInfo getAsMethod = typeof(JSONNode).GetMethod("GetAs", new Type[0]);
+			MethodInfo changeTypeMethod = typeof(Welremex.Extensions).GetMethod("ChangeType", new Type[]
 			{
 				typeof(object)
 			});
-			bool flag = Attribute.GetCustomAttribute(obj.GetType(), typeof(AutoVariable)) != null;
+			bool allFieldsAuto = Attribute.GetCustomAttribute(obj.GetType(), typeof(AutoVariable)) != null;
 			foreach (FieldInfo fieldInfo in obj.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
 			{
 				string name = fieldInfo.Name;
-				string text = null;
-				if (!flag || Attribute.GetCustomAttribute(fieldInfo, typeof(NonAutoVariable)) == null)
+				string defaultValue = null;
+				if (!allFieldsAuto || Attribute.GetCustomAttribute(fieldInfo, typeof(NonAutoVariable)) == null)
 				{
 					AutoVariable autoVariable = Attribute.GetCustomAttribute(fieldInfo, typeof(AutoVariable)) as AutoVariable;
 					if (autoVariable != null && autoVariable.defaultValue != null)
 					{
-						text = autoVariable.defaultValue;
+						defaultValue = autoVariable.defaultValue;
 					}
-					if (autoVariable != null || flag)
+					if (autoVariable != null || allFieldsAuto)
 					{
 						Type fieldType = fieldInfo.FieldType;
-						JSONNode jsonnode;
-						if (this.activeNode != null && this.activeNode.TryGetChild(name, out jsonnode))
+						JSONNode child;
+						if (this.activeNode != null && this.activeNode.TryGetChild(name, out child))
 						{
-							fieldInfo.SetValue(obj, methodInfo.MakeGenericMethod(new Type[]
+							fieldInfo.SetValue(obj, getAsMethod.MakeGenericMethod(new Type[]
 							{
 								fieldType
-							}).Invoke(jsonnode, null));
+							}).Invoke(child, null));
 						}
-						else if (text != null)
+						else if (defaultValue != null)
 						{
 							result = true;
-							fieldInfo.SetValue(obj, method.MakeGenericMethod(new Type[]
+							fieldInfo.SetValue(obj, changeTypeMethod.MakeGenericMethod(new Type[]
 							{
 								fieldType
 							}).Invoke(null, new object[]
 							{
-								text
+								defaultValue
 							}));
 						}
 						else if (errorIfNonExistent)
