@@ -18,7 +18,7 @@ namespace Welremex.Networking
 			}
 			catch (SocketException ex)
 			{
-				if (ex.ErrorCode != 10061)
+				if (ex.ErrorCode != (int)SocketError.ConnectionRefused)
 				{
 					Log.WriteException("Failed creating TCPClient: {0}", ex, ex.ErrorCode);
 				}
@@ -37,7 +37,7 @@ namespace Welremex.Networking
 			}
 			catch (SocketException ex)
 			{
-				if (ex.ErrorCode != 10061)
+				if (ex.ErrorCode != (int)SocketError.ConnectionRefused)
 				{
 					Log.WriteException("Failed creating TCPClient: {0}", ex, ex.ErrorCode);
 				}
@@ -128,24 +128,24 @@ namespace Welremex.Networking
 			{
 				try
 				{
-					int num = this.clientReader.ReadInt32();
-					if (num < 0)
+					int packetLength = this.clientReader.ReadInt32();
+					if (packetLength < 0)
 					{
 						throw new InvalidDataException("Invalid packet length");
 					}
-					result = new byte[Math.Min(num, Math.Max(this.client.Available, 1))];
-					int num2 = 0;
-					while (num2 < num)
+					result = new byte[Math.Min(packetLength, Math.Max(this.client.Available, 1))];
+					int bytesRead = 0;
+					while (bytesRead < packetLength)
 					{
 						int available = this.client.Available;
 						if (available > 0)
 						{
-							if (num2 == result.Length)
+							if (bytesRead == result.Length)
 							{
-								long grown = Math.Max((long)result.Length * 2L, (long)num2 + (long)available);
-								Array.Resize<byte>(ref result, (int)Math.Min((long)num, grown));
+								long grown = Math.Max((long)result.Length * 2L, (long)bytesRead + available);
+								Array.Resize<byte>(ref result, (int)Math.Min(packetLength, grown));
 							}
-							num2 += this.clientStream.Read(result, num2, Math.Min(available, result.Length - num2));
+							bytesRead += this.clientStream.Read(result, bytesRead, Math.Min(available, result.Length - bytesRead));
 						}
 						else
 						{
