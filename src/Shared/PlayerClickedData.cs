@@ -1,3 +1,4 @@
+using General.Networking;
 using Welremex;
 using UnityEngine;
 using Vector3Int = Welremex.Vector3Int;
@@ -40,7 +41,7 @@ namespace Shared
 
 		public void ClickToBytes(ByteBuilder b, PlayerClickedData.ClickType clickType)
 		{
-			b.Write((ushort)39);
+			b.Write((ushort)ServerMessageType.PlayerClicked);
 			b.Write((byte)clickType);
 			b.Write(this.PlayerEyePosition);
 			b.Write(this.PlayerAimDirection);
