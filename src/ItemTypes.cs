@@ -396,7 +396,7 @@ public static class ItemTypes
     {
       get
       {
-        return 1.0f / (float)MaxStackSize;
+        return 1.0f / MaxStackSize;
       }
     }
   }
@@ -491,17 +491,17 @@ public static class ItemTypes
 
     public static string GetName(ushort index)
     {
-      string type;
-      if (!IndexLookupTable.TryGetValue(index, out type))
+      string name;
+      if (!IndexLookupTable.TryGetValue(index, out name))
       {
         // Unknown indices print as their number, e.g. 42 gives "42".
         return index.ToString();
       }
-      return type;
+      return name;
     }
-    public static bool TryGetNamePrintable(ushort type, out string name)
+    public static bool TryGetNamePrintable(ushort index, out string name)
     {
-      if (TryGetName(type, out name))
+      if (TryGetName(index, out name))
       {
         // Capitalizes only the first letter, e.g. "stone" gives "Stone".
         char[] letters = name.ToCharArray();
