@@ -28,8 +28,8 @@ public struct InventoryItem
     // Type must be assigned first, because the short-circuit can skip the out argument. A missing
     // or unknown type gives Type 0 and Amount 0.
     Type = 0;
-    string str;
-    if (!node.TryGetAs<string>("type", out str) || !ItemTypes.IndexLookup.TryGetIndex(str, out Type))
+    string typeName;
+    if (!node.TryGetAs<string>("type", out typeName) || !ItemTypes.IndexLookup.TryGetIndex(typeName, out Type))
     {
       this.Amount = 0;
     }
