@@ -271,8 +271,7 @@ public static class ItemTypes
     }
 
     /// <summary>
-    /// Each flag setter ORs its bit in or masks it out through byte, leaving the other flags
-    /// untouched.
+    /// Each flag setter ORs its bit in or masks it out, leaving the other flags untouched.
     /// </summary>
     public bool IsDestructible
     {
@@ -284,11 +283,11 @@ public static class ItemTypes
       {
         if (value)
         {
-          TypeFlags = (ItemTypeFlags)(((byte)TypeFlags) | (byte)ItemTypeFlags.isDestructible);
+          TypeFlags = TypeFlags | ItemTypeFlags.isDestructible;
         }
         else
         {
-          TypeFlags = (ItemTypeFlags)(((byte)TypeFlags) & ~(byte)(ItemTypeFlags.isDestructible));
+          TypeFlags = TypeFlags & ~ItemTypeFlags.isDestructible;
         }
       }
     }
@@ -303,11 +302,11 @@ public static class ItemTypes
       {
         if (value)
         {
-          TypeFlags = (ItemTypeFlags)(((byte)TypeFlags) | (byte)ItemTypeFlags.isRotatable);
+          TypeFlags = TypeFlags | ItemTypeFlags.isRotatable;
         }
         else
         {
-          TypeFlags = (ItemTypeFlags)(((byte)TypeFlags) & ~(byte)(ItemTypeFlags.isRotatable));
+          TypeFlags = TypeFlags & ~ItemTypeFlags.isRotatable;
         }
       }
     }
@@ -322,11 +321,11 @@ public static class ItemTypes
       {
         if (value)
         {
-          TypeFlags = (ItemTypeFlags)(((byte)TypeFlags) | (byte)ItemTypeFlags.isSolid);
+          TypeFlags = TypeFlags | ItemTypeFlags.isSolid;
         }
         else
         {
-          TypeFlags = (ItemTypeFlags)(((byte)TypeFlags) & ~(byte)(ItemTypeFlags.isSolid));
+          TypeFlags = TypeFlags & ~ItemTypeFlags.isSolid;
         }
       }
     }
@@ -341,11 +340,11 @@ public static class ItemTypes
       {
         if (value)
         {
-          TypeFlags = (ItemTypeFlags)(((byte)TypeFlags) | (byte)ItemTypeFlags.isFertile);
+          TypeFlags = TypeFlags | ItemTypeFlags.isFertile;
         }
         else
         {
-          TypeFlags = (ItemTypeFlags)(((byte)TypeFlags) & ~(byte)(ItemTypeFlags.isFertile));
+          TypeFlags = TypeFlags & ~ItemTypeFlags.isFertile;
         }
       }
     }
@@ -360,11 +359,11 @@ public static class ItemTypes
       {
         if (value)
         {
-          TypeFlags = (ItemTypeFlags)(((byte)TypeFlags) | (byte)ItemTypeFlags.isPlaceable);
+          TypeFlags = TypeFlags | ItemTypeFlags.isPlaceable;
         }
         else
         {
-          TypeFlags = (ItemTypeFlags)(((byte)TypeFlags) & ~(byte)(ItemTypeFlags.isPlaceable));
+          TypeFlags = TypeFlags & ~ItemTypeFlags.isPlaceable;
         }
       }
     }
@@ -379,11 +378,11 @@ public static class ItemTypes
       {
         if (value)
         {
-          TypeFlags = (ItemTypeFlags)(((byte)TypeFlags) | (byte)ItemTypeFlags.needsBase);
+          TypeFlags = TypeFlags | ItemTypeFlags.needsBase;
         }
         else
         {
-          TypeFlags = (ItemTypeFlags)(((byte)TypeFlags) & ~(byte)(ItemTypeFlags.needsBase));
+          TypeFlags = TypeFlags & ~ItemTypeFlags.needsBase;
         }
       }
     }
