@@ -8,19 +8,19 @@ using UnityEngine.UI;
 [RequireComponent(typeof(RawImage))]
 public class Graph : MonoBehaviour
 {
-  public void AddValue(double percent)
+  public void AddValue(double fraction)
   {
     // sizeX stays 0 until the first Update has called Resize, so earlier values are dropped.
     if (this.sizeX == 0) return;
     // Values at or above 1 fill the column. Zero or negative values leave it all white.
-    if (percent >= 1.0) percent = 1;
-    else if (percent < 0) percent = 0;
+    if (fraction >= 1.0) fraction = 1;
+    else if (fraction < 0) fraction = 0;
     //move index
     xIndex = (xIndex + 1) % sizeX;
     int nextXIndex = (xIndex + 1) % sizeX;
 
     // e.g. 0.5 with sizeY 60 paints 30 black rows, starting at y = 0.
-    int height = (int)(percent * sizeY);
+    int height = (int)(fraction * sizeY);
     for (int y = 0; y < height; y++)
     {
       SetPixel(xIndex, y, 0, 0, 0); //black
