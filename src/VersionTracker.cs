@@ -38,12 +38,12 @@ public static class VersionTracker
 		VersionTracker.versionUpdaters.Clear();
 	}
 
-	private static bool RunUpdater(JSONNode logFile, VersionTracker.Version previous, VersionTracker.Version currentVersion)
+	private static bool RunUpdater(JSONNode logs, VersionTracker.Version previous, VersionTracker.Version currentVersion)
 	{
 		bool result = false;
 		if (currentVersion < previous)
 		{
-			logFile.AddToArray(new JSONNode(NodeType.Object).SetAs<string>(string.Format("Went backwards with updates; not supported! Version was {0}, now {1}", previous, currentVersion)));
+			logs.AddToArray(new JSONNode(NodeType.Object).SetAs<string>(string.Format("Went backwards with updates; not supported! Version was {0}, now {1}", previous, currentVersion)));
 			return true;
 		}
 		while (previous != currentVersion)
@@ -52,16 +52,16 @@ public static class VersionTracker
 			VersionTracker.VersionUpdater versionUpdater;
 			if (VersionTracker.versionUpdaters.TryGetValue(previous, out versionUpdater))
 			{
-				logFile.AddToArray(new JSONNode(NodeType.Object).SetAs<string>(string.Format("Running updater from {0} to {1}. Want to go to {2}", versionUpdater.SourceVersion, versionUpdater.GoalVersion, currentVersion)));
+				logs.AddToArray(new JSONNode(NodeType.Object).SetAs<string>(string.Format("Running updater from {0} to {1}. Want to go to {2}", versionUpdater.SourceVersion, versionUpdater.GoalVersion, currentVersion)));
 				if (versionUpdater.Update != null)
 				{
-					versionUpdater.Update(logFile);
+					versionUpdater.Update(logs);
 				}
 				previous = versionUpdater.GoalVersion;
 			}
 			else
 			{
-				logFile.AddToArray(new JSONNode(NodeType.Object).SetAs<string>(string.Format("No updater to go from {0} to {1}", previous, currentVersion)));
+				logs.AddToArray(new JSONNode(NodeType.Object).SetAs<string>(string.Format("No updater to go from {0} to {1}", previous, currentVersion)));
 				return result;
 			}
 		}
