@@ -876,7 +876,7 @@ public static class ItemTypesServer
 
 		using (ByteBuilder bytebuilder = ByteBuilder.Get())
 		{
-			bytebuilder.Write((ushort)47);
+			bytebuilder.Write((ushort)General.Networking.ClientMessageType.ReceiveAudioMapping);
 			bytebuilder.Write(AudioFilesJSON);
 			AudioFilesPackage = bytebuilder.ToArray();
 		}
@@ -992,7 +992,7 @@ public static class ItemTypesServer
 			// The leading ushort identifies the message to the client. The fields that follow must
 			// stay in this exact order: water textures, count, then per key albedo, emissive,
 			// height, normal. This is not the order of the struct's fields.
-			bytebuilder.Write((ushort)38);
+			bytebuilder.Write((ushort)General.Networking.ClientMessageType.ReceiveTextureMapping);
 			bytebuilder.Write(Texture_Water_Albedo);
 			bytebuilder.Write(Texture_Water_Normal);
 			bytebuilder.Write(Texture_Water_Special1);
@@ -1013,7 +1013,7 @@ public static class ItemTypesServer
 	{
 		using (ByteBuilder bytebuilder = ByteBuilder.Get())
 		{
-			bytebuilder.Write((ushort)37);
+			bytebuilder.Write((ushort)General.Networking.ClientMessageType.ReceiveServerPerClientSettings);
 			bytebuilder.Write(File.ReadAllText("gamedata/settings/serverperclient.json"));
 			PerClientSettingsPackage = bytebuilder.ToArray();
 		}
@@ -1023,7 +1023,7 @@ public static class ItemTypesServer
 	{
 		using (ByteBuilder bytebuilder = ByteBuilder.Get())
 		{
-			bytebuilder.Write((ushort)28);
+			bytebuilder.Write((ushort)General.Networking.ClientMessageType.ReceiveTypeMapping);
 			using (StringWriter stringWriter = new StringWriter(CultureInfo.InvariantCulture))
 			{
 				JSON.SerializeToWriter(ItemTypes.IndexLookup.ToJSON(), stringWriter, 2);
@@ -1038,7 +1038,7 @@ public static class ItemTypesServer
 	{
 		using (ByteBuilder bytebuilder = ByteBuilder.Get())
 		{
-			bytebuilder.Write((ushort)36);
+			bytebuilder.Write((ushort)General.Networking.ClientMessageType.ReceiveTypes);
 			ItemTypes.GetBytes(bytebuilder);
 			ItemTypesPackage = bytebuilder.ToArray();
 		}

@@ -131,7 +131,7 @@ public static class NetworkWrapper {
                 Players.SetName(sender, data);
                 using (ByteBuilder bytes = ByteBuilder.Get())
                 {
-                    bytes.Write((ushort)31);
+                    bytes.Write((ushort)ClientMessageType.SetNetworkedName);
                     sender.ID.GetBytes(bytes);
                     bytes.Write(sender.Name);
                     Players.SendToAllBut(bytes.ToArray(), sender, NetworkMessageReliability.ReliableWithBuffering);
@@ -308,7 +308,7 @@ public static class NetworkWrapper {
 
         using (ByteBuilder bytes = ByteBuilder.Get())
         {
-            bytes.Write((ushort)5);
+            bytes.Write((ushort)ClientMessageType.PlayerUpdate);
             bytes.Write(playerNPCType);
             bytes.Write(position);
             bytes.Write(yAngle);
