@@ -219,13 +219,13 @@ public static class BannerTracker
                     // Steps 16 blocks per chunk from the banner's chunk; chunks below y 0 are
                     // skipped, and corners beyond LoadedRadius on any axis from the banner itself
                     // are dropped.
-                    for (int dy = -Banner.LoadedRadius; dy <= Banner.LoadedRadius; dy += 16)
+                    for (int dy = -Banner.LoadedRadius; dy <= Banner.LoadedRadius; dy += Chunk.HEIGHT)
                     {
                         if (center.y + dy < 0)
                             continue;
-                        for (int dx = -Banner.LoadedRadius; dx <= Banner.LoadedRadius; dx += 16)
+                        for (int dx = -Banner.LoadedRadius; dx <= Banner.LoadedRadius; dx += Chunk.LENGTH)
                         {
-                            for (int dz = -Banner.LoadedRadius; dz <= Banner.LoadedRadius; dz += 16)
+                            for (int dz = -Banner.LoadedRadius; dz <= Banner.LoadedRadius; dz += Chunk.LENGTH)
                             {
                                 var chunk = center.Add(dx, dy, dz);
                                 if ((chunk - banner).MaxPartAbs > Banner.LoadedRadius)

@@ -51,7 +51,7 @@ public static class ChunkQueue
 
     public static void Initialize()
     {
-        General.Application.OnQuit(0, OnQuit, "Marking ChunkQueueThreads for quitting");
+        General.Application.OnQuit(General.AppQuitPriority.Default, OnQuit, "Marking ChunkQueueThreads for quitting");
         thread = new Thread(ChunkSendingThread);
         thread.Start();
     }

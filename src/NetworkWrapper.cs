@@ -276,11 +276,11 @@ public static class NetworkWrapper {
     {
         Vector3Int boxStart = r.ReadVector3Int();
         Vector3Int boxEnd = r.ReadVector3Int();
-        for (int x = boxStart.x; x < boxEnd.x; x += 16)
+        for (int x = boxStart.x; x < boxEnd.x; x += Chunk.LENGTH)
         {
-            for (int y = boxStart.y; y < boxEnd.y; y += 16)
+            for (int y = boxStart.y; y < boxEnd.y; y += Chunk.HEIGHT)
             {
-                for (int z = boxStart.z; z < boxEnd.z; z += 16)
+                for (int z = boxStart.z; z < boxEnd.z; z += Chunk.LENGTH)
                 {
                     if (!useMask || r.ReadBool())
                     {
