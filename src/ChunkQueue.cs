@@ -131,7 +131,7 @@ public static class ChunkQueue
                             continue;
                         }
                         ProcessChunk(chunknew);
-                        DebugStats.SetStat(DebugStats.NumberType.ChunkRequestsPending, (double)IncomingRequestActive.Count);
+                        DebugStats.SetStat(DebugStats.NumberType.ChunkRequestsPending, IncomingRequestActive.Count);
 
                         // Backpressure: waits while the file saver or terrain generator has more
                         // than MaxQueueSize jobs, and pauses the graph so waiting is not counted
@@ -145,7 +145,7 @@ public static class ChunkQueue
                     }
                 }
                 DebugStats.StopGraph(DebugStats.GraphType.ChunkQueue);
-                DebugStats.SetStat(DebugStats.NumberType.ChunkRequestsPending, (double)IncomingRequestActive.Count);
+                DebugStats.SetStat(DebugStats.NumberType.ChunkRequestsPending, IncomingRequestActive.Count);
                 // Trims heaps that grew past 100000 entries after a burst, so the memory does not
                 // stay allocated.
                 if (IncomingRequests1.Capacity > 100000)

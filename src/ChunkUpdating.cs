@@ -75,7 +75,7 @@ public class ChunkUpdating
 	{
 		// A random delay of 24 to 64 s spreads the checks so chunks loaded together are not all
 		// rechecked in the same frame.
-		chunkHeap.Add((long)Time.MillisecondsSinceStart + (long)Welremex.Random.Next(ChunksCheckDelayMinimum, ChunksCheckDelayMaximum), chunk);
+		chunkHeap.Add(Time.MillisecondsSinceStart + Welremex.Random.Next(ChunksCheckDelayMinimum, ChunksCheckDelayMaximum), chunk);
 	}
 
 	public void InstanceSaveAll()
@@ -101,7 +101,7 @@ public class ChunkUpdating
 	public void InstanceUpdate()
 	{
 		int count = chunkHeap.Count;
-		DebugStats.SetStat(DebugStats.NumberType.ActiveChunksUpdating, (double)count);
+		DebugStats.SetStat(DebugStats.NumberType.ActiveChunksUpdating, count);
 		if (count > 0)
 		{
 			long millisecondsSinceStart = Time.MillisecondsSinceStart;
@@ -138,7 +138,7 @@ public class ChunkUpdating
 						}
 						// The delay is computed before multiplying, so banner chunks wait 120 to
 						// 320 s between checks with the default values.
-						chunkHeap.Add((long)Time.MillisecondsSinceStart + (long)sysRandom.Next(ChunksCheckDelayMinimum, ChunksCheckDelayMaximum) * (isBannerChunk ? BannerChunksCheckDelayMultiplier : 1), chunkPosition);
+						chunkHeap.Add(Time.MillisecondsSinceStart + (long)sysRandom.Next(ChunksCheckDelayMinimum, ChunksCheckDelayMaximum) * (isBannerChunk ? BannerChunksCheckDelayMultiplier : 1), chunkPosition);
 					}
 				}
 			}
