@@ -34,10 +34,10 @@ public class ServerLog : MonoBehaviour
         if (lastScreenHeight != screenHeight)
         {
             lastScreenHeight = screenHeight;
-            int fontSize = screenHeight / 14;
+            int lineCount = screenHeight / 14;
 
             //remove logchildren above max size
-            while (LogChildren.Count > fontSize)
+            while (LogChildren.Count > lineCount)
             {
                 UnityEngine.Object.Destroy(LogChildren[nextLogIndex].gameObject);
                 LogChildren.RemoveAt(nextLogIndex);
@@ -46,7 +46,7 @@ public class ServerLog : MonoBehaviour
                     nextLogIndex = LogChildren.Count - 1;
             }
             //add new empty logchildren below current size
-            while (LogChildren.Count < fontSize)
+            while (LogChildren.Count < lineCount)
             {
                 GameObject go = new GameObject();
 
@@ -65,20 +65,20 @@ public class ServerLog : MonoBehaviour
         while (StringsToLog.Count > 0)
         {
             LogMessage next = StringsToLog.Dequeue();
-            string colorCode = null;
+            string coloredText = null;
             switch (next.type)
             {
                 case LogType.Error:
-                    colorCode = String.Format("<color=#ff0000ff>{0}</color>", next.payload);
+                    coloredText = String.Format("<color=#ff0000ff>{0}</color>", next.payload);
                     break;
                 case LogType.Warning:
-                    colorCode = String.Format("<color=#ff6347ff>{0}</color>", next.payload);
+                    coloredText = String.Format("<color=#ff6347ff>{0}</color>", next.payload);
                     break;
                 case LogType.Log:
-                    colorCode = next.payload;
+                    coloredText = next.payload;
                     break;
             }
-            AddText(colorCode);
+            AddText(coloredText);
         }
 
         while (StringsToLogExceptions.Count > 0)
