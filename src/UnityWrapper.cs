@@ -164,17 +164,17 @@ public class UnityWrapper : MonoBehaviour
                     // This edits the shared ServerVariables in place. Each Helper.GetOrFallback
                     // falls back to the current value, so a flag that is left out keeps the stored
                     // setting.
-                    ServerManager.Variables newlyCreated = ServerManager.ServerVariables;
+                    ServerManager.Variables serverVariables = ServerManager.ServerVariables;
 
-                    newlyCreated.MaxPlayerCount = int.Parse(Helper.GetOrFallback(launchSettings, "+server.maxplayers", newlyCreated.MaxPlayerCount.ToString()));
-                    newlyCreated.ServerGamePort = ushort.Parse(Helper.GetOrFallback(launchSettings, "+server.gameport", newlyCreated.ServerGamePort.ToString()));
-                    newlyCreated.ServerIP = Helper.GetOrFallback(launchSettings, "+server.ip", newlyCreated.ServerIP);
-                    newlyCreated.ServerName = Helper.GetOrFallback(launchSettings, "+server.name", newlyCreated.ServerName);
-                    newlyCreated.ServerSteamPort = ushort.Parse(Helper.GetOrFallback(launchSettings, "+server.steamport", newlyCreated.ServerSteamPort.ToString()));
-                    newlyCreated.UseVAC = bool.Parse(Helper.GetOrFallback(launchSettings, "+server.usevac", newlyCreated.UseVAC.ToString()));
+                    serverVariables.MaxPlayerCount = int.Parse(Helper.GetOrFallback(launchSettings, "+server.maxplayers", serverVariables.MaxPlayerCount.ToString()));
+                    serverVariables.ServerGamePort = ushort.Parse(Helper.GetOrFallback(launchSettings, "+server.gameport", serverVariables.ServerGamePort.ToString()));
+                    serverVariables.ServerIP = Helper.GetOrFallback(launchSettings, "+server.ip", serverVariables.ServerIP);
+                    serverVariables.ServerName = Helper.GetOrFallback(launchSettings, "+server.name", serverVariables.ServerName);
+                    serverVariables.ServerSteamPort = ushort.Parse(Helper.GetOrFallback(launchSettings, "+server.steamport", serverVariables.ServerSteamPort.ToString()));
+                    serverVariables.UseVAC = bool.Parse(Helper.GetOrFallback(launchSettings, "+server.usevac", serverVariables.UseVAC.ToString()));
                     // The merged values are written back, so launch flags carry over to later
                     // runs.
-                    newlyCreated.AutoSerialize();
+                    serverVariables.AutoSerialize();
 
                     // World generation options apply only when no save folder exists yet. For an
                     // existing world, these flags are ignored.
