@@ -219,7 +219,7 @@ public static class ServerManager
 
         if(!World.TryGetTypeAt(tryChangeBlockUserData.VoxelToChange, out tryChangeBlockUserData.typeTillNow))
             return false;
-        var playerReturn = TrychangeBlockUserInternal();
+        var playerReturn = TryChangeBlockUserInternal();
 
         using (ByteBuilder b = ByteBuilder.Get())
         {
@@ -259,7 +259,7 @@ public static class ServerManager
             ServerManager.WorldSettings.AutoSerialize();
     }
 
-    static bool TrychangeBlockUserInternal()
+    static bool TryChangeBlockUserInternal()
     {
         if (!ModLoader.TriggerCallbacksWhileTrue<ModLoader.OnTryChangeBlockUserData>(ModLoader.EModCallbackType.OnTryChangeBlockUser, tryChangeBlockUserData))
         {
