@@ -208,14 +208,14 @@ public static class BannerTracker
         }
         for (int i = 0; i < list.Count; i++)
         {
-            Vector3Int banner;
-            Banner b;
+            Vector3Int bannerPosition;
+            Banner banner;
             // Copies the position into a per-iteration local so each queued lambda captures its
             // own banner.
-            list.GetAtIndex(i, out banner, out b);
+            list.GetAtIndex(i, out bannerPosition, out banner);
             ThreadManager.InvokeOnMainThread(() =>
                 {
-                    var center = banner.ToChunk();
+                    var center = bannerPosition.ToChunk();
                     // Steps 16 blocks per chunk from the banner's chunk; chunks below y 0 are
                     // skipped, and corners beyond LoadedRadius on any axis from the banner itself
                     // are dropped.
@@ -228,7 +228,7 @@ public static class BannerTracker
                             for (int dz = -Banner.LoadedRadius; dz <= Banner.LoadedRadius; dz += Chunk.LENGTH)
                             {
                                 var chunk = center.Add(dx, dy, dz);
-                                if ((chunk - banner).MaxPartAbs > Banner.LoadedRadius)
+                                if ((chunk - bannerPosition).MaxPartAbs > Banner.LoadedRadius)
                                 {
                                     continue;
                                 }
