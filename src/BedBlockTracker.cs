@@ -179,11 +179,11 @@ public static class BedBlockTracker
 
         // Tracking and the count update happen only if a bed was tracked at the head position; the
         // count goes to the bed owner.
-        BedBlock o;
-        if (tracker.TryGetAt(position, out o))
+        BedBlock bed;
+        if (tracker.TryGetAt(position, out bed))
         {
             tracker.Remove(position);
-            SendCount(o.Owner);
+            SendCount(bed.Owner);
         }
     }
     #endregion

@@ -805,8 +805,8 @@ public static class ItemTypesServer
 	{
 		try
 		{
-			JSONNode TextureMapping = JSON.Deserialize("gamedata/texturemapping.json");
-			foreach (KeyValuePair<string, JSONNode> KVP in TextureMapping.LoopObject())
+			JSONNode mappingsNode = JSON.Deserialize("gamedata/texturemapping.json");
+			foreach (KeyValuePair<string, JSONNode> KVP in mappingsNode.LoopObject())
 			{
 				SetTextureMapping(KVP.Key, new TextureMapping(KVP.Value));
 			}

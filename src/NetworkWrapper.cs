@@ -211,10 +211,10 @@ public static class NetworkWrapper {
         switch (type)
         {
             case SelectionType.MakeFarmer:
-                string cls = data.ReadString();
+                string identifier = data.ReadString();
                 Vector3Int start = data.ReadVector3Int();
                 Vector3Int end = data.ReadVector3Int();
-                AreaJobTracker.CreateNewAreaJob(cls, player, start, end);
+                AreaJobTracker.CreateNewAreaJob(identifier, player, start, end);
                 return;
             case SelectionType.AreaDeletion:
                 AreaJobTracker.RemoveJobAt(data.ReadVector3Int());

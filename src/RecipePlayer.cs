@@ -93,10 +93,10 @@ public static class RecipePlayer
     [ModCallbackProvidesFor("welremex.server.loadresearchables")]
     static void ReadRecipes()
     {
-        JSONNode bd;
-        if(JSON.Deserialize("gamedata/crafting.json", out bd, true))
+        JSONNode root;
+        if(JSON.Deserialize("gamedata/crafting.json", out root, true))
         {
-            foreach (JSONNode node in bd.LoopArray())
+            foreach (JSONNode node in root.LoopArray())
             {
                 Recipe recipe = new Recipe(node);
 
