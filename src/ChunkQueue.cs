@@ -95,12 +95,12 @@ public static class ChunkQueue
         {
             while (!General.Application.IsQuiting)
             {
-                Stopwatch ThisActive = Stopwatch.StartNew();
+                Stopwatch sinceRecalculation = Stopwatch.StartNew();
                 while (IncomingRequestActive.Count > 0)
                 {
                     // The cooldown stops repeated full re-sorts. The stopwatch restarts after each
                     // swap, so there are at least 1500 ms between recalculations by default.
-                    if(ToRecalculate && ThisActive.ElapsedMilliseconds > variables.RecalculatePriorityCooldownMS)
+                    if(ToRecalculate && sinceRecalculation.ElapsedMilliseconds > variables.RecalculatePriorityCooldownMS)
                     {
                         ToRecalculate = false;
                         // The active reference is switched before entries are moved, so new
@@ -118,8 +118,8 @@ public static class ChunkQueue
                                 IncomingRequests2.RecalculateTo(IncomingRequests1, c => c.GetUpdatedDesire());
                             }
                         }
-                        ThisActive.Reset();
-                        ThisActive.Start();
+                        sinceRecalculation.Reset();
+                        sinceRecalculation.Start();
                     }
 
                     if (IncomingRequestActive.TryExtractKeyValueMin(out float desire, out ChunkToSend chunknew))
