@@ -230,22 +230,22 @@ public static class AreaJobTracker
 	{
 		// All definitions start loading before any finishes, so FinishLoading can rely on every
 		// StartLoading having run; one failing definition is logged and does not stop the others.
-		foreach (IAreaJobDefinition areaJobDefininition in AreaJobTracker.registeredAreaJobDefinitions) 
+		foreach (IAreaJobDefinition definition in AreaJobTracker.registeredAreaJobDefinitions) 
 		{			
 			try
 			{
-				areaJobDefininition.StartLoading();
+				definition.StartLoading();
 			}
 			catch (Exception ex)
 			{
 				Log.WriteException(ex);
 			}
 		}
-		foreach (IAreaJobDefinition areaJobDefininition in AreaJobTracker.registeredAreaJobDefinitions) 
+		foreach (IAreaJobDefinition definition in AreaJobTracker.registeredAreaJobDefinitions) 
 		{
 			try
 			{
-				areaJobDefininition.FinishLoading();
+				definition.FinishLoading();
 			}
 			catch (Exception ex)
 			{
