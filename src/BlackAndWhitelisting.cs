@@ -35,8 +35,8 @@ public static class BlackAndWhitelisting
         {
             return;
         }
-        string whitelistLocation = string.Format("gamedata/savegames/whitelist.txt");
-        string blacklistLocation = string.Format("gamedata/savegames/blacklist.txt");
+        string whitelistLocation = "gamedata/savegames/whitelist.txt";
+        string blacklistLocation = "gamedata/savegames/blacklist.txt";
         Whitelisted.Clear();
         Blacklisted.Clear();
         // Lines that are not unsigned 64-bit integers are skipped, which is how the help text at

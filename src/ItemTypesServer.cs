@@ -914,7 +914,7 @@ public static class ItemTypesServer
 			{
 				loadTable = true;
 			}
-			else if (File.Exists($"gamedata/savegames/itemTypeTable.json") && JSON.Deserialize($"gamedata/savegames/itemTypeTable.json", out itemTableNode, false))
+			else if (File.Exists("gamedata/savegames/itemTypeTable.json") && JSON.Deserialize("gamedata/savegames/itemTypeTable.json", out itemTableNode, false))
 			{
 				loadTable = true;
 			}
