@@ -389,28 +389,28 @@ public class UnityWrapper : MonoBehaviour
         if (!World.Initialized)
             return;
 
-        Players.Player lp = Players.GetPlayer(NetworkID.LocalHost);
+        Players.Player localPlayer = Players.GetPlayer(NetworkID.LocalHost);
 
-        if (lp.ShouldSendData)
+        if (localPlayer.ShouldSendData)
         {
-            Welremex.Vector3Int pl = lp.VoxelPosition;
+            Welremex.Vector3Int position = localPlayer.VoxelPosition;
 
-            if (Server.AI.AIManager.Loaded(pl))
+            if (Server.AI.AIManager.Loaded(position))
             {
-                Server.AI.DataList dl = Server.AI.AIManager.GetAssociatedList(pl);
+                Server.AI.DataList dataList = Server.AI.AIManager.GetAssociatedList(position);
 
-                if (dl == null)
+                if (dataList == null)
                 {
                     Log.Write("Not visualizing path data; DataList == null");
                 }
             }
             else
             {
-                Chunk c = World.GetChunk(pl.ToChunk());
-                if (c == null)
+                Chunk chunk = World.GetChunk(position.ToChunk());
+                if (chunk == null)
                     Log.Write("Not visualizing path data; chunk == null");
                 else
-                    Log.Write("Not visualizig path data; chunk aistate insufficient @ {0}", c.AIState);
+                    Log.Write("Not visualizig path data; chunk aistate insufficient @ {0}", chunk.AIState);
             }
         }
     }
