@@ -192,9 +192,9 @@ public static class NetworkWrapper {
                 Server.Localization.Localization.LocaleRequest(sender, data);
                 break;
             case ServerMessageType.PlayerClicked:
-                Box<PlayerClickedData> p = Box<PlayerClickedData>.CreatePooled(PlayerClickedData.FromByte(data));
-                ModLoader.TriggerCallbacks<Players.Player, Box<PlayerClickedData>>(ModLoader.EModCallbackType.OnPlayerClicked, sender, p);
-                Box<PlayerClickedData>.ReturnPooled(p);
+                Box<PlayerClickedData> boxedData = Box<PlayerClickedData>.CreatePooled(PlayerClickedData.FromByte(data));
+                ModLoader.TriggerCallbacks<Players.Player, Box<PlayerClickedData>>(ModLoader.EModCallbackType.OnPlayerClicked, sender, boxedData);
+                Box<PlayerClickedData>.ReturnPooled(boxedData);
                 break;
             case ServerMessageType.ProjectileHit:
                 HandleProjectileHit(sender, data);

@@ -219,13 +219,13 @@ public static class ServerManager
 
         if(!World.TryGetTypeAt(tryChangeBlockUserData.VoxelToChange, out tryChangeBlockUserData.typeTillNow))
             return false;
-        var playerReturn = TryChangeBlockUserInternal();
+        var changeAccepted = TryChangeBlockUserInternal();
 
         using (ByteBuilder b = ByteBuilder.Get())
         {
             b.Write((ushort)ClientMessageType.BlockChangeRequestResult);
-            b.Write(playerReturn);
-            b.Write(playerReturn ? -1 : tryChangeBlockUserData.typeTillNow);
+            b.Write(changeAccepted);
+            b.Write(changeAccepted ? -1 : tryChangeBlockUserData.typeTillNow);
             b.Write(onDropResultsData.Count);
             for (int i = 0; i < onDropResultsData.Count; i++)
             {
@@ -234,7 +234,7 @@ public static class ServerManager
             NetworkWrapper.Send(b.ToArray(), causedBy, NetworkMessageReliability.ReliableWithBuffering);
         }
 
-        if (playerReturn)
+        if (changeAccepted)
         {
             //a mod changed the resulting type, so correct the requesting client
             if (typeNew != tryChangeBlockUserData.TypeNew)
@@ -249,7 +249,7 @@ public static class ServerManager
             }
         }
 
-        return playerReturn;
+        return changeAccepted;
     }
 
     [ModLoader.ModCallback(ModLoader.EModCallbackType.OnQuitLate, "welremex.server.saveworldsettings")]
