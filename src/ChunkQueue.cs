@@ -51,7 +51,7 @@ public static class ChunkQueue
 
     public static void Initialize()
     {
-        General.Application.OnQuit(0, OnQuit, "Marking ChunkQueueThreads for quitting");
+        General.Application.OnQuit(General.AppQuitPriority.Default, OnQuit, "Marking ChunkQueueThreads for quitting");
         thread = new Thread(ChunkSendingThread);
         thread.Start();
     }
@@ -95,12 +95,12 @@ public static class ChunkQueue
         {
             while (!General.Application.IsQuiting)
             {
-                Stopwatch ThisActive = Stopwatch.StartNew();
+                Stopwatch sinceRecalculation = Stopwatch.StartNew();
                 while (IncomingRequestActive.Count > 0)
                 {
                     // The cooldown stops repeated full re-sorts. The stopwatch restarts after each
                     // swap, so there are at least 1500 ms between recalculations by default.
-                    if(ToRecalculate && ThisActive.ElapsedMilliseconds > variables.RecalculatePriorityCooldownMS)
+                    if(ToRecalculate && sinceRecalculation.ElapsedMilliseconds > variables.RecalculatePriorityCooldownMS)
                     {
                         ToRecalculate = false;
                         // The active reference is switched before entries are moved, so new
@@ -118,8 +118,8 @@ public static class ChunkQueue
                                 IncomingRequests2.RecalculateTo(IncomingRequests1, c => c.GetUpdatedDesire());
                             }
                         }
-                        ThisActive.Reset();
-                        ThisActive.Start();
+                        sinceRecalculation.Reset();
+                        sinceRecalculation.Start();
                     }
 
                     if (IncomingRequestActive.TryExtractKeyValueMin(out float desire, out ChunkToSend chunknew))
@@ -131,7 +131,7 @@ public static class ChunkQueue
                             continue;
                         }
                         ProcessChunk(chunknew);
-                        DebugStats.SetStat(DebugStats.NumberType.ChunkRequestsPending, (double)IncomingRequestActive.Count);
+                        DebugStats.SetStat(DebugStats.NumberType.ChunkRequestsPending, IncomingRequestActive.Count);
 
                         // Backpressure: waits while the file saver or terrain generator has more
                         // than MaxQueueSize jobs, and pauses the graph so waiting is not counted
@@ -145,7 +145,7 @@ public static class ChunkQueue
                     }
                 }
                 DebugStats.StopGraph(DebugStats.GraphType.ChunkQueue);
-                DebugStats.SetStat(DebugStats.NumberType.ChunkRequestsPending, (double)IncomingRequestActive.Count);
+                DebugStats.SetStat(DebugStats.NumberType.ChunkRequestsPending, IncomingRequestActive.Count);
                 // Trims heaps that grew past 100000 entries after a burst, so the memory does not
                 // stay allocated.
                 if (IncomingRequests1.Capacity > 100000)

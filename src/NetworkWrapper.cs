@@ -131,7 +131,7 @@ public static class NetworkWrapper {
                 Players.SetName(sender, data);
                 using (ByteBuilder bytes = ByteBuilder.Get())
                 {
-                    bytes.Write((ushort)31);
+                    bytes.Write((ushort)ClientMessageType.SetNetworkedName);
                     sender.ID.GetBytes(bytes);
                     bytes.Write(sender.Name);
                     Players.SendToAllBut(bytes.ToArray(), sender, NetworkMessageReliability.ReliableWithBuffering);
@@ -192,9 +192,9 @@ public static class NetworkWrapper {
                 Server.Localization.Localization.LocaleRequest(sender, data);
                 break;
             case ServerMessageType.PlayerClicked:
-                Box<PlayerClickedData> p = Box<PlayerClickedData>.CreatePooled(PlayerClickedData.FromByte(data));
-                ModLoader.TriggerCallbacks<Players.Player, Box<PlayerClickedData>>(ModLoader.EModCallbackType.OnPlayerClicked, sender, p);
-                Box<PlayerClickedData>.ReturnPooled(p);
+                Box<PlayerClickedData> boxedData = Box<PlayerClickedData>.CreatePooled(PlayerClickedData.FromByte(data));
+                ModLoader.TriggerCallbacks<Players.Player, Box<PlayerClickedData>>(ModLoader.EModCallbackType.OnPlayerClicked, sender, boxedData);
+                Box<PlayerClickedData>.ReturnPooled(boxedData);
                 break;
             case ServerMessageType.ProjectileHit:
                 HandleProjectileHit(sender, data);
@@ -211,10 +211,10 @@ public static class NetworkWrapper {
         switch (type)
         {
             case SelectionType.MakeFarmer:
-                string cls = data.ReadString();
+                string identifier = data.ReadString();
                 Vector3Int start = data.ReadVector3Int();
                 Vector3Int end = data.ReadVector3Int();
-                AreaJobTracker.CreateNewAreaJob(cls, player, start, end);
+                AreaJobTracker.CreateNewAreaJob(identifier, player, start, end);
                 return;
             case SelectionType.AreaDeletion:
                 AreaJobTracker.RemoveJobAt(data.ReadVector3Int());
@@ -276,11 +276,11 @@ public static class NetworkWrapper {
     {
         Vector3Int boxStart = r.ReadVector3Int();
         Vector3Int boxEnd = r.ReadVector3Int();
-        for (int x = boxStart.x; x < boxEnd.x; x += 16)
+        for (int x = boxStart.x; x < boxEnd.x; x += Chunk.LENGTH)
         {
-            for (int y = boxStart.y; y < boxEnd.y; y += 16)
+            for (int y = boxStart.y; y < boxEnd.y; y += Chunk.HEIGHT)
             {
-                for (int z = boxStart.z; z < boxEnd.z; z += 16)
+                for (int z = boxStart.z; z < boxEnd.z; z += Chunk.LENGTH)
                 {
                     if (!useMask || r.ReadBool())
                     {
@@ -308,7 +308,7 @@ public static class NetworkWrapper {
 
         using (ByteBuilder bytes = ByteBuilder.Get())
         {
-            bytes.Write((ushort)5);
+            bytes.Write((ushort)ClientMessageType.PlayerUpdate);
             bytes.Write(playerNPCType);
             bytes.Write(position);
             bytes.Write(yAngle);

@@ -164,17 +164,17 @@ public class UnityWrapper : MonoBehaviour
                     // This edits the shared ServerVariables in place. Each Helper.GetOrFallback
                     // falls back to the current value, so a flag that is left out keeps the stored
                     // setting.
-                    ServerManager.Variables newlyCreated = ServerManager.ServerVariables;
+                    ServerManager.Variables serverVariables = ServerManager.ServerVariables;
 
-                    newlyCreated.MaxPlayerCount = int.Parse(Helper.GetOrFallback(launchSettings, "+server.maxplayers", newlyCreated.MaxPlayerCount.ToString()));
-                    newlyCreated.ServerGamePort = ushort.Parse(Helper.GetOrFallback(launchSettings, "+server.gameport", newlyCreated.ServerGamePort.ToString()));
-                    newlyCreated.ServerIP = Helper.GetOrFallback(launchSettings, "+server.ip", newlyCreated.ServerIP);
-                    newlyCreated.ServerName = Helper.GetOrFallback(launchSettings, "+server.name", newlyCreated.ServerName);
-                    newlyCreated.ServerSteamPort = ushort.Parse(Helper.GetOrFallback(launchSettings, "+server.steamport", newlyCreated.ServerSteamPort.ToString()));
-                    newlyCreated.UseVAC = bool.Parse(Helper.GetOrFallback(launchSettings, "+server.usevac", newlyCreated.UseVAC.ToString()));
+                    serverVariables.MaxPlayerCount = int.Parse(Helper.GetOrFallback(launchSettings, "+server.maxplayers", serverVariables.MaxPlayerCount.ToString()));
+                    serverVariables.ServerGamePort = ushort.Parse(Helper.GetOrFallback(launchSettings, "+server.gameport", serverVariables.ServerGamePort.ToString()));
+                    serverVariables.ServerIP = Helper.GetOrFallback(launchSettings, "+server.ip", serverVariables.ServerIP);
+                    serverVariables.ServerName = Helper.GetOrFallback(launchSettings, "+server.name", serverVariables.ServerName);
+                    serverVariables.ServerSteamPort = ushort.Parse(Helper.GetOrFallback(launchSettings, "+server.steamport", serverVariables.ServerSteamPort.ToString()));
+                    serverVariables.UseVAC = bool.Parse(Helper.GetOrFallback(launchSettings, "+server.usevac", serverVariables.UseVAC.ToString()));
                     // The merged values are written back, so launch flags carry over to later
                     // runs.
-                    newlyCreated.AutoSerialize();
+                    serverVariables.AutoSerialize();
 
                     // World generation options apply only when no save folder exists yet. For an
                     // existing world, these flags are ignored.
@@ -389,28 +389,28 @@ public class UnityWrapper : MonoBehaviour
         if (!World.Initialized)
             return;
 
-        Players.Player lp = Players.GetPlayer(NetworkID.LocalHost);
+        Players.Player localPlayer = Players.GetPlayer(NetworkID.LocalHost);
 
-        if (lp.ShouldSendData)
+        if (localPlayer.ShouldSendData)
         {
-            Welremex.Vector3Int pl = lp.VoxelPosition;
+            Welremex.Vector3Int position = localPlayer.VoxelPosition;
 
-            if (Server.AI.AIManager.Loaded(pl))
+            if (Server.AI.AIManager.Loaded(position))
             {
-                Server.AI.DataList dl = Server.AI.AIManager.GetAssociatedList(pl);
+                Server.AI.DataList dataList = Server.AI.AIManager.GetAssociatedList(position);
 
-                if (dl == null)
+                if (dataList == null)
                 {
                     Log.Write("Not visualizing path data; DataList == null");
                 }
             }
             else
             {
-                Chunk c = World.GetChunk(pl.ToChunk());
-                if (c == null)
+                Chunk chunk = World.GetChunk(position.ToChunk());
+                if (chunk == null)
                     Log.Write("Not visualizing path data; chunk == null");
                 else
-                    Log.Write("Not visualizig path data; chunk aistate insufficient @ {0}", c.AIState);
+                    Log.Write("Not visualizig path data; chunk aistate insufficient @ {0}", chunk.AIState);
             }
         }
     }
