@@ -14,8 +14,6 @@ namespace Server.Science
     [ModManager]
     public static class ScienceManager
     {
-        const ushort ResearchablesMessageKey = 41;
-
         static Dictionary<string, ResolvedResearchable> researchableTree = new Dictionary<string, ResolvedResearchable>();
 
         static Dictionary<Players.Player, ScienceManagerPlayer> playerManagers = new Dictionary<Players.Player, ScienceManagerPlayer>();
@@ -130,11 +128,11 @@ namespace Server.Science
                 resolvedResearchable.Resolve ();
             }
             using (ByteBuilder builder = ByteBuilder.Get ()) {
-                builder.Write (ResearchablesMessageKey);
+                builder.Write ((ushort)General.Networking.ClientMessageType.ReceiveResearchables);
                 for (int i = 0; i < researchableKeys.Count; i++) {
                     // Each entry is prefixed with true, and the list ends with false. The reader
                     // depends on this marker order.
-                    builder.Write ((bool)true);
+                    builder.Write (true);
                     IResearchable current = GetResearchable(researchableKeys[i]).researchable;
                     builder.Write(current.GetKey());
                     builder.Write(current.GetIcon());
@@ -158,7 +156,7 @@ namespace Server.Science
                         }
                     }
                 }
-                builder.Write ((bool)false);
+                builder.Write (false);
                 researchPackage = builder.ToArray ();
             }
         }

@@ -13,8 +13,6 @@ namespace Server.Science
     [ModManager]
     public class ScienceManagerPlayer
     {
-        const ushort PlayerResearchMessageKey = 42;
-
         public Players.Player Player{
             get{ return player; }
         }
@@ -314,7 +312,7 @@ namespace Server.Science
             didSendInitial = true;
 
             using (ByteBuilder builder = ByteBuilder.Get ()) {
-                builder.Write (PlayerResearchMessageKey);
+                builder.Write ((ushort)General.Networking.ClientMessageType.ReceiveResearchablesPersonal);
                 builder.Write ((byte)ResearchMessage.PlayerScienceStateInitial);
 
                 if (inProgressResearch != null) {
@@ -342,7 +340,7 @@ namespace Server.Science
         void SendDeltaUpdate ()
         {
             using (ByteBuilder builder = ByteBuilder.Get ()) {
-                builder.Write (PlayerResearchMessageKey);
+                builder.Write ((ushort)General.Networking.ClientMessageType.ReceiveResearchablesPersonal);
                 builder.Write ((byte)ResearchMessage.PlayerScienceStateDelta);
 
                 if (inProgressResearch != null) {
