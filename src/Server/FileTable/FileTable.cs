@@ -116,19 +116,19 @@ namespace Server.FileTable
             WaitForLoading();
 
             //format: int32 amount, [string hash], 
-            int top = reader.ReadS32();            
-            if (top < 0)
+            int count = reader.ReadS32();            
+            if (count < 0)
             {
-                Log.WriteError("Got file request with invalid count {0}.", top);
+                Log.WriteError("Got file request with invalid count {0}.", count);
                 return;
             }
             // Capacity is limited to the stored count so a large claimed count cannot force a
             // large allocation up front.
-            List<string> hashes = new List<string>(System.Math.Min(top, StoredFilesByHash.Count));
+            List<string> hashes = new List<string>(System.Math.Min(count, StoredFilesByHash.Count));
             HashSet<string> requested = new HashSet<string>();
             int totalPackets = 0;
 
-            for(int i = 0; i < top; i++)
+            for(int i = 0; i < count; i++)
             {
                 string hash = reader.ReadString();
                 // Duplicate hashes are skipped so a file is sent only once. Unknown hashes are
@@ -166,15 +166,15 @@ namespace Server.FileTable
                         using (var streamRead = File.OpenRead(path))
                         {
                             byte[] pathNameBytes = System.Text.Encoding.UTF8.GetBytes(path);
-                            int prev = (int)streamRead.Length;
-                            all = new byte[prev + pathNameBytes.Length];
+                            int length = (int)streamRead.Length;
+                            all = new byte[length + pathNameBytes.Length];
                             // The path bytes are placed after the file data, and the read loop
-                            // fills only the first prev bytes.
-                            Buffer.BlockCopy(pathNameBytes, 0, all, prev, pathNameBytes.Length);
+                            // fills only the first length bytes.
+                            Buffer.BlockCopy(pathNameBytes, 0, all, length, pathNameBytes.Length);
 
                             int read = 0;
                             int pos = 0;
-                            while ((read = streamRead.Read(all, pos, prev - pos)) > 0)
+                            while ((read = streamRead.Read(all, pos, length - pos)) > 0)
                             {
                                 pos += read;
                             }
@@ -183,12 +183,12 @@ namespace Server.FileTable
                         byte[] hash = md5.ComputeHash(all);
                         Array.Resize(ref all, all.Length - System.Text.Encoding.UTF8.GetByteCount(path));
 
-                        HashedFile ctf = new HashedFile(path, all, hash, type);
+                        HashedFile hashedFile = new HashedFile(path, all, hash, type);
 
                         // Any exception, including a duplicate key, is logged, and the counter is
                         // always decremented in finally so WaitForLoading cannot hang.
-                        StoredFilesByPath.Add(path, ctf);
-                        StoredFilesByHash.Add(ctf.hashString, ctf);
+                        StoredFilesByPath.Add(path, hashedFile);
+                        StoredFilesByHash.Add(hashedFile.hashString, hashedFile);
                     }
                 else
                     Log.WriteWarning("Registered file does not exist: ({0}) {1}", type, path);
