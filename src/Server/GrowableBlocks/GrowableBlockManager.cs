@@ -58,14 +58,14 @@ namespace Server.GrowableBlocks
                 // to change into the next stage.
                 for (int i = 0; i < stages.Count - 1; i++)
                 {
-                    var growableA = stages[i];
-                    var growableB = stages[i + 1];
-                    if (growableA.BlockType != null)
+                    var stage = stages[i];
+                    var nextStage = stages[i + 1];
+                    if (stage.BlockType != null)
                     {
-                        ItemTypesServer.RegisterOnRemove(growableA.BlockType, StopTrackingBlock);
-                        ItemTypesServer.RegisterOnChange(growableA.BlockType, OnStageGrew);
-                        if (growableB.BlockType != null)
-                            ItemTypesServer.RegisterChangeTypes(growableA.BlockType, new List<string> { growableB.BlockType });
+                        ItemTypesServer.RegisterOnRemove(stage.BlockType, StopTrackingBlock);
+                        ItemTypesServer.RegisterOnChange(stage.BlockType, OnStageGrew);
+                        if (nextStage.BlockType != null)
+                            ItemTypesServer.RegisterChangeTypes(stage.BlockType, new List<string> { nextStage.BlockType });
                     }
                 }
             }
@@ -128,10 +128,10 @@ namespace Server.GrowableBlocks
             // Any existing entry is invalidated and dropped first so a failed lookup below leaves
             // nothing stale at this position.
             if (blockTable.Remove(position, out IGrowableBlock oldBlock)) oldBlock.SetInvalid();
-            IGrowableBlockDefinition block;
-            if (typeToBlockDefinition.TryGetValue(type, out block))
+            IGrowableBlockDefinition definition;
+            if (typeToBlockDefinition.TryGetValue(type, out definition))
             {
-                RegisterGrowableBlock(block.MakeGrowableBlock(position, type, player));
+                RegisterGrowableBlock(definition.MakeGrowableBlock(position, type, player));
             }
         }
 
