@@ -500,8 +500,8 @@ namespace Server.AI
                         {
                             {
                                 var cons = data.connections;
-                                int coun = cons.Count;
-                                for (int i = 0; i < coun; i++)
+                                int connectionCount = cons.Count;
+                                for (int i = 0; i < connectionCount; i++)
                                 {
                                     if (cons[i].start == data.nodes.nodeCurrent.position)
                                     {
@@ -620,8 +620,7 @@ namespace Server.AI
 
             float fmax = dx >= dz ? dx : dz;
             fmax = fmax <= dy ? fmax : dy;
-            float m = dx + dy + dz - 0.58578646f * fmax;
-            return m;
+            return dx + dy + dz - 0.58578646f * fmax;
         }
     }
 }
