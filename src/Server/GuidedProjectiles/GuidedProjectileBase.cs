@@ -10,7 +10,7 @@ namespace Server.GuidedProjectiles
     public class GuidedProjectileBase : IGuidedProjectile
     {
         private GuidedProjectileID id;
-        private ClientMeshedObject obj;
+        private ClientMeshedObject meshedObject;
         private GuidedProjectileSettings settings;
         private IGuidedProjectileTargetable target;
         private Vector3 position;
@@ -19,7 +19,7 @@ namespace Server.GuidedProjectiles
         {
             this.settings = settings;
             this.position = position;
-            this.obj = new ClientMeshedObject(settings.ObjectType);
+            this.meshedObject = new ClientMeshedObject(settings.ObjectType);
             this.target = target;
 
             this.id = GuidedProjectileID.GetNew();
@@ -57,7 +57,7 @@ namespace Server.GuidedProjectiles
             // Without client rendering, only the server-side position would advance and nothing is
             // sent.
             if (settings.clientRendering)
-                obj.SendMoveToInterpolatedAutoDirection(position, upTo, deltaTime, null);
+                meshedObject.SendMoveToInterpolatedAutoDirection(position, upTo, deltaTime, null);
             position = upTo;
             return true;//all good keep going
         }
