@@ -223,9 +223,9 @@ namespace Server.AI
         [ModCallback(ModLoader.EModCallbackType.AfterWorldLoad, "welremex.server.ai.aimanager.defaultpathfinder")]
         static void DefaultNPCPathfinder()
         {
-            DefaultPathFinder pf = new DefaultPathFinder();
-            NPCPathFinder = pf;
-            ZombiePathFinder = pf;
+            DefaultPathFinder pathFinder = new DefaultPathFinder();
+            NPCPathFinder = pathFinder;
+            ZombiePathFinder = pathFinder;
         }
 
         private static Thread _thread;

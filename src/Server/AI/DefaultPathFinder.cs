@@ -293,8 +293,8 @@ namespace Server.AI
             }
 
             // Manhattan distance decides early rejection before any region lookup.
-            int dif = (start - goal).SumAbs;
-            if (dif > maxRange)
+            int distance = (start - goal).SumAbs;
+            if (distance > maxRange)
                 return EPathFindingResult.OutOfRange;
 
             // Very large values are left unchanged; the limit is raised by 1.1 * 1.2 = 1.32 for
@@ -345,18 +345,18 @@ namespace Server.AI
                 int count = roughPathingData.neighbourList.Count;
                 for (int i = 0; i < count; i++)
                 {
-                    DataList l = roughPathingData.neighbourList[i];
+                    DataList neighbour = roughPathingData.neighbourList[i];
 
                     // An unresolved neighbour region stops the whole search; the neighbour list is
                     // cleared first because the pooled object only resets through the pool.
-                    if (!l.HasResolvedConnections)
+                    if (!neighbour.HasResolvedConnections)
                     {
                         roughPathingData.neighbourList.Clear();
                         roughPathingDataPool.Return(roughPathingData);
                         return EPathFindingResult.Fail;
                     }
-                    if (!roughPathingData.Contains(l))
-                        roughPathingData.SetOpen(roughPathingData.NewNode(l, node, goal, RoughFudgeFactor));
+                    if (!roughPathingData.Contains(neighbour))
+                        roughPathingData.SetOpen(roughPathingData.NewNode(neighbour, node, goal, RoughFudgeFactor));
                 }
 
                 roughPathingData.neighbourList.Clear();                
