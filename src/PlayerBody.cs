@@ -5,6 +5,7 @@ using ColonySurvival.Client;
 using ColonySurvival.Client.Scenes;
 using ColonySurvival.Client.Scenes.Ingame.FirstPerson;
 using ColonySurvival.Client.UI.Ingame;
+using General.Networking;
 using static ModLoader;
 using Welremex;
 using Shared;
@@ -190,7 +191,7 @@ public class PlayerBody : MonoBehaviour {
         {
             using (ByteBuilder byteBuilder = ByteBuilder.Get())
             {
-                byteBuilder.Write((ushort)24);
+                byteBuilder.Write((ushort)ServerMessageType.OnPlayerDeath);
                 ClientWrapper.Send(byteBuilder.ToArray(), NetworkMessageReliability.ReliableWithBuffering);
             }
             if ((SceneManagerWrapper.GetStateFirstPerson() & SceneStateIngame.EscapeMenu) != 0)
@@ -410,7 +411,7 @@ public class PlayerBody : MonoBehaviour {
     {
         using (ByteBuilder byteBuilder = ByteBuilder.Get())
         {
-            byteBuilder.Write((ushort)23);
+            byteBuilder.Write((ushort)ServerMessageType.TakePlayerDamage);
             byteBuilder.Write(dmg);
             ClientWrapper.Send(byteBuilder.ToArray(), NetworkMessageReliability.ReliableWithBuffering);
         }
@@ -438,7 +439,7 @@ public class PlayerBody : MonoBehaviour {
         {
             // Message 4 carries the position lowered by 1 and the camera yaw, and is sent without
             // the reliable-with-buffering flag.
-            byteBuilder.Write((ushort)4);
+            byteBuilder.Write((ushort)ServerMessageType.UpdatePlayerPosition);
             Vector3 pos = PositionReal;
             pos.y -= 1;
             byteBuilder.Write(pos);

@@ -16,10 +16,10 @@ public static class Stockpile
         WaitingServer
     }
 
-    private const ushort ToServerEvent_StockpileRequest = 6;
-    private const ushort ToServerEvent_StockpileAddItems = 18;
-    private const ushort ToServerEvent_StockpileGrabItems = 19;
-    private const ushort ToServerEvent_StockpileAddItemsWithCallback = 27;
+    private const ushort ToServerEvent_StockpileRequest = (ushort)General.Networking.ServerMessageType.RequestStockpile;
+    private const ushort ToServerEvent_StockpileAddItems = (ushort)General.Networking.ServerMessageType.StockpileAddItems;
+    private const ushort ToServerEvent_StockpileGrabItems = (ushort)General.Networking.ServerMessageType.StockpileGrabIndex;
+    private const ushort ToServerEvent_StockpileAddItemsWithCallback = (ushort)General.Networking.ServerMessageType.StockpileAddItemsWithCallback;
 
     private static readonly List<InventoryItem> spots = new List<InventoryItem>();
 

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Diagnostics;
+using General.Networking;
 using Welremex;
 using Welremex.AI.Areas;
 using Welremex.Threading;
@@ -109,7 +110,7 @@ namespace Scenes.ConnectionScreen
 				ToolConstruction.Reset();
 				using (ByteBuilder byteBuilder = ByteBuilder.Get())
 				{
-					byteBuilder.Write((ushort)35);
+					byteBuilder.Write((ushort)ServerMessageType.RequestFileTable);
 					ClientWrapper.Send(byteBuilder.ToArray(), NetworkMessageReliability.Reliable);
 				}
 				SetText("Requested file table, waiting for response");
@@ -203,7 +204,7 @@ namespace Scenes.ConnectionScreen
 		{
 			using (ByteBuilder byteBuilder = ByteBuilder.Get())
 			{
-				byteBuilder.Write((ushort)2);
+				byteBuilder.Write((ushort)ServerMessageType.RequestWorld);
 				ClientWrapper.Send(byteBuilder.ToArray(), NetworkMessageReliability.ReliableWithBuffering);
 			}
 			Stockpile.RequestServer();
@@ -211,16 +212,16 @@ namespace Scenes.ConnectionScreen
 			AreaTracker.RequestUpdate();
 			using (ByteBuilder byteBuilder2 = ByteBuilder.Get())
 			{
-				byteBuilder2.Write((ushort)14);
+				byteBuilder2.Write((ushort)ServerMessageType.RequestBedCount);
 				ClientWrapper.Send(byteBuilder2.ToArray(), NetworkMessageReliability.ReliableWithBuffering);
 				byteBuilder2.Reset();
-				byteBuilder2.Write((ushort)15);
+				byteBuilder2.Write((ushort)ServerMessageType.RequestColonistCount);
 				ClientWrapper.Send(byteBuilder2.ToArray(), NetworkMessageReliability.ReliableWithBuffering);
 				byteBuilder2.Reset();
-				byteBuilder2.Write((ushort)16);
+				byteBuilder2.Write((ushort)ServerMessageType.RequestLaborerCount);
 				ClientWrapper.Send(byteBuilder2.ToArray(), NetworkMessageReliability.ReliableWithBuffering);
 				byteBuilder2.Reset();
-				byteBuilder2.Write((ushort)17);
+				byteBuilder2.Write((ushort)ServerMessageType.RequestFoodUsage);
 				ClientWrapper.Send(byteBuilder2.ToArray(), NetworkMessageReliability.ReliableWithBuffering);
 			}
 			if (SteamManager.IsSteam)

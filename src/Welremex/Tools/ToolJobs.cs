@@ -552,7 +552,7 @@ namespace Welremex.Tools
 						// max corner.
 						using (ByteBuilder byteBuilder = ByteBuilder.Get())
 						{
-							byteBuilder.Write((ushort)8);
+							byteBuilder.Write((ushort)General.Networking.ServerMessageType.SelectionMade);
 							byteBuilder.Write((ushort)2);
 							byteBuilder.Write(text);
 							byteBuilder.Write(boundsInt.min);
