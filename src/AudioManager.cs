@@ -235,21 +235,17 @@ public class AudioManager : MonoBehaviour
 
     private class AudioCollection
     {
-        private readonly List<ClipWrapper> Some = new List<ClipWrapper>(1);
-
-        public AudioCollection()
-        {
-        }
+        private readonly List<ClipWrapper> clips = new List<ClipWrapper>(1);
 
         public void AddClip(ClipWrapper c)
         {
-            Some.Add(c);
+            clips.Add(c);
         }
 
         public ClipWrapper GetRandomClip()
         {
             // An empty collection, whose files all failed to load, gives a wrapper without a clip.
-            return Some.Count == 0 ? default(ClipWrapper) : Some[UnityEngine.Random.Range(0, Some.Count)];
+            return clips.Count == 0 ? default(ClipWrapper) : clips[UnityEngine.Random.Range(0, clips.Count)];
         }
     }
 
@@ -525,13 +521,13 @@ public class AudioManager : MonoBehaviour
 
         public void ProcessMessage(ByteReader reader)
         {
-            bool hour24 = reader.ReadBool();
+            bool isDay = reader.ReadBool();
             byte count = reader.ReadU8();
             for (int i = 0; i < count; i++)
             {
                 // The flag chooses Day or Night for the whole message. When no player exists for
                 // that exact time, SetVolume falls back to the DayAndNight player.
-                SetVolume(hour24 ? (int)DayTime.Day : (int)DayTime.Night, reader.ReadString(), reader.ReadF32());
+                SetVolume(isDay ? (int)DayTime.Day : (int)DayTime.Night, reader.ReadString(), reader.ReadF32());
             }
 
             // Players that were not named in this message fade to silence. This has to run after

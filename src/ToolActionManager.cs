@@ -17,7 +17,7 @@ public static class ToolActionManager
 
     private static Dictionary<ushort, List<ToolAction>> onBuildToolsHit = new Dictionary<ushort, List<ToolAction>>();
     private static Dictionary<ushort, List<ToolAction>> onBuildToolsSelected = new Dictionary<ushort, List<ToolAction>>();
-    private static List<ToolAction> onBuildsToolsAny = new List<ToolAction>();
+    private static List<ToolAction> onBuildToolsAny = new List<ToolAction>();
 
     private static Dictionary<string, string> CraftingLimitsLookup = new Dictionary<string, string>();
     
@@ -32,7 +32,7 @@ public static class ToolActionManager
 
         onBuildToolsHit.Clear();
         onBuildToolsSelected.Clear();
-        onBuildsToolsAny.Clear();
+        onBuildToolsAny.Clear();
 
         CraftingLimitsLookup.Clear();
     }
@@ -94,7 +94,7 @@ public static class ToolActionManager
 
         if(action.triggerType == ToolAction.TriggerType.Anything)
         {
-            list = onBuildsToolsAny;
+            list = onBuildToolsAny;
         }
         else if(action.triggerType == ToolAction.TriggerType.HitType)
         {
@@ -184,9 +184,9 @@ public static class ToolActionManager
             }
         }
 
-        for(int i = 0; i < onBuildsToolsAny.Count; i++)
+        for(int i = 0; i < onBuildToolsAny.Count; i++)
         {
-            onBuildsToolsAny[i].Process(ref data);
+            onBuildToolsAny[i].Process(ref data);
         }
     }
 
