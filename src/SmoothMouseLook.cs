@@ -28,7 +28,7 @@ public class SmoothMouseLook : MonoBehaviour
 
     public static void ToggleFocusPoint()
     {
-        if ((UnityEngine.Object) instance == null)
+        if (instance == null)
         {
             return;
         }
@@ -58,7 +58,7 @@ public class SmoothMouseLook : MonoBehaviour
     }
     public static void ToggleSpecialSmoothing()
     {
-        if ((UnityEngine.Object)instance == null)
+        if (instance == null)
         {
             return;
         }

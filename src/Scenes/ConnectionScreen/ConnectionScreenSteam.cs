@@ -38,10 +38,10 @@ namespace Scenes.ConnectionScreen
 				if (GameManager.QueuedServerIP != null)
 				{
 					byte[] addressBytes = GameManager.QueuedServerIP.Address.GetAddressBytes();
-					uint num = ((uint)((addressBytes[0] << 24) | (addressBytes[1] << 16) | (addressBytes[2] << 8) | addressBytes[3]));
-					ushort num2 = (ushort)GameManager.QueuedServerIP.Port;
-					Log.Write("Pinging {0}:{1} ({2})", num, num2, GameManager.QueuedServerIP);
-					SteamMatchmakingServers.PingServer(num, num2, new ISteamMatchmakingPingResponse(delegate(gameserveritem_t server)
+					uint ip = (uint)((addressBytes[0] << 24) | (addressBytes[1] << 16) | (addressBytes[2] << 8) | addressBytes[3]);
+					ushort port = (ushort)GameManager.QueuedServerIP.Port;
+					Log.Write("Pinging {0}:{1} ({2})", ip, port, GameManager.QueuedServerIP);
+					SteamMatchmakingServers.PingServer(ip, port, new ISteamMatchmakingPingResponse(delegate(gameserveritem_t server)
 					{
 						SetProgress("Ping returned, connecting via steam...");
 						ClientWrapper.InitializeAsSteam(server);
@@ -81,7 +81,7 @@ namespace Scenes.ConnectionScreen
 			ConnectionScreenManager.RestartTimeout();
 			(ClientWrapper.GetManager() as NetworkSteam).OnConnectionMade(r);
 			// Instance may be destroyed if this arrives after leaving the screen.
-			if ((bool)(UnityEngine.Object)Instance)
+			if ((bool)Instance)
 			{
 				Instance.SetProgress("Connection made with server...");
 			}
