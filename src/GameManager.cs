@@ -26,7 +26,6 @@ using Client.Science;
 [ModLoader.ModManager]
 public class GameManager : MonoBehaviour
 {
-    [SerializeField]
     private void Start()
     {
         // Order 400 runs after the mod quit callbacks at -200, 0 and 100, so any log lines they
@@ -51,14 +50,13 @@ public class GameManager : MonoBehaviour
             // quit sequence.
             try
             {
-                string text = string.Format("logs/client/{0}.txt", Welremex.Time.FullTimeStamp());
-                IOHelper.CreateDirectoryFromFile(text);
-                File.Copy(path, text);
+                string backupPath = string.Format("logs/client/{0}.txt", Welremex.Time.FullTimeStamp());
+                IOHelper.CreateDirectoryFromFile(backupPath);
+                File.Copy(path, backupPath);
             }
             catch (Exception)
             {
             }
-            return;
         }, "Backup log files");
         // Runs before any relative path is used, because SillyCheck and later file access resolve
         // against the current directory.
@@ -74,19 +72,16 @@ public class GameManager : MonoBehaviour
         General.Application.OnQuit(-200, delegate ()
         {
             ModLoader.TriggerCallbacks(ModLoader.EModCallbackType.OnQuitEarly);
-            return;
         }, "OnQuitEarly");
         // OnQuit
         General.Application.OnQuit(0, delegate ()
         {
             ModLoader.TriggerCallbacks(ModLoader.EModCallbackType.OnQuit);
-            return;
         }, "OnQuit");
         // OnQuitLate
         General.Application.OnQuit(100, delegate ()
         {
             ModLoader.TriggerCallbacks(ModLoader.EModCallbackType.OnQuitLate);
-            return;
         }, "OnQuitLate");
         ModLoader.Initialize();
         Chat.Chat.Initialize();
@@ -110,17 +105,17 @@ public class GameManager : MonoBehaviour
         }
         // Path.Combine returns the second argument unchanged when it is rooted, so absolute and
         // relative launch paths both work.
-        string text = Path.Combine(Environment.CurrentDirectory, commandLineArgs[0]);
+        string path = Path.Combine(Environment.CurrentDirectory, commandLineArgs[0]);
         UnityEngine.Debug.LogFormat("Combined launch dir: {0}", new object[]
         {
-            text
+            path
         });
-        text = Directory.GetParent(text).FullName;
+        path = Directory.GetParent(path).FullName;
         UnityEngine.Debug.LogFormat("New current directory: {0}", new object[]
         {
-            text
+            path
         });
-        Environment.CurrentDirectory = text;
+        Environment.CurrentDirectory = path;
     }
 
     private static void SillyCheck()
@@ -160,7 +155,6 @@ public class GameManager : MonoBehaviour
         GameManager.IsFocused = focus;
     }
 
-    [SerializeField]
     private void OnApplicationQuit()
     {
         // Called here too so shutdown work still runs when Unity quits without going through the
@@ -215,7 +209,6 @@ public class GameManager : MonoBehaviour
 
     public static bool TakeScreenShot;
 
-    [SerializeField]
     private void Update()
     {
         // Checked first so nothing else runs in a frame where quitting was requested.
@@ -257,7 +250,6 @@ public class GameManager : MonoBehaviour
         DebugStats.StopGraph(DebugStats.GraphType.Scripts);
     }
 
-    [SerializeField]
     private void FixedUpdate()
     {
         DebugStats.StartGraph(DebugStats.GraphType.Scripts);
@@ -275,7 +267,6 @@ public class GameManager : MonoBehaviour
         DebugStats.StopGraph(DebugStats.GraphType.Scripts);
     }
 
-    [SerializeField]
     private void LateUpdate()
     {
         DebugStats.StartGraph(DebugStats.GraphType.Scripts);
@@ -288,15 +279,15 @@ public class GameManager : MonoBehaviour
             IOHelper.CreateDirectoryFromFile("gamedata/screenshots/");
             if (variables.GetAs<bool>("CaptureInterface"))
             {
-                string text = string.Format("gamedata/screenshots/screen_{0}.png", DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss"));
+                string path = string.Format("gamedata/screenshots/screen_{0}.png", DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss"));
                 // With the interface, the multiplier scales the screen size; with no interface,
                 // the resolution is fixed by the settings.
-                UnityEngine.Application.CaptureScreenshot(text, variables.GetAs<int>("CaptureInterfaceSizeMultiplier"));
-                Log.Write("Captured screenshot with interface: {0}", text);
+                UnityEngine.Application.CaptureScreenshot(path, variables.GetAs<int>("CaptureInterfaceSizeMultiplier"));
+                Log.Write("Captured screenshot with interface: {0}", path);
             }
             else
             {
-                string text2 = string.Format("gamedata/screenshots/screen_{0}.{1}", DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss"), variables.GetAs<string>("NoInterfaceFileType"));
+                string path = string.Format("gamedata/screenshots/screen_{0}.{1}", DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss"), variables.GetAs<string>("NoInterfaceFileType"));
                 int width = variables.GetAs<int>("NoInterfaceResolutionX");
                 int height = variables.GetAs<int>("NoInterfaceResolutionY");
                 RenderTexture temporary = RenderTexture.GetTemporary(width, height);
@@ -307,7 +298,7 @@ public class GameManager : MonoBehaviour
                 // ReadPixels reads from RenderTexture.active, so this must be set before the read.
                 RenderTexture.active = temporary;
                 Texture2D texture2D = new Texture2D(width, height, TextureFormat.RGB24, false);
-                texture2D.ReadPixels(new Rect(0f, 0f, (float)width, (float)height), 0, 0);
+                texture2D.ReadPixels(new Rect(0f, 0f, width, height), 0, 0);
                 // Restored before release so neither the camera nor later reads target a freed
                 // texture.
                 UnityEngine.Camera.main.targetTexture = null;
@@ -331,8 +322,8 @@ public class GameManager : MonoBehaviour
                 UnityEngine.Object.Destroy(texture2D);
                 if (bytes != null)
                 {
-                    File.WriteAllBytes(text2, bytes);
-                    Log.Write("Captured screenshot without interface: {0}", text2);
+                    File.WriteAllBytes(path, bytes);
+                    Log.Write("Captured screenshot without interface: {0}", path);
                 }
             }
         }
@@ -499,8 +490,8 @@ public class GameManager : MonoBehaviour
         {
             // Expects "address:port"; an IPv6 address contains colons and would split wrongly, and
             // a missing port throws.
-            string[] array = server.Split(new char[] { ':' });
-            QueuedServerIP = new IPEndPoint(IPAddress.Parse(array[0]), int.Parse(array[1]));
+            string[] parts = server.Split(new char[] { ':' });
+            QueuedServerIP = new IPEndPoint(IPAddress.Parse(parts[0]), int.Parse(parts[1]));
         }
     }
 
