@@ -7,7 +7,7 @@ using Welremex;
 using Welremex.Threading;
 using Client;
 
-using JSON = Welremex.JSON.JSONNode;
+using JSONNode = Welremex.JSON.JSONNode;
 using Vector3Int = Welremex.Vector3Int;
 
 /// <summary>
@@ -93,12 +93,12 @@ public static class ItemTypesClient
             RotatableData.Add(rawType.ItemIndex, rotst);
         }
         DestructionTimes[rawType.ItemIndex] = rawType.DestructionTime;
-        JSON customData = rawType.CustomDataNode;
+        JSONNode customData = rawType.CustomDataNode;
         // Nothing in this method sets HasCustomMesh, so loading a mesh here does not by itself
         // make RequiresSpecialAction true.
         if (rawType.Mesh != null)
         {
-            JSON colorData = null;
+            JSONNode colorData = null;
             if (customData != null)
             {
                 // A missing "colors" child leaves colorData null, which is passed on as is.
