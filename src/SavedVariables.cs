@@ -331,10 +331,10 @@ public static class SavedVariables
 			// rootSettingsNode can be null afterwards, for example when the file is absent, so
 			// later reads check for null.
 			JSON.Deserialize(file, out rootSettingsNode, mergeLists: false);
-			// flag is true when LoadAutoVariables reports that the file should be rewritten. It is
+			// shouldSave is true when LoadAutoVariables reports that the file should be rewritten. It is
 			// acted on only after resolution and key bindings are settled, so the saved file holds
 			// the final values.
-			bool flag = LoadAutoVariables(this, true);
+			bool shouldSave = LoadAutoVariables(this, true);
 			// Starting from a fresh copy of the defaults means any action missing from the file
 			// keeps its default key, and reloading never leaves stale bindings behind.
 			KeyBindings = new Dictionary<InputManager.KeyEntries, KeyCode>(DefaultKeyBindings, default(InputManager.KeyEntriesComparer));
@@ -363,7 +363,7 @@ public static class SavedVariables
 				Log.Write("Set resolution to {0} x {1} (was -1, this is \"SystemWidth/Height\"", ResolutionX, ResolutionY);
 				FullScreen = true;
 			}
-			if (flag)
+			if (shouldSave)
 			{
 				Serialize();
 			}
@@ -394,17 +394,17 @@ public static class SavedVariables
 
 		public void Serialize()
 		{
-			JSONNode jSONNode = ToJSON();
-			JSONNode jSONNode2 = new JSONNode(NodeType.Object);
+			JSONNode root = ToJSON();
+			JSONNode controls = new JSONNode(NodeType.Object);
 			// Key bindings are written under "controls", the same key ReloadSettings reads back.
 			// Values are stored as enum names, not numbers.
-			jSONNode.SetAs("controls", jSONNode2);
+			root.SetAs("controls", controls);
 			foreach (KeyValuePair<InputManager.KeyEntries, KeyCode> keyBinding in KeyBindings)
 			{
-				jSONNode2.SetAs(keyBinding.Key.ToString(), keyBinding.Value.ToString());
+				controls.SetAs(keyBinding.Key.ToString(), keyBinding.Value.ToString());
 			}
 			// Serialize writes every binding, including unchanged defaults.
-			JSON.Serialize(file, jSONNode, 2);
+			JSON.Serialize(file, root, 2);
 		}
 	}
 }

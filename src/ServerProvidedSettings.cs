@@ -124,7 +124,7 @@ public class ServerProvidedSettings : VariablesHelper
         float lengthFeetToEyes = LengthFeetToEyes;
         // Midway between eyes and feet, giving a middle ring of points; with LengthFeetToEyes 1.6
         // it sits 0.8 below the eyes.
-        float num = lengthFeetToEyes * 0.5f;
+        float halfFeetToEyes = lengthFeetToEyes * 0.5f;
         // Three rings of four corners each: at the top of the head (+LengthEyesToTop), at the
         // middle height and at the feet (-LengthFeetToEyes), each spanning ±BodyWidth by
         // ±BodyDepth. BodyWidth and BodyDepth act as half-extents, so width 0.3 gives a body 0.6
@@ -135,10 +135,10 @@ public class ServerProvidedSettings : VariablesHelper
             new Vector3(bodyWidth, lengthEyesToTop, 0f - bodyDepth),
             new Vector3(0f - bodyWidth, lengthEyesToTop, bodyDepth),
             new Vector3(0f - bodyWidth, lengthEyesToTop, 0f - bodyDepth),
-            new Vector3(bodyWidth, 0f - num, 0f - bodyDepth),
-            new Vector3(0f - bodyWidth, 0f - num, bodyDepth),
-            new Vector3(0f - bodyWidth, 0f - num, 0f - bodyDepth),
-            new Vector3(bodyWidth, 0f - num, bodyDepth),
+            new Vector3(bodyWidth, 0f - halfFeetToEyes, 0f - bodyDepth),
+            new Vector3(0f - bodyWidth, 0f - halfFeetToEyes, bodyDepth),
+            new Vector3(0f - bodyWidth, 0f - halfFeetToEyes, 0f - bodyDepth),
+            new Vector3(bodyWidth, 0f - halfFeetToEyes, bodyDepth),
             new Vector3(bodyWidth, 0f - lengthFeetToEyes, bodyDepth),
             new Vector3(bodyWidth, 0f - lengthFeetToEyes, 0f - bodyDepth),
             new Vector3(0f - bodyWidth, 0f - lengthFeetToEyes, bodyDepth),
