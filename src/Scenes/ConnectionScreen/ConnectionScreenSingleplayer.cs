@@ -19,10 +19,6 @@ namespace Scenes.ConnectionScreen
 
 		private bool hadStartingError;
 
-		public ConnectionScreenSingleplayer()
-		{
-		}
-
 		public void DoUpdate()
 		{
 			if (!showedStartingListening)

@@ -11,7 +11,6 @@ namespace Welremex.Tools
 		public static void Update()
 		{
 			VoxelRayCastHit hit;
-			// The cast to raycast type 5 is left as it stands.
 			if (PlayerBody.TryRaycast((VoxelPhysics.RayCastType)5, out hit))
 			{
 				OnHover(Inventory.GetSelectedType(), hit);
