@@ -81,9 +81,9 @@ namespace Scenes.ConnectionScreen
 				}
 				if (steamWasSuccess)
 				{
-					ConnectionScreenManager.SteamServerID = foundServer;
+					ConnectionScreenManager.SteamServer = foundServer;
 					// On success the type switches to Steam, so ConnectionScreenSteam takes over
-					// on the next frame, using SteamServerID.
+					// on the next frame, using SteamServer.
 					ConnectionScreenManager.connectionType = EConnectionType.Steam;
 				}
 				else

@@ -40,7 +40,7 @@ namespace Scenes.ConnectionScreen
 
 		public static EConnectionType connectionType;
 
-		public static gameserveritem_t SteamServerID;
+		public static gameserveritem_t SteamServer;
 
 		public static Stopwatch TimeoutStart;
 
@@ -82,14 +82,14 @@ namespace Scenes.ConnectionScreen
 				break;
 			case EConnectionState.TriggerReload:
 				// Queued targets are cleared so the main menu does not reconnect automatically.
-				SteamServerID = null;
+				SteamServer = null;
 				GameManager.QueuedServerIP = null;
 				GameManager.QueuedServerID = 0uL;
 				ThreadManager.InvokeOnMainThread(GameManager.ReloadToMainMenu, 0.1);
 				connectionState = EConnectionState.WaitingOnReloadToMenu;
 				break;
 			case EConnectionState.TriggerTimeOut:
-				SteamServerID = null;
+				SteamServer = null;
 				GameManager.QueuedServerIP = null;
 				GameManager.QueuedServerID = 0uL;
 				ThreadManager.InvokeOnMainThread(GameManager.ReloadToMainMenu, 5.0);
@@ -130,7 +130,7 @@ namespace Scenes.ConnectionScreen
 				}
 				// Shows 100% when TotalPackets is still 0, which avoids dividing by zero. For
 				// example, 30 of 120 shows "25.0%".
-				SetText($"Downloaded {ReceivedPackets}/{TotalPackets} packets ({((TotalPackets > 0) ? ((float)ReceivedPackets / (float)TotalPackets) : 1f):P1})", 1);
+				SetText($"Downloaded {ReceivedPackets}/{TotalPackets} packets ({((TotalPackets > 0) ? ((float)ReceivedPackets / TotalPackets) : 1f):P1})", 1);
 				SetText($"Loading {Client.FileTable.FileTable.LoadingFromDisk} files from cache...", 2);
 				CheckTimeout();
 				break;
@@ -183,7 +183,7 @@ namespace Scenes.ConnectionScreen
 		{
 			connectionType = type;
 			connectionState = EConnectionState.None;
-			SteamServerID = server;
+			SteamServer = server;
 			ReceivedPackets = 0;
 			TotalPackets = 0;
 		}
@@ -210,19 +210,19 @@ namespace Scenes.ConnectionScreen
 			Stockpile.RequestServer();
 			Inventory.RequestServer();
 			AreaTracker.RequestUpdate();
-			using (ByteBuilder byteBuilder2 = ByteBuilder.Get())
+			using (ByteBuilder byteBuilder = ByteBuilder.Get())
 			{
-				byteBuilder2.Write((ushort)ServerMessageType.RequestBedCount);
-				ClientWrapper.Send(byteBuilder2.ToArray(), NetworkMessageReliability.ReliableWithBuffering);
-				byteBuilder2.Reset();
-				byteBuilder2.Write((ushort)ServerMessageType.RequestColonistCount);
-				ClientWrapper.Send(byteBuilder2.ToArray(), NetworkMessageReliability.ReliableWithBuffering);
-				byteBuilder2.Reset();
-				byteBuilder2.Write((ushort)ServerMessageType.RequestLaborerCount);
-				ClientWrapper.Send(byteBuilder2.ToArray(), NetworkMessageReliability.ReliableWithBuffering);
-				byteBuilder2.Reset();
-				byteBuilder2.Write((ushort)ServerMessageType.RequestFoodUsage);
-				ClientWrapper.Send(byteBuilder2.ToArray(), NetworkMessageReliability.ReliableWithBuffering);
+				byteBuilder.Write((ushort)ServerMessageType.RequestBedCount);
+				ClientWrapper.Send(byteBuilder.ToArray(), NetworkMessageReliability.ReliableWithBuffering);
+				byteBuilder.Reset();
+				byteBuilder.Write((ushort)ServerMessageType.RequestColonistCount);
+				ClientWrapper.Send(byteBuilder.ToArray(), NetworkMessageReliability.ReliableWithBuffering);
+				byteBuilder.Reset();
+				byteBuilder.Write((ushort)ServerMessageType.RequestLaborerCount);
+				ClientWrapper.Send(byteBuilder.ToArray(), NetworkMessageReliability.ReliableWithBuffering);
+				byteBuilder.Reset();
+				byteBuilder.Write((ushort)ServerMessageType.RequestFoodUsage);
+				ClientWrapper.Send(byteBuilder.ToArray(), NetworkMessageReliability.ReliableWithBuffering);
 			}
 			if (SteamManager.IsSteam)
 			{

@@ -61,7 +61,7 @@ namespace Scenes.ConnectionScreen
 				}
 				else
 				{
-					ClientWrapper.InitializeAsSteam(ConnectionScreenManager.SteamServerID);
+					ClientWrapper.InitializeAsSteam(ConnectionScreenManager.SteamServer);
 				}
 				didStartConnecting = true;
 			}
