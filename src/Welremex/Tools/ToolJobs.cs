@@ -144,12 +144,12 @@ namespace Welremex.Tools
 
 		private static void SetSelection(UnityEngine.Color color, int x, int z, string text)
 		{
-			string text2;
-			if (!ToolJobs.TranslationKeys.TryGetValue(ToolJobs.currentAreaType, out text2))
+			string translationKey;
+			if (!ToolJobs.TranslationKeys.TryGetValue(ToolJobs.currentAreaType, out translationKey))
 			{
 				return;
 			}
-			string text3 = Locale.GetTranslation(text2);
+			string areaName = Locale.GetTranslation(translationKey);
 			if (ToolJobs.selection != null)
 			{
 				ToolJobs.selection.SetColor(color);
@@ -157,14 +157,14 @@ namespace Welremex.Tools
 			// A zero size, as sent while hovering without a drag, shows only the tool name.
 			if (x * z == 0)
 			{
-				ManagementObject.SetSelectionText(text3);
+				ManagementObject.SetSelectionText(areaName);
 			}
 			else
 			{
 
 				ManagementObject.SetSelectionText(string.Format("{0}\n{1} x {2} ({3})\n{4}", new object[]
 				{
-					text3,
+					areaName,
 					x,
 					z,
 					x * z,
@@ -210,22 +210,22 @@ namespace Welremex.Tools
 		/// </summary>
 		private static bool NPCCanStandAt(Vector3Int location)
 		{
-			ushort typeID;
-			if (!Data.World.TryGetTypeAt(location.Add(0, 1, 0), out typeID))
+			ushort typeAbove;
+			if (!Data.World.TryGetTypeAt(location.Add(0, 1, 0), out typeAbove))
 			{
 				return false;
 			}
-			ushort typeID2;
-			if (!Data.World.TryGetTypeAt(location, out typeID2))
+			ushort typeAt;
+			if (!Data.World.TryGetTypeAt(location, out typeAt))
 			{
 				return false;
 			}
-			ushort typeID3;
-			if (!Data.World.TryGetTypeAt(location.Add(0, -1, 0), out typeID3))
+			ushort typeBelow;
+			if (!Data.World.TryGetTypeAt(location.Add(0, -1, 0), out typeBelow))
 			{
 				return false;
 			}
-			return ItemTypes.Solids[(int)typeID3] && !ItemTypes.Solids[(int)typeID2] && !ItemTypes.Solids[(int)typeID];
+			return ItemTypes.Solids[typeBelow] && !ItemTypes.Solids[typeAt] && !ItemTypes.Solids[typeAbove];
 		}
 
 		public static void OnHover(Vector3Int location)
@@ -270,8 +270,8 @@ namespace Welremex.Tools
 				BoundsInt boundsInt = new BoundsInt(Vector3Int.Min(ToolJobs.selectionMinimum, ToolJobs.selectionMaximum), 
 					Vector3Int.Max(ToolJobs.selectionMinimum, ToolJobs.selectionMaximum));
 				// Both ends are inclusive: min.x 4 and max.x 8 give 5 columns.
-				int num = boundsInt.Size.x + 1;
-				int num2 = boundsInt.Size.z + 1;
+				int sizeX = boundsInt.Size.x + 1;
+				int sizeZ = boundsInt.Size.z + 1;
 				// Validation runs only when SetBounds returns true. Otherwise isValid keeps its
 				// last result.
 				if (ToolJobs.selection.SetBounds(boundsInt.ToUnityBounds))
@@ -280,7 +280,7 @@ namespace Welremex.Tools
 					ToolJobs.isValid = false;
 					if (!ToolJobs.selection.Is2D)
 					{
-						ToolJobs.SetSelection(UnityEngine.Color.red, num, num2, Locale.GetTranslation("popup.tooljob.notflat"));
+						ToolJobs.SetSelection(UnityEngine.Color.red, sizeX, sizeZ, Locale.GetTranslation("popup.tooljob.notflat"));
 						return;
 					}
 					if (ToolJobs.currentAreaType == AreaType.BerryFarm)
@@ -288,15 +288,15 @@ namespace Welremex.Tools
 						// Bushes count every other x column (rounded down) times every other z row
 						// (rounded up). For example, 5 x 7 gives 2 * 4 = 8, the minimum; the
 						// allowed range is 8 to 10.
-						int num3 = num / 2 * ((num2 + 1) / 2);
-						if (num3 < 8)
+						int bushCount = sizeX / 2 * ((sizeZ + 1) / 2);
+						if (bushCount < 8)
 						{
-							ToolJobs.SetSelection(UnityEngine.Color.red, num, num2, Locale.GetTranslation("popup.tooljob.toosmall"));
+							ToolJobs.SetSelection(UnityEngine.Color.red, sizeX, sizeZ, Locale.GetTranslation("popup.tooljob.toosmall"));
 							return;
 						}
-						if (num3 > 10)
+						if (bushCount > 10)
 						{
-							ToolJobs.SetSelection(UnityEngine.Color.red, num, num2, Locale.GetTranslation("popup.tooljob.toolarge"));
+							ToolJobs.SetSelection(UnityEngine.Color.red, sizeX, sizeZ, Locale.GetTranslation("popup.tooljob.toolarge"));
 							return;
 						}
 					}
@@ -304,51 +304,51 @@ namespace Welremex.Tools
 					{
 						// The allowed range is 20 to 100 cells. For example, 4 x 5 = 20 passes and
 						// 10 x 11 = 110 fails.
-						if (num * num2 < 20)
+						if (sizeX * sizeZ < 20)
 						{
-							ToolJobs.SetSelection(UnityEngine.Color.red, num, num2, Locale.GetTranslation("popup.tooljob.toosmall"));
+							ToolJobs.SetSelection(UnityEngine.Color.red, sizeX, sizeZ, Locale.GetTranslation("popup.tooljob.toosmall"));
 							return;
 						}
-						if (num * num2 > 100)
+						if (sizeX * sizeZ > 100)
 						{
-							ToolJobs.SetSelection(UnityEngine.Color.red, num, num2, Locale.GetTranslation("popup.tooljob.toolarge"));
+							ToolJobs.SetSelection(UnityEngine.Color.red, sizeX, sizeZ, Locale.GetTranslation("popup.tooljob.toolarge"));
 							return;
 						}
 					}
 					if (AreaTracker.Intersects(boundsInt))
 					{
-						ToolJobs.SetSelection(UnityEngine.Color.red, num, num2, Locale.GetTranslation("popup.tooljob.coversarea"));
+						ToolJobs.SetSelection(UnityEngine.Color.red, sizeX, sizeZ, Locale.GetTranslation("popup.tooljob.coversarea"));
 						return;
 					}
 					// With && binding first, a z width under 3 rejects every type, while an x
 					// width under 3 rejects only Forestry.
-					if ((ToolJobs.currentAreaType == AreaType.Forestry && num < 3) || num2 < 3)
+					if ((ToolJobs.currentAreaType == AreaType.Forestry && sizeX < 3) || sizeZ < 3)
 					{
-						ToolJobs.SetSelection(UnityEngine.Color.red, num, num2, Locale.GetTranslation("popup.tooljob.toonarrow"));
+						ToolJobs.SetSelection(UnityEngine.Color.red, sizeX, sizeZ, Locale.GetTranslation("popup.tooljob.toonarrow"));
 						return;
 					}
 					for (int i = boundsInt.min.x; i <= boundsInt.max.x; i++)
 					{
 						for (int j = boundsInt.min.z; j <= boundsInt.max.z; j++)
 						{
-							ushort num4;
+							ushort blockType;
 							// Each column needs fertile ground at min.y - 1. A non-zero,
 							// non-fertile type reports not arable; type 0 reports not flat.
-							if (!Data.World.TryGetTypeAt(new Vector3Int(i, boundsInt.min.y - 1, j), out num4) || !ItemTypes.GetType(num4).IsFertile)
+							if (!Data.World.TryGetTypeAt(new Vector3Int(i, boundsInt.min.y - 1, j), out blockType) || !ItemTypes.GetType(blockType).IsFertile)
 							{
-								if (num4 != 0)
+								if (blockType != 0)
 								{
-									ToolJobs.SetSelection(UnityEngine.Color.red, num, num2, Locale.GetTranslation("popup.tooljob.notarable"));
+									ToolJobs.SetSelection(UnityEngine.Color.red, sizeX, sizeZ, Locale.GetTranslation("popup.tooljob.notarable"));
 									return;
 								}
-								ToolJobs.SetSelection(UnityEngine.Color.red, num, num2, Locale.GetTranslation("popup.tooljob.notflat"));
+								ToolJobs.SetSelection(UnityEngine.Color.red, sizeX, sizeZ, Locale.GetTranslation("popup.tooljob.notflat"));
 								return;
 							}
 							else
 							{
 								// An unreadable block ends the check silently, with isValid false
 								// and the earlier text kept.
-								if (!Data.World.TryGetTypeAt(new Vector3Int(i, boundsInt.min.y, j), out num4))
+								if (!Data.World.TryGetTypeAt(new Vector3Int(i, boundsInt.min.y, j), out blockType))
 								{
 									return;
 								}
@@ -359,45 +359,45 @@ namespace Welremex.Tools
 								switch (ToolJobs.currentAreaType)
 								{
 								case AreaType.WheatFarm:
-									if (num4 != 0 && num4 != BuiltinBlocks.WheatStage1 && num4 != BuiltinBlocks.WheatStage2 && num4 != BuiltinBlocks.WheatStage3)
+									if (blockType != 0 && blockType != BuiltinBlocks.WheatStage1 && blockType != BuiltinBlocks.WheatStage2 && blockType != BuiltinBlocks.WheatStage3)
 									{
-										ToolJobs.SetSelection(UnityEngine.Color.red, num, num2, Locale.GetTranslation("popup.tooljob.occupiedblocks"));
+										ToolJobs.SetSelection(UnityEngine.Color.red, sizeX, sizeZ, Locale.GetTranslation("popup.tooljob.occupiedblocks"));
 										return;
 									}
 									break;
 								case AreaType.Forestry:
 								case AreaType.BerryFarm:
-									if (num4 != 0)
+									if (blockType != 0)
 									{
-										ToolJobs.SetSelection(UnityEngine.Color.red, num, num2, Locale.GetTranslation("popup.tooljob.occupiedblocks"));
+										ToolJobs.SetSelection(UnityEngine.Color.red, sizeX, sizeZ, Locale.GetTranslation("popup.tooljob.occupiedblocks"));
 										return;
 									}
 									break;
 								case AreaType.FlaxFarm:
-									if (num4 != 0 && num4 != BuiltinBlocks.FlaxStage1 && num4 != BuiltinBlocks.FlaxStage2)
+									if (blockType != 0 && blockType != BuiltinBlocks.FlaxStage1 && blockType != BuiltinBlocks.FlaxStage2)
 									{
-										ToolJobs.SetSelection(UnityEngine.Color.red, num, num2, Locale.GetTranslation("popup.tooljob.occupiedblocks"));
+										ToolJobs.SetSelection(UnityEngine.Color.red, sizeX, sizeZ, Locale.GetTranslation("popup.tooljob.occupiedblocks"));
 										return;
 									}
 									break;
 								case AreaType.AlkanetFarm:
-									if (num4 != 0 && num4 != BuiltinBlocks.AlkanetStage1 && num4 != BuiltinBlocks.AlkanetStage2)
+									if (blockType != 0 && blockType != BuiltinBlocks.AlkanetStage1 && blockType != BuiltinBlocks.AlkanetStage2)
 									{
-										ToolJobs.SetSelection(UnityEngine.Color.red, num, num2, Locale.GetTranslation("popup.tooljob.occupiedblocks"));
+										ToolJobs.SetSelection(UnityEngine.Color.red, sizeX, sizeZ, Locale.GetTranslation("popup.tooljob.occupiedblocks"));
 										return;
 									}
 									break;
 								case AreaType.HollyhockFarm:
-									if (num4 != 0 && num4 != BuiltinBlocks.HollyhockStage1 && num4 != BuiltinBlocks.HollyhockStage2)
+									if (blockType != 0 && blockType != BuiltinBlocks.HollyhockStage1 && blockType != BuiltinBlocks.HollyhockStage2)
 									{
-										ToolJobs.SetSelection(UnityEngine.Color.red, num, num2, Locale.GetTranslation("popup.tooljob.occupiedblocks"));
+										ToolJobs.SetSelection(UnityEngine.Color.red, sizeX, sizeZ, Locale.GetTranslation("popup.tooljob.occupiedblocks"));
 										return;
 									}
 									break;
 								case AreaType.WolfsbaneFarm:
-									if (num4 != 0 && num4 != BuiltinBlocks.WolfsbaneStage1 && num4 != BuiltinBlocks.WolfsbaneStage2)
+									if (blockType != 0 && blockType != BuiltinBlocks.WolfsbaneStage1 && blockType != BuiltinBlocks.WolfsbaneStage2)
 									{
-										ToolJobs.SetSelection(UnityEngine.Color.red, num, num2, Locale.GetTranslation("popup.tooljob.occupiedblocks"));
+										ToolJobs.SetSelection(UnityEngine.Color.red, sizeX, sizeZ, Locale.GetTranslation("popup.tooljob.occupiedblocks"));
 										return;
 									}
 									break;
@@ -405,20 +405,20 @@ namespace Welremex.Tools
 									return;
 								}
 								// Headroom above the standing layer must not be solid.
-								if (!Data.World.TryGetTypeAt(new Vector3Int(i, boundsInt.min.y + 1, j), out num4))
+								if (!Data.World.TryGetTypeAt(new Vector3Int(i, boundsInt.min.y + 1, j), out blockType))
 								{
 									return;
 								}
-								if (ItemTypes.GetType(num4).IsSolid)
+								if (ItemTypes.GetType(blockType).IsSolid)
 								{
-									ToolJobs.SetSelection(UnityEngine.Color.red, num, num2, Locale.GetTranslation("popup.tooljob.occupiedblocks"));
+									ToolJobs.SetSelection(UnityEngine.Color.red, sizeX, sizeZ, Locale.GetTranslation("popup.tooljob.occupiedblocks"));
 									return;
 								}
 							}
 						}
 					}
 					// Reached only after every column passes.
-					ToolJobs.SetSelection(UnityEngine.Color.green, num, num2, string.Empty);
+					ToolJobs.SetSelection(UnityEngine.Color.green, sizeX, sizeZ, string.Empty);
 					ToolJobs.isValid = true;
 				}
 				return;
@@ -429,7 +429,7 @@ namespace Welremex.Tools
 		{
 			// A right click on the frame right after the previous one counts as held. Held repeats
 			// place nothing, but None and other types still reopen the popup.
-			bool flag = ToolJobs.LastHeldToolJobFrame + 1 == UnityEngine.Time.renderedFrameCount;
+			bool isHeld = ToolJobs.LastHeldToolJobFrame + 1 == UnityEngine.Time.renderedFrameCount;
 			ToolJobs.LastHeldToolJobFrame = UnityEngine.Time.renderedFrameCount;
 			switch (ToolJobs.currentAreaType)
 			{
@@ -439,7 +439,7 @@ namespace Welremex.Tools
 				ManagementObject.ActivatePopup("ToolJob");
 				return;
 			case AreaType.Mine:
-				if (flag)
+				if (isHeld)
 				{
 					return;
 				}
@@ -460,39 +460,39 @@ namespace Welremex.Tools
 			case AreaType.GuardNightBow:
 			case AreaType.GuardNightCrossbow:
 			case AreaType.GuardNightMatchlock:
-				if (!flag && ToolJobs.IsGuardable(locationBuild))
+				if (!isHeld && ToolJobs.IsGuardable(locationBuild))
 				{
-					string @string;
+					string jobBlockName;
 					switch (ToolJobs.currentAreaType)
 					{
 					case AreaType.GuardDayBow:
-						@string = "guardbowdayjob";
+						jobBlockName = "guardbowdayjob";
 						break;
 					case AreaType.GuardDayCrossbow:
-						@string = "guardcrossbowdayjob";
+						jobBlockName = "guardcrossbowdayjob";
 						break;
 					case AreaType.GuardDayMatchlock:
-						@string = "guardmatchlockdayjob";
+						jobBlockName = "guardmatchlockdayjob";
 						break;
 					case AreaType.GuardDaySlinger:
-						@string = "guardslingerdayjob";
+						jobBlockName = "guardslingerdayjob";
 						break;
 					case AreaType.GuardNightBow:
-						@string = "guardbownightjob";
+						jobBlockName = "guardbownightjob";
 						break;
 					case AreaType.GuardNightCrossbow:
-						@string = "guardcrossbownightjob";
+						jobBlockName = "guardcrossbownightjob";
 						break;
 					case AreaType.GuardNightMatchlock:
-						@string = "guardmatchlocknightjob";
+						jobBlockName = "guardmatchlocknightjob";
 						break;
 					case AreaType.GuardNightSlinger:
-						@string = "guardslingernightjob";
+						jobBlockName = "guardslingernightjob";
 						break;
 					default:
 						return;
 					}
-					GameAction.RequestBlockChange(locationBuild, Rotating.GetRotatedType(ItemTypes.IndexLookup.GetIndex(@string)));
+					GameAction.RequestBlockChange(locationBuild, Rotating.GetRotatedType(ItemTypes.IndexLookup.GetIndex(jobBlockName)));
 					return;
 				}
 				return;
@@ -503,7 +503,7 @@ namespace Welremex.Tools
 			case AreaType.AlkanetFarm:
 			case AreaType.HollyhockFarm:
 			case AreaType.WolfsbaneFarm:
-				if (!flag)
+				if (!isHeld)
 				{
 					ToolJobs.CheckSelection();
 					if (!ToolJobs.selectionMinimum.IsValid)
