@@ -50,14 +50,14 @@ public static class Stockpile
     {
         get
         {
-            float num = 0f;
+            float total = 0f;
             for (int i = 0; i < spots.Count; i++)
             {
                 // Each entry contributes nutrition times amount, e.g. 3 items of value 2.5 add
                 // 7.5.
-                num += ItemTypes.GetType(spots[i].Type).NutritionalValue*spots[i].Amount;
+                total += ItemTypes.GetType(spots[i].Type).NutritionalValue*spots[i].Amount;
             }
-            return num;
+            return total;
         }
     }
 
@@ -166,12 +166,12 @@ public static class Stockpile
         // The count comes straight from server data and is used as the list capacity; a negative
         // value would make setting Capacity throw, and zero leaves the stockpile empty but still
         // reports zero totals below.
-        int num = data.ReadS32();
-        spots.Capacity = num;
-        int num2 = 0;
-        int num3 = 0;
-        int num4 = 0;
-        for (int i = 0; i < num; i++)
+        int count = data.ReadS32();
+        spots.Capacity = count;
+        int carpetTotal = 0;
+        int lanternCount = 0;
+        int scienceBagTotal = 0;
+        for (int i = 0; i < count; i++)
         {
             InventoryItem inventoryItem = new InventoryItem(data);
             // Each item matches at most one branch of this chain, so an item type listed here
@@ -218,14 +218,14 @@ public static class Stockpile
                                         inventoryItem.Type == BlockTypes.Builtin.BuiltinBlocks.CarpetRed ||
                                         inventoryItem.Type == BlockTypes.Builtin.BuiltinBlocks.CarpetYellow)
                                     {
-                                        num2 += inventoryItem.Amount;
+                                        carpetTotal += inventoryItem.Amount;
                                     }
                                     else
                                     {
                                         if (inventoryItem.Type == BlockTypes.Builtin.BuiltinBlocks.ScienceBagBasic ||
                                             inventoryItem.Type == BlockTypes.Builtin.BuiltinBlocks.ScienceBagLife)
                                         {
-                                            num4 += inventoryItem.Amount;
+                                            scienceBagTotal += inventoryItem.Amount;
                                         }
                                         else
                                         {
@@ -261,7 +261,7 @@ public static class Stockpile
                                                             // This counts distinct lantern entries, not their
                                                             // amounts, so it reaches 3 only when all three
                                                             // colours are present as separate entries.
-                                                            num3++;
+                                                            lanternCount++;
                                                         }
                                                     }
                                                 }
@@ -278,14 +278,14 @@ public static class Stockpile
         }
         // The lantern stat is only written once all three colours are stocked; otherwise it is
         // left at whatever it held before.
-        if (num3 == 3)
+        if (lanternCount == 3)
         {
-            SteamManager.StatsManager.SetStat("StockpileLanterns", num3);
+            SteamManager.StatsManager.SetStat("StockpileLanterns", lanternCount);
         }
         // Science bag and carpet totals are written on every load, including zero when none are
         // stocked.
-        SteamManager.StatsManager.SetStat("StockpileScienceBagTotal", num4);
-        SteamManager.StatsManager.SetStat("StockpileCarpetTotal", num2);
+        SteamManager.StatsManager.SetStat("StockpileScienceBagTotal", scienceBagTotal);
+        SteamManager.StatsManager.SetStat("StockpileCarpetTotal", carpetTotal);
         // UI, food and ammo are refreshed after the list is rebuilt so they see the new contents.
         InventoryStockpileMenu.SetDirty();
         FirstPersonData.SetFoodCount(TotalFoodValue);
@@ -343,14 +343,14 @@ public static class Stockpile
     /// </summary>
     public static int GetAmount(ushort type)
     {
-        int num = 0;
+        int amount = 0;
         for (int i = 0; i < spots.Count; i++)
         {
             if (spots[i].Type == type)
             {
-                num += spots[i].Amount;
+                amount += spots[i].Amount;
             }
         }
-        return num;
+        return amount;
     }
 }
