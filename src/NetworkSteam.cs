@@ -33,9 +33,9 @@ public class NetworkSteam : NetworkAbstracter
 	/// </summary>
 	byte[] flushMessage = BitConverter.GetBytes((ushort)ServerMessageType.BufferFlush);
 
-	public NetworkSteam(gameserveritem_t steamID)
+	public NetworkSteam(gameserveritem_t server)
 	{
-		serverDescription = steamID;
+		serverDescription = server;
 		Log.Write("Set Server to name: [{0}] with ID = {1}", serverDescription.GetServerName(), ServerID);
 		SendInitialPacket();
 	}
@@ -98,14 +98,14 @@ public class NetworkSteam : NetworkAbstracter
 			{
 				if (requiredTicket)
 				{
-					byte[] m_pAuthTicket = new byte[1024];
+					byte[] authTicket = new byte[1024];
 					uint resSize = 0;
-					ticket = SteamUser.GetAuthSessionTicket(m_pAuthTicket, 1024, out resSize);
+					ticket = SteamUser.GetAuthSessionTicket(authTicket, 1024, out resSize);
 					using (var message = ByteBuilder.Get())
 					{
 						message.Write((ushort)ServerMessageType.SteamTicket);
 						message.Write((int)resSize);
-						message.Write(m_pAuthTicket, 0, (int)resSize);
+						message.Write(authTicket, 0, (int)resSize);
 						// Size is the ticket plus 6 header bytes: a two-byte opcode and a
 						// four-byte length.
 						SteamNetworking.SendP2PPacket(ServerID, message.ToArray(), resSize + 6, EP2PSend.k_EP2PSendReliable);
@@ -205,11 +205,11 @@ public class NetworkSteam : NetworkAbstracter
 				{
 					// A new buffer per packet, because the queued Message keeps it.
 					var buffer = new byte[pcbMsgSize];
-					CSteamID SID;
-					if (SteamNetworking.ReadP2PPacket(buffer, pcbMsgSize, out pcbMsgSize, out SID))
+					CSteamID senderID;
+					if (SteamNetworking.ReadP2PPacket(buffer, pcbMsgSize, out pcbMsgSize, out senderID))
 					{
 						NetworkStatistics.ReceiveBytes((int)pcbMsgSize);
-						messageQueueIn.Enqueue(new Message(buffer, new NetworkID(SID)));
+						messageQueueIn.Enqueue(new Message(buffer, new NetworkID(senderID)));
 					}
 				}
 				// Polls every millisecond instead of spinning.
