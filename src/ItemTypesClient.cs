@@ -273,13 +273,13 @@ public static class ItemTypesClient
         private Action<Vector3Int, ushort> OnAdd;
         private Action<Vector3Int, ushort> OnRemove;
         private bool OnAddNeedsMainThread;
-        private bool OnRemoveNeedsMainthread;
+        private bool OnRemoveNeedsMainThread;
         public ItemAction(Action<Vector3Int, ushort> onAdd, bool onAddMainThreadOnly, Action<Vector3Int, ushort> onRemove, bool onRemoveMainThreadOnly)
         {
             OnAdd = onAdd;
             OnRemove = onRemove;
             OnAddNeedsMainThread = onAddMainThreadOnly;
-            OnRemoveNeedsMainthread = onRemoveMainThreadOnly;
+            OnRemoveNeedsMainThread = onRemoveMainThreadOnly;
         }
         /// <summary>
         /// When called off the main thread for a main-thread-only action, the delegate is queued
@@ -306,7 +306,7 @@ public static class ItemTypesClient
         {
             if (OnRemove != null)
             {
-                if (!OnRemoveNeedsMainthread || isMainThread)
+                if (!OnRemoveNeedsMainThread || isMainThread)
                 {
                     OnRemove(position, type);
                 }

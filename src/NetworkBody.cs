@@ -62,14 +62,14 @@ public class NetworkBody
 		double timeNow = Welremex.Time.SecondsSinceStartDouble;
 		while (i < BodyCollection.Count)
 		{
-			var pol = BodyCollection[i];
-			float timeout = pol.extraPolator.ApplyInterpolation(timeNow, pol.usedBody.transform);
+			var body = BodyCollection[i];
+			float timeout = body.extraPolator.ApplyInterpolation(timeNow, body.usedBody.transform);
 			const float refreshTime = 5f;
 
 			// The timeout is in updateTime units: 5 × 0.16 means 0.8 s without an update.
 			if(timeout >= refreshTime)
 			{
-				GameObject.Destroy(pol.usedBody);
+				GameObject.Destroy(body.usedBody);
 				BodyCollection.RemoveAt(i);
 				// No increment, because RemoveAt shifts the next body into index i.
 				continue;
@@ -122,26 +122,26 @@ public class NetworkBody
 
 		for (int i = 0; i < BodyCollection.Count; i++)
 		{
-			NetworkBody NB = BodyCollection[i];
-			if (NB.usedID.Equals(id))
+			NetworkBody body = BodyCollection[i];
+			if (body.usedID.Equals(id))
 			{
 				// The tag is attached on the first update after the name is known. The update that
 				// creates the body attaches none.
-				if (!NB.hasName && Names.ContainsKey(id))
+				if (!body.hasName && Names.ContainsKey(id))
 				{
-					NB.hasName = true;
-					NetworkBodyName.AttachTo(NB.usedBody, Names[id]);
+					body.hasName = true;
+					NetworkBodyName.AttachTo(body.usedBody, Names[id]);
 				}
-				NB.extraPolator.AddUpdate(position, rotation);
+				body.extraPolator.AddUpdate(position, rotation);
 
 				// Walking when the last two samples are more than 0.01 apart.
-				if(NB.extraPolator.LastDifferenceMagnitude > 0.01f)
+				if(body.extraPolator.LastDifferenceMagnitude > 0.01f)
 				{
-					NB.SetAnimation(AnimationState.Walking);
+					body.SetAnimation(AnimationState.Walking);
 				}
 				else
 				{
-					NB.SetAnimation(AnimationState.Standing);
+					body.SetAnimation(AnimationState.Standing);
 				}
 				return;
 			}
