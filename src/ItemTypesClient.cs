@@ -71,26 +71,26 @@ public static class ItemTypesClient
         if (rawType.IsRotatable)
         {
             ItemTypesClient.Rotatable[rawType.ItemIndex] = true;
-            RotatableSubTypes rotst = new RotatableSubTypes();
+            RotatableSubTypes subTypes = new RotatableSubTypes();
             if (rawType.RotatedXPlus != null)
             {
-                rotst.typeXPlus = ItemTypes.IndexLookup.GetIndex(rawType.RotatedXPlus);
+                subTypes.typeXPlus = ItemTypes.IndexLookup.GetIndex(rawType.RotatedXPlus);
             }
             if (rawType.RotatedXMinus != null)
             {
-                rotst.typeXMinus = ItemTypes.IndexLookup.GetIndex(rawType.RotatedXMinus);
+                subTypes.typeXMinus = ItemTypes.IndexLookup.GetIndex(rawType.RotatedXMinus);
             }
             if (rawType.RotatedZPlus != null)
             {
-                rotst.typeZPlus = ItemTypes.IndexLookup.GetIndex(rawType.RotatedZPlus);
+                subTypes.typeZPlus = ItemTypes.IndexLookup.GetIndex(rawType.RotatedZPlus);
             }
             if (rawType.RotatedZMinus != null)
             {
-                rotst.typeZMinus = ItemTypes.IndexLookup.GetIndex(rawType.RotatedZMinus);
+                subTypes.typeZMinus = ItemTypes.IndexLookup.GetIndex(rawType.RotatedZMinus);
             }
             // Add rather than indexer: registering the same rotatable index twice without Clear
             // throws.
-            RotatableData.Add(rawType.ItemIndex, rotst);
+            RotatableData.Add(rawType.ItemIndex, subTypes);
         }
         DestructionTimes[rawType.ItemIndex] = rawType.DestructionTime;
         JSONNode customData = rawType.CustomDataNode;
@@ -246,7 +246,7 @@ public static class ItemTypesClient
     {
         if (HasCustomMesh[type])
         {
-            WorldRenderer.RemoveMeshesBlock(position, type);
+            WorldRenderer.RemoveMeshedBlock(position, type);
         }
         ItemAction action;
         if (ActionTable.TryGetValue(type, out action))

@@ -254,7 +254,7 @@ public static class WorldRenderer
 		fastRenderer.Add(position);
 	}
 
-	public static void RemoveMeshesBlock(Vector3Int position, ushort type)
+	public static void RemoveMeshedBlock(Vector3Int position, ushort type)
 	{
 		MeshesBlocksLock.EnterReader();
 		MeshedBlockListRenderer fastRenderer;
