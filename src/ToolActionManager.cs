@@ -579,13 +579,13 @@ public static class ToolActionManager
 
                 if (heldAmount > 0)
                 {
-                    float nut = ItemTypes.GetType(heldType).NutritionalValue;
-                    if (nut > 0 && PlayerBody.Health < PlayerBody.HealthMax)
+                    float nutrition = ItemTypes.GetType(heldType).NutritionalValue;
+                    if (nutrition > 0 && PlayerBody.Health < PlayerBody.HealthMax)
                     {
                         // Healing is nutritional value times 10, capped at missing health; for
                         // example, nutrition 2 at 95 of 100 health heals 5, not 20. Damage is
                         // taken as negative to heal.
-                        float heal = Welremex.Math.Min(PlayerBody.HealthMax - PlayerBody.Health, nut * 10);
+                        float heal = Welremex.Math.Min(PlayerBody.HealthMax - PlayerBody.Health, nutrition * 10);
                         Inventory.SubtractSelected();
                         PlayerBody.TakeDamage(-heal);
                         data.consumedType = PlayerClickedData.ConsumedType.UsedAsTool;
@@ -649,15 +649,15 @@ public static class ToolActionManager
                     if(data.IsConsumed) return;
                 }
 
-                ushort surroundingBlock;
+                ushort targetBlock;
                 // Placement needs a loaded target cell that is air or water, a non-negative
                 // height, a held stack, a placeable type, and, for solids, a cell the player does
                 // not occupy.
-                if (!Data.World.TryGetTypeAt(data.VoxelBuild, out surroundingBlock) ||
+                if (!Data.World.TryGetTypeAt(data.VoxelBuild, out targetBlock) ||
                     ItemTypes.Solids[data.typeToBuild] && PlayerBody.StandsIn(data.VoxelBuild) || //check if player stands in block to be build
                     Inventory.GetSelectedAmount() <= 0 ||
                     data.VoxelBuild.y < 0 ||
-                    !(surroundingBlock == 0 || surroundingBlock == BuiltinBlocks.Water) ||
+                    !(targetBlock == 0 || targetBlock == BuiltinBlocks.Water) ||
                     !ItemTypes.GetType(data.typeToBuild).IsPlaceable)
                     return;
 

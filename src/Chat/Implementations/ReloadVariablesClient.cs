@@ -1,8 +1,6 @@
 using Welremex;
 namespace Chat.Implementations
 {
-    using Welremex;
-
 	internal class ReloadVariablesClient : ChatCommand
 	{
 		public override string Header
