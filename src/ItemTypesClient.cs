@@ -7,7 +7,7 @@ using Welremex;
 using Welremex.Threading;
 using Client;
 
-using JSON = Welremex.JSON.JSONNode;
+using JSONNode = Welremex.JSON.JSONNode;
 using Vector3Int = Welremex.Vector3Int;
 
 /// <summary>
@@ -71,34 +71,34 @@ public static class ItemTypesClient
         if (rawType.IsRotatable)
         {
             ItemTypesClient.Rotatable[rawType.ItemIndex] = true;
-            RotatableSubTypes rotst = new RotatableSubTypes();
+            RotatableSubTypes subTypes = new RotatableSubTypes();
             if (rawType.RotatedXPlus != null)
             {
-                rotst.typeXPlus = ItemTypes.IndexLookup.GetIndex(rawType.RotatedXPlus);
+                subTypes.typeXPlus = ItemTypes.IndexLookup.GetIndex(rawType.RotatedXPlus);
             }
             if (rawType.RotatedXMinus != null)
             {
-                rotst.typeXMinus = ItemTypes.IndexLookup.GetIndex(rawType.RotatedXMinus);
+                subTypes.typeXMinus = ItemTypes.IndexLookup.GetIndex(rawType.RotatedXMinus);
             }
             if (rawType.RotatedZPlus != null)
             {
-                rotst.typeZPlus = ItemTypes.IndexLookup.GetIndex(rawType.RotatedZPlus);
+                subTypes.typeZPlus = ItemTypes.IndexLookup.GetIndex(rawType.RotatedZPlus);
             }
             if (rawType.RotatedZMinus != null)
             {
-                rotst.typeZMinus = ItemTypes.IndexLookup.GetIndex(rawType.RotatedZMinus);
+                subTypes.typeZMinus = ItemTypes.IndexLookup.GetIndex(rawType.RotatedZMinus);
             }
             // Add rather than indexer: registering the same rotatable index twice without Clear
             // throws.
-            RotatableData.Add(rawType.ItemIndex, rotst);
+            RotatableData.Add(rawType.ItemIndex, subTypes);
         }
         DestructionTimes[rawType.ItemIndex] = rawType.DestructionTime;
-        JSON customData = rawType.CustomDataNode;
+        JSONNode customData = rawType.CustomDataNode;
         // Nothing in this method sets HasCustomMesh, so loading a mesh here does not by itself
         // make RequiresSpecialAction true.
         if (rawType.Mesh != null)
         {
-            JSON colorData = null;
+            JSONNode colorData = null;
             if (customData != null)
             {
                 // A missing "colors" child leaves colorData null, which is passed on as is.
@@ -246,7 +246,7 @@ public static class ItemTypesClient
     {
         if (HasCustomMesh[type])
         {
-            WorldRenderer.RemoveMeshesBlock(position, type);
+            WorldRenderer.RemoveMeshedBlock(position, type);
         }
         ItemAction action;
         if (ActionTable.TryGetValue(type, out action))
@@ -273,13 +273,13 @@ public static class ItemTypesClient
         private Action<Vector3Int, ushort> OnAdd;
         private Action<Vector3Int, ushort> OnRemove;
         private bool OnAddNeedsMainThread;
-        private bool OnRemoveNeedsMainthread;
+        private bool OnRemoveNeedsMainThread;
         public ItemAction(Action<Vector3Int, ushort> onAdd, bool onAddMainThreadOnly, Action<Vector3Int, ushort> onRemove, bool onRemoveMainThreadOnly)
         {
             OnAdd = onAdd;
             OnRemove = onRemove;
             OnAddNeedsMainThread = onAddMainThreadOnly;
-            OnRemoveNeedsMainthread = onRemoveMainThreadOnly;
+            OnRemoveNeedsMainThread = onRemoveMainThreadOnly;
         }
         /// <summary>
         /// When called off the main thread for a main-thread-only action, the delegate is queued
@@ -306,7 +306,7 @@ public static class ItemTypesClient
         {
             if (OnRemove != null)
             {
-                if (!OnRemoveNeedsMainthread || isMainThread)
+                if (!OnRemoveNeedsMainThread || isMainThread)
                 {
                     OnRemove(position, type);
                 }
