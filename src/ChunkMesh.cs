@@ -109,7 +109,7 @@ public class ChunkMesh
 				{
 					BufferData selfBufferValue = selfBuffer[index];
 
-					switch ((BufferData)(selfBufferValue & BufferData.BlockState))
+					switch (selfBufferValue & BufferData.BlockState)
 					{
 						// Empty cells keep their value; only terrain and water cells get occlusion
 						// bits.
@@ -261,7 +261,7 @@ public class ChunkMesh
 		}
 	}
 
-	private bool FetchNeighbour(Vector3Int neighbourPosition, int index, BufferData[] buffer)
+	private bool FetchNeighbour(Vector3Int neighbourPosition, int side, BufferData[] buffer)
 	{
 		// Below y=0 the neighbour is treated as solid terrain, so the bottom faces of the lowest
 		// chunks are never drawn.
@@ -284,7 +284,7 @@ public class ChunkMesh
 				// Chunks below Written count as absent, and their shared faces stay visible.
 				if (chunk.chunkType >= ChunkType.Written)
 				{
-					chunk.FillMeshBufferSide(index, buffer);
+					chunk.FillMeshBufferSide(side, buffer);
 					return true;
 				}
 			}
