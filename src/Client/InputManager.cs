@@ -190,7 +190,7 @@ public static class InputManager
 		}
 		// Keys 1 to 8 pick the hotbar slots 0 to 7; 9 and 0 the special spots -1 (command tool) and
 		// -2 (construction tool).
-		for (int i = 0; i < 8; i++)
+		for (int i = 0; i < Inventory.Size; i++)
 		{
 			if (GetKeyDown(KeyEntries.Inventory1 + i))
 			{

@@ -24,7 +24,7 @@ namespace ColonySurvival.Client.UI.Ingame
             {
                 // Rebuilds only when the inventory flags a change; the 8 hotbar slots map to
                 // inventory indices 0..7.
-                for (int i = 0; i < 8; i++)
+                for (int i = 0; i < Inventory.Size; i++)
                 {
                     ushort type = Inventory.GetTypeAt(i);
                     Texture2D icon = ItemTypesClient.GetIconByType(type);
