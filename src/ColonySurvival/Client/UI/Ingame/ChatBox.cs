@@ -194,8 +194,7 @@ namespace ColonySurvival.Client.UI.Ingame
                 return;
             }
 
-            double cooldown = Welremex.Time.SecondsSinceStartDouble;
-            var time = (float)(cooldown - this.activateTime);
+            var time = (float)(Welremex.Time.SecondsSinceStartDouble - this.activateTime);
 
             // Fading only happens while not typing; the timer restarts on new text or a sent
             // message.

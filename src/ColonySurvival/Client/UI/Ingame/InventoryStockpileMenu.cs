@@ -72,8 +72,7 @@ namespace ColonySurvival.Client.UI.Ingame
         {
             if (draggingTransform.gameObject.activeSelf)
             {
-                Vector3 pos = Input.mousePosition;
-                draggingTransform.position = pos;
+                draggingTransform.position = Input.mousePosition;
             }
         }
 
