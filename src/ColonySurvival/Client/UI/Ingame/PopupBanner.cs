@@ -17,7 +17,7 @@ namespace ColonySurvival.Client.UI.Ingame
         }
 
         /// <summary>
-        /// The colonist recruit is sent as a MenuButtonPressed message with no payload.
+        /// The colonist recruit is sent as an AddLaborer message with no payload.
         /// </summary>
         public void RecruitColonist()
         {
