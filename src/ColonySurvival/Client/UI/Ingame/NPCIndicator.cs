@@ -149,7 +149,7 @@ namespace ColonySurvival.Client.UI.Ingame
             InstanceUpdate(Welremex.Time.SecondsSinceStartDouble, PlayerBody.PositionFake);
         }
 
-        private void Set(NPCIdentifier npc, NPCIndicatorType type, float newCooldown, float varFloat1 = 0f)
+        private void Set(NPCIdentifier npc, NPCIndicatorType type, float newCooldown, float health = 0f)
         {
             this.indicatorType = type;
             isActiveIndicator = true;
@@ -176,7 +176,7 @@ namespace ColonySurvival.Client.UI.Ingame
                 case NPCIndicatorType.Health:
                     SetIcon(0);
                     // The value is expected as a 0..1 fraction; 1 gives the full width of 30.
-                    sliderFull.rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, varFloat1 * 30f);
+                    sliderFull.rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, health * 30f);
                     break;
                 default:
                     break;
@@ -253,30 +253,30 @@ namespace ColonySurvival.Client.UI.Ingame
             // Message layout: type byte, NPC id, then type-specific fields in the order read
             // below; messages for unknown NPCs are skipped before reading the rest.
             NPCIndicatorType indicatorType = (NPCIndicatorType)data.ReadU8();
-            int i = data.ReadS32();
-            if (!NPCManager.Exists((NPCIdentifier)i))
+            NPCIdentifier npc = data.ReadS32();
+            if (!NPCManager.Exists(npc))
             {
                 return;
             }
             switch (indicatorType)
             {
                 case NPCIndicatorType.None:
-                    RemoveIndicatorObject((NPCIdentifier)i);
+                    RemoveIndicatorObject(npc);
                     break;
                 case NPCIndicatorType.Crafted:
                 case NPCIndicatorType.MissingItem:
                     // Argument order matches the wire: item type (U16) then duration (F32).
-                    GetIndicatorObject((NPCIdentifier)i).GetComponent<NPCIndicator>().Set((NPCIdentifier)i, indicatorType, data.ReadU16(), data.ReadF32());
+                    GetIndicatorObject(npc).GetComponent<NPCIndicator>().Set(npc, indicatorType, data.ReadU16(), data.ReadF32());
                     break;
                 case NPCIndicatorType.NoFuel:
                 case NPCIndicatorType.SuccessIdle:
                 case NPCIndicatorType.NoPath:
                 case NPCIndicatorType.ScienceProgress:
-                    GetIndicatorObject((NPCIdentifier)i).GetComponent<NPCIndicator>().Set((NPCIdentifier)i, indicatorType, data.ReadF32(), 0f);
+                    GetIndicatorObject(npc).GetComponent<NPCIndicator>().Set(npc, indicatorType, data.ReadF32(), 0f);
                     break;
                 case NPCIndicatorType.Health:
                     // Duration first, then the health fraction.
-                    GetIndicatorObject((NPCIdentifier)i).GetComponent<NPCIndicator>().Set((NPCIdentifier)i, indicatorType, data.ReadF32(), data.ReadF32());
+                    GetIndicatorObject(npc).GetComponent<NPCIndicator>().Set(npc, indicatorType, data.ReadF32(), data.ReadF32());
                     break;
             }
         }
