@@ -129,7 +129,7 @@ namespace Client.FileTable
             public string path;
             public byte[] data;
             public ECachedFileType type;
-            public object obj;
+            public object asset;
 
             const int MaxPacketSize = 32 * 1024;
 
@@ -172,9 +172,9 @@ namespace Client.FileTable
                     case ECachedFileType.MonsterTextureLinear:
                     case ECachedFileType.MonsterTextureGamma:
                     case ECachedFileType.Audio:
-                        return (T)this.obj;
+                        return (T)this.asset;
                     default:
-                        return (T)this.obj;
+                        return (T)this.asset;
                 }
             }
 
@@ -192,12 +192,12 @@ namespace Client.FileTable
                     case ECachedFileType.Audio:
                     case ECachedFileType.MonsterTextureLinear:
                     case ECachedFileType.MonsterTextureGamma:
-                        UnityEngine.Object.Destroy((UnityEngine.Object)this.obj);
+                        UnityEngine.Object.Destroy((UnityEngine.Object)this.asset);
                         break;
                 }
                 hash = null;
                 path = null;
-                obj = null;
+                asset = null;
                 data = null;
                 type = ECachedFileType.Invalid;
             }
@@ -251,10 +251,10 @@ namespace Client.FileTable
                     yield return www;
                     if (path != null)
                     {
-                        var w = www.GetAudioClipCompressed(true, AudioType.OGGVORBIS);
+                        var clip = www.GetAudioClipCompressed(true, AudioType.OGGVORBIS);
 
-                        w.name = path;
-                        obj = w;
+                        clip.name = path;
+                        asset = clip;
                         if (fromDisk)
                         {
                             Interlocked.Decrement(ref loadingFromDisk);
@@ -281,7 +281,7 @@ namespace Client.FileTable
                 }
                 finally
                 {
-                    ThreadManager.InvokeOnMainThread(new Action(OnCompletedData));
+                    ThreadManager.InvokeOnMainThread(OnCompletedData);
                     Interlocked.Decrement(ref loadingFromDisk);
                 }
             }
@@ -302,7 +302,7 @@ namespace Client.FileTable
                     }
                     else
                     {
-                        ThreadManager.InvokeOnMainThread(new Action(OnCompletedData));
+                        ThreadManager.InvokeOnMainThread(OnCompletedData);
                         Interlocked.Decrement(ref loadingFromServer);
                     }
                 }
@@ -345,7 +345,7 @@ namespace Client.FileTable
                 texture.filterMode = FilterMode.Trilinear;
                 texture.anisoLevel = 16;
                 texture.LoadImage(data, false);
-                obj = texture;
+                asset = texture;
                 data = null;
             }
 
@@ -355,7 +355,7 @@ namespace Client.FileTable
                 texture.LoadImage(data, true);
                 texture.name = string.Format("icon {0}", path);
                 texture.wrapMode = TextureWrapMode.Clamp;
-                obj = texture;
+                asset = texture;
                 data = null;
             }
 
@@ -376,7 +376,7 @@ namespace Client.FileTable
                     texture.LoadImage(data, true);
                 }
 
-                obj = texture;
+                asset = texture;
                 data = null;
             }
         }
