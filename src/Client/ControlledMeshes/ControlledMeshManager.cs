@@ -15,8 +15,8 @@ namespace Client.ControlledMeshes
 
         public static void ReceiveTable(ByteReader reader)
         {
-            int type = reader.ReadS32();
-            while (type-- > 0)
+            int count = reader.ReadS32();
+            while (count-- > 0)
             {
                 MeshTypeSettings.Register(reader);
             }
