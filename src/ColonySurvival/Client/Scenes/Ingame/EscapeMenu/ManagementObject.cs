@@ -37,7 +37,7 @@ namespace ColonySurvival.Client.Scenes.Ingame.EscapeMenu
 			}
 			if (state == EscapeMenuState.Base)
 			{
-				SceneManager.UnloadSceneAsync("Scenes/EscapeMenu");
+				SceneManager.UnloadSceneAsync(SceneNames.EscapeMenu);
 				state = EscapeMenuState.Unloaded;
 			}
 		}
@@ -47,12 +47,12 @@ namespace ColonySurvival.Client.Scenes.Ingame.EscapeMenu
 			switch (state)
 			{
 			case EscapeMenuState.Settings:
-				SceneManager.UnloadSceneAsync("Scenes/MainMenu/Settings");
+				SceneManager.UnloadSceneAsync(SceneNames.SettingsMenu);
 				instance.buttonsParent.SetActive(value: true);
 				state = EscapeMenuState.Base;
 				break;
 			case EscapeMenuState.Info:
-				SceneManager.UnloadSceneAsync("Scenes/MainMenu/Info");
+				SceneManager.UnloadSceneAsync(SceneNames.InfoMenu);
 				instance.buttonsParent.SetActive(value: true);
 				state = EscapeMenuState.Base;
 				break;
@@ -70,12 +70,12 @@ namespace ColonySurvival.Client.Scenes.Ingame.EscapeMenu
 			case EscapeMenuState.Base:
 				return true;
 			case EscapeMenuState.Settings:
-				SceneManager.UnloadSceneAsync("Scenes/MainMenu/Settings");
+				SceneManager.UnloadSceneAsync(SceneNames.SettingsMenu);
 				instance.buttonsParent.SetActive(value: true);
 				state = EscapeMenuState.Base;
 				return false;
 			case EscapeMenuState.Info:
-				SceneManager.UnloadSceneAsync("Scenes/MainMenu/Info");
+				SceneManager.UnloadSceneAsync(SceneNames.InfoMenu);
 				instance.buttonsParent.SetActive(value: true);
 				state = EscapeMenuState.Base;
 				return false;
@@ -105,14 +105,14 @@ namespace ColonySurvival.Client.Scenes.Ingame.EscapeMenu
 			// The state is set before loading, so an Escape press after the load closes the
 			// sub-menu.
 			state = EscapeMenuState.Settings;
-			SceneManager.LoadScene("Scenes/MainMenu/Settings", LoadSceneMode.Additive);
+			SceneManager.LoadScene(SceneNames.SettingsMenu, LoadSceneMode.Additive);
 		}
 
 		public void OnButtonInfo()
 		{
 			buttonsParent.SetActive(value: false);
 			state = EscapeMenuState.Info;
-			SceneManager.LoadScene("Scenes/MainMenu/Info", LoadSceneMode.Additive);
+			SceneManager.LoadScene(SceneNames.InfoMenu, LoadSceneMode.Additive);
 		}
 
 		public void OnButtonReturnToGame()
