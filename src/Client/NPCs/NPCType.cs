@@ -24,7 +24,7 @@ namespace Client.NPCs
             INPCTypeSettings settingsAsInterface;
             if (NPCTypes.TryGetValue(type, out settingsAsInterface))
             {
-                settings = (T)(object)settingsAsInterface;
+                settings = (T)settingsAsInterface;
                 return true;
             }
             settings = default(T);
