@@ -213,15 +213,15 @@ namespace ColonySurvival.Client.UI.Ingame
             if (!parent.IsValid)
             {
                 parent = npc;
-                Transform transform;
+                Transform npcTransform;
                 // If the NPC has no transform the indicator returns to the pool; callers still set
                 // its icon and colours, and it stays inactive.
-                if (!npc.TryGetTransform(out transform))
+                if (!npc.TryGetTransform(out npcTransform))
                 {
                     ResetToPool();
                     return;
                 }
-                this.transform.SetParent(transform);
+                this.transform.SetParent(npcTransform);
                 this.transform.position = (this.transform.parent.position + new Vector3(0f, 1.25f, 0f));
                 activeObjects[npc] = this.gameObject;
                 GetComponent<Canvas>().enabled = true;
