@@ -26,6 +26,7 @@ using Client.Science;
 [ModLoader.ModManager]
 public class GameManager : MonoBehaviour
 {
+    [SerializeField]
     private void Start()
     {
         // Order 400 runs after the mod quit callbacks at -200, 0 and 100, so any log lines they
@@ -155,6 +156,7 @@ public class GameManager : MonoBehaviour
         GameManager.IsFocused = focus;
     }
 
+    [SerializeField]
     private void OnApplicationQuit()
     {
         // Called here too so shutdown work still runs when Unity quits without going through the
@@ -209,6 +211,7 @@ public class GameManager : MonoBehaviour
 
     public static bool TakeScreenShot;
 
+    [SerializeField]
     private void Update()
     {
         // Checked first so nothing else runs in a frame where quitting was requested.
@@ -250,6 +253,7 @@ public class GameManager : MonoBehaviour
         DebugStats.StopGraph(DebugStats.GraphType.Scripts);
     }
 
+    [SerializeField]
     private void FixedUpdate()
     {
         DebugStats.StartGraph(DebugStats.GraphType.Scripts);
@@ -267,6 +271,7 @@ public class GameManager : MonoBehaviour
         DebugStats.StopGraph(DebugStats.GraphType.Scripts);
     }
 
+    [SerializeField]
     private void LateUpdate()
     {
         DebugStats.StartGraph(DebugStats.GraphType.Scripts);
