@@ -264,7 +264,7 @@ public class GameManager : MonoBehaviour
             Data.World.UpdatePosition(PlayerBody.PositionFake);
         }
         ColliderGeneration.Update();
-        if (Data.World != null && Welremex.UI.SettingsMenu.SettingsVideo.AmbientReflections > Welremex.UI.SettingsMenu.AmbientReflectionsStatus.Off)
+        if (Data.World != null && Welremex.UI.SettingsMenu.SettingsVideo.AmbientReflections > Welremex.UI.SettingsMenu.SettingsVideo.AmbientReflectionType.Off)
         {
             Data.World.UpdateCloseMeshes();
         }

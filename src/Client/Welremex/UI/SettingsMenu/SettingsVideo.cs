@@ -21,12 +21,4 @@ namespace Welremex.UI.SettingsMenu
 			get { return SavedVariables.Get.AmbientReflections; }
 		}
 	}
-
-	/// <summary>
-	/// GameManager reads the reflection setting under this name.
-	/// </summary>
-	public static class AmbientReflectionsStatus
-	{
-		public const SettingsVideo.AmbientReflectionType Off = SettingsVideo.AmbientReflectionType.Off;
-	}
 }
